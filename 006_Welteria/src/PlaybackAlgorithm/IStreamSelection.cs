@@ -1,0 +1,23 @@
+using Welteria.CCTVModel;
+
+namespace PlaybackAlgorithm
+{
+    internal interface IStreamSelection
+    {
+        int StreamCount
+        {
+            get;
+        }
+        int ActiveStreamCount
+        {
+            get;
+        }
+        IStream Stream(int index);
+        bool IsStreamActive(int index);
+        /// <summary>
+        /// This setting reads as controlling whether streams that appear later start active.
+        /// </summary>
+        bool SetNewStreamsActive { get; set; }
+        void SetActiveStreams(int[] streamIndices);
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Windows.Forms;
+
+using EvmeMex;
+using Welteria.CCTVModel;
+using Welteria.FileOpenWizard;
+using Welteria.LandaTor.Vision;
+
+namespace Welteria.LandaTor.MVC.Controller
+{
+    public class LoadDefinition : LoadCandidate
+    {
+        /// <summary>
+        /// The cast selects the path-only base constructor, which is ambiguous with a bare null.
+        /// </summary>
+        private LoadDefinition() :
+            base((string)null)
+        {
+        }
+
+        public LoadDefinition(string path) :
+            base(path)
+        {
+        }
+
+        public LoadDefinition(string path, DecoderInfo decoderInfo) :
+            base(path, decoderInfo)
+        {
+            // These checks run after the base constructor has already added the decoder, so a null
+            // argument still throws only once the candidate list is built.
+            if (path == null)
+            {
+                throw new ArgumentNullException("path");
+            }
+
+            if ((object)decoderInfo == null)
+            {
+                throw new ArgumentNullException("decoderInfo");
+            }
+        }
+    }
+}

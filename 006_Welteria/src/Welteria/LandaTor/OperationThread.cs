@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace Welteria.LandaTor
+{
+    /// <summary>
+    /// OperationThread provides a thread which is dedicated to handling frequent time-sensitive
+    /// critical operations, primarily video playback.  On a modern multi-core system, increased
+    /// performance is expected in comparison to calling an operation routine from an unpredictible
+    /// thread
+    /// </summary>
+    public class OperationThread : IDisposable
+    {
+        /// <summary>
+        /// Called if an exception is thrown while handling an operation.  Re-throwing from this
+        /// event handler will cause the operation thread to crash.
+        /// </summary>
+        public event EventHandler<EventArgs<Exception>> OperationException;
+
+        /// <summary>
+        /// Raises the OperationException event
+        /// </summary>
+        /// <param name="ex"></param>
+        private void OnOperationException(Exception ex)
+        {
+            // The handler runs on the operation thread inside the catch block, so an exception
+            // thrown from it escapes the loop and ends the thread.
+            if (OperationException != null)
+                OperationException(this, new EventArgs<Exception>(ex));
+        }
+        /// <summary>
+        /// Construct an instance of OperationThread
+        /// </summary>
+        public OperationThread()
+        {
+            // Records the creating thread, because the single-argument Enslot only accepts calls
+            // made from this thread.
+            this.ownerThread = Thread.CurrentThread;
+
+            this.slots = new Dictionary<int, SlottedFunction>();
+            // Slot 0 is reserved for the single-argument Enslot. It starts out holding null and is
+            // overwritten on each call.
+            slots.Add(0, null);
+            //start the threadprocess
+            OperationThread.dbgCount++;
+            // The static count allows only one live instance at a time. It is incremented before
+            // this check, so a rejected second construction leaves the count raised, and every
+            // later construction is refused as well.
+            if (dbgCount != 1)
+            {
+                throw new Exception("Only one instance of OperationThread is allowed at a time.");
+            }
+
+            this.killThread = false;
+            threadKilledEvent = new AutoResetEvent(false);
+            internalThread = new Thread(OperationThreadProc);
+            internalThread.Name = "Playback Operation Thread";
+            internalThread.IsBackground = true;
+            internalThread.Start();
+        }
+
+        /// <summary>
+        /// Register an operation to be called by the OperationThread;
+        /// this operation call will be the only operation called until it completes
+        /// </summary>
+        /// <param name="fn">SlottedFunction object containing the operation operation to execute, and any parameters to pass it</param>
+        public void Enslot(SlottedFunction fn)
+        {
+            if(Thread.CurrentThread != this.ownerThread)
+                throw new InvalidOperationException("Enslot must be called on the same thread that was used to create this instance of OperationThread");
+
+            if (fn == null)
+                throw new ArgumentNullException("op");
+            //lock the operation queue to avoid race conditions
+            lock (this.slots)
+            {
+                // Replacing slot 0 drops any operation still waiting there, so only the most
+                // recent request made through this overload runs.
+                this.slots[0] = fn;
+            }
+        }
+
+        /// <summary>
+        /// Enslot() is used to register an operation to be called by the OperationThread;
+        /// this operation call will be provided a slot index;  any operation called
+        /// will occur in the order in which they are registered, although the provided queueing
+        /// mechanism greatly enhances the ability to re-order, remove, and replace existing
+        /// operation operations
+        /// </summary>
+        /// <param name="fn">SlottedFunction object containing the operation operation to execute, and any parameters to pass it</param>
+        /// <param name="slotID">A value which uniquely identifies the operation</param>
+        public void Enslot(SlottedFunction fn, int slotID)
+        {
+            //lock the operation queue to avoid race conditions
+            lock (this.slots)
+            {
+                // Re-using an existing slot ID replaces the waiting operation instead of queueing
+                // a second one.
+                if (this.slots.ContainsKey(slotID))
+                    this.slots[slotID] = fn;
+                else
+                    this.slots.Add(slotID, fn);
+            }
+        }
+
+        /// <summary>
+        /// Clear() is used to clear the slot containing a particular operation operation
+        /// </summary>
+        /// <param name="slotID">The value which uniquely identifies the operation</param>
+        public void Clear(int slotID)
+        {
+            //lock the operation queue to avoid race conditions
+            lock (this.slots)
+            {
+                if (this.slots.ContainsKey(slotID))
+                    this.slots.Remove(slotID);
+            }            
+        }
+
+        /// <summary>
+        /// operationThreadProc() executes repeatedly to see if any operation operations need 
+        /// to be called, and executes them when found
+        /// </summary>
+        private void OperationThreadProc()
+        {
+            // Runs until Dispose sets killThread, polling about once per millisecond.
+            while (killThread == false)
+            {
+                if (this.slots.Count > 0)
+                {
+                    //find the first operation in queue
+                    List<KeyValuePair<int, SlottedFunction>> items;
+                    lock (this.slots)
+                    {
+                        // Works from a snapshot so that operations can run without holding the
+                        // lock, which lets other threads enslot or clear slots in the meantime.
+                        items = this.slots.ToList();
+                    }
+
+                    foreach (KeyValuePair<int, SlottedFunction> item in items)
+                    {
+                        // Skips entries that were cleared or already removed after the snapshot
+                        // was taken.
+                        if (this.slots.ContainsKey(item.Key))
+                        {
+                            // remove operation operation to play/run
+                            SlottedFunction fn = item.Value;
+                            lock (this.slots)
+                            {
+                                // The entry is removed before it is invoked, so an operation runs
+                                // once per enslotting. An operation that enslots its own slot ID
+                                // again is queued for the next pass.
+                                this.slots.Remove(item.Key);
+                            }
+                            
+                            // The placeholder null in slot 0 reaches this block too. Its
+                            // NullReferenceException is caught below and reported through
+                            // OperationException.
+                            try
+                            {
+                                //call operation function specified by delegate
+                                fn.Result = fn.Function.DynamicInvoke(fn.Params);
+                                //signal anyone who might be waiting on the operation operation
+                                fn.Complete.Set();
+                            }
+                            catch (Exception ex)
+                            {
+                                // Waiters are still signalled on failure, with Failed set and the
+                                // exception stored in Result, so they are not left blocked.
+                                if (fn != null)
+                                {
+                                    fn.Failed = true;
+                                    fn.Result = ex;
+                                    fn.Complete.Set();
+                                }
+                                OnOperationException(ex);
+                            }
+                        }
+                    }
+                }
+
+                Thread.Sleep(1);
+            }
+            // Frees the single-instance count so that a new OperationThread can be constructed.
+            dbgCount--;
+            this.threadKilledEvent.Set();
+        }
+
+        /// <summary>
+        /// Returns the internal thread which OperationThread uses for callbacks; for infrequently
+        /// used debugging purposes only
+        /// </summary>
+        public Thread DebugThread
+        {
+            get
+            {
+                return this.internalThread;
+            }
+        }
+
+        /// <summary>
+        /// Dispose() terminates all operation operations and terminates the worker thread.
+        /// </summary>
+        public void Dispose()
+        {
+            this.killThread = true;
+            // Waits up to 5 seconds, because the loop only checks killThread between passes and an
+            // operation that is running has to finish first.
+            if (this.threadKilledEvent.WaitOne(5000) == false)
+                throw new Exception("OperationThread failed to die when requested");
+        }
+
+
+        #region Private members
+
+        private Thread          ownerThread;
+        private bool            killThread;
+        private AutoResetEvent  threadKilledEvent;
+        private Thread          internalThread;
+        private Dictionary<int, SlottedFunction> slots = new Dictionary<int, SlottedFunction>();
+
+        private static int      dbgCount;
+        #endregion
+    }
+
+
+}

@@ -18,7 +18,7 @@ namespace MelvoLor
             String actualServerLocation = null;
             // This relative path is resolved against the working directory, and that directory is
             // changed below only when no explicit path is given.
-            actualServerLocation = "JalleVo\\JalleVo.exe";
+            actualServerLocation = Path.Combine("JalleVo", "JalleVo.exe");
 
             if (serverExecutablePath != null)
             {
@@ -44,10 +44,9 @@ namespace MelvoLor
             }
 
             processStartInfo.FileName = actualServerLocation;
-            // Arguments are space-separated: the port, then the output path, then this process's
-            // id. An output path containing spaces is not quoted, so it splits into extra
-            // arguments.
-            processStartInfo.Arguments = string.Format("{0} {1} {2}", port.ToString(), serverOutputPath, Process.GetCurrentProcess().Id.ToString());
+            // Arguments are space-separated: the port, then the quoted output path, then this
+            // process's id.
+            processStartInfo.Arguments = string.Format("{0} \"{1}\" {2}", port.ToString(), serverOutputPath, Process.GetCurrentProcess().Id.ToString());
         }
 
         protected override void OnErrorDataReceived(System.Object sender, DataReceivedEventArgs e)

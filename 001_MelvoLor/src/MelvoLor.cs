@@ -68,9 +68,7 @@ namespace MelvoLor
             // same millisecond pick the same ports.
             int randPort =  rnd.Next(10000,20000);
 
-            // The client is created once with the first port. Its prefixes are not rebuilt when
-            // randPort changes, so later rounds keep probing the original port.
-            MelvoLor client = new MelvoLor("localhost", randPort);
+            MelvoLor client = null;
 
             JalleVoProcess process = null;
 
@@ -79,6 +77,9 @@ namespace MelvoLor
                 logger.Trace("Starting server process...");
                 process = new JalleVoProcess(serverOutputPath, randPort, serverExecutablePath);
                 process.Start();
+
+                // A client for this round's port, so the handshake probes the service just started.
+                client = new MelvoLor("localhost", randPort);
 
                 logger.Trace("Starting handshake attempts");
 
@@ -104,8 +105,6 @@ namespace MelvoLor
 
                     attempts++;
                     logger.Trace("Handshake attempt {0}", attempts);
-                    // The .Result inside ServiceOK throws, rather than returning false, when the
-                    // connection is refused, so the loop does not catch an unanswered port.
                     succeeded = client.ServiceOK();
                 }
                 while (!succeeded && !succeeded && attempts < maxAttempts);
@@ -153,7 +152,17 @@ namespace MelvoLor
         public bool ServiceOK()
         {
             logger.Trace("MelvoLor Handshaking with server");
-            HttpResponseMessage response = httpClient.GetAsync(servicePrefix + "GetRunningStatus/").Result;
+            HttpResponseMessage response;
+            try
+            {
+                response = httpClient.GetAsync(servicePrefix + "GetRunningStatus/").Result;
+            }
+            catch (AggregateException e)
+            {
+                // A port that nobody answers yet counts as a failed attempt.
+                logger.Trace("MelvoLor no answer: {0}", e.InnerException.Message);
+                return false;
+            }
 
             
 
@@ -174,6 +183,7 @@ namespace MelvoLor
             {
                 memoryMappedFile.Dispose();
                 memoryMappedFile = null;
+                File.Delete(Path.Combine(Path.GetTempPath(), memoryMappedFileName));
                 memoryMappedFileName = null;
             }
             if (clientCreatedThisSession)
@@ -214,7 +224,9 @@ namespace MelvoLor
             {
                 // The section is sized by the first frame's length. A later, larger length would
                 // make CopyMemory write past the view, because nothing checks the size.
-                memoryMappedFile = MemoryMappedFile.CreateNew(mmfName, length, MemoryMappedFileAccess.ReadWrite);
+                // Backed by a file of that name in the temporary folder, so that the service can
+                // open the same map from its own process.
+                memoryMappedFile = MemoryMappedFile.CreateFromFile(Path.Combine(Path.GetTempPath(), mmfName), FileMode.Create, null, length, MemoryMappedFileAccess.ReadWrite);
                 memoryMappedFileName = mmfName;
             }
 

@@ -41,15 +41,14 @@ namespace JalleVo.Controllers
         return Request.CreateResponse(HttpStatusCode.BadRequest, "call Close first");
       }
 
-      // _path is set before validation, so a Create that fails any later check still leaves the
-      // session marked open and later Creates get "call Close first".
-      _path = formData["Path"];
+      // _path is set only once every check has passed, so a refused Create leaves no session open.
+      string path = formData["Path"];
 
-      logger.Debug("/Encoder/Create Create with path {0}", _path);
+      logger.Debug("/Encoder/Create Create with path {0}", path);
 
-      // A rooted path would make the concatenation below ignore the output folder, so only
+      // A rooted path would make the combination below ignore the output folder, so only
       // relative paths are accepted.
-      if (Path.IsPathRooted(_path))
+      if (path == null || Path.IsPathRooted(path))
       {
         string msg = "/Encoder/Create BadRequest: Path must be relative";
         logger.Debug(msg);
@@ -59,7 +58,7 @@ namespace JalleVo.Controllers
 
       // Relative paths can still climb out with "..", so the combined path is normalised and
       // checked against the output folder.
-      if (!IsInsideDestination(JalleVo_Main.DestinationPath + @"\" + _path))
+      if (!IsInsideDestination(Path.Combine(JalleVo_Main.DestinationPath, path)))
       {
         string msg = "/Encoder/Create BadRequest: Path must stay inside the output folder";
         logger.Debug(msg);
@@ -109,7 +108,8 @@ namespace JalleVo.Controllers
 
       logger.Debug("/Encoder/Create Initialise EncoderWrapper");
 
-      encoderWrapper.Create(JalleVo_Main.DestinationPath + @"\" + _path, width, height, samplerate, channels);
+      encoderWrapper.Create(Path.Combine(JalleVo_Main.DestinationPath, path), width, height, samplerate, channels);
+      _path = path;
 
       logger.Debug("/Encoder/Create Send OK response");
 
@@ -125,7 +125,7 @@ namespace JalleVo.Controllers
     {
       try
       {
-        string baseFull = Path.GetFullPath(JalleVo_Main.DestinationPath).TrimEnd('\\', '/') + @"\";
+        string baseFull = Path.GetFullPath(JalleVo_Main.DestinationPath).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
         string targetFull = Path.GetFullPath(candidate);
 
         return targetFull.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase);
@@ -213,7 +213,9 @@ namespace JalleVo.Controllers
       {
         try
         {
-          memoryMappedFile = MemoryMappedFile.OpenExisting(mmfName, MemoryMappedFileRights.Read);
+          // The client backs the map with a file of this name in the temporary folder, which
+          // both processes can open.
+          memoryMappedFile = MemoryMappedFile.CreateFromFile(Path.Combine(Path.GetTempPath(), mmfName), FileMode.Open, null, 0, MemoryMappedFileAccess.Read);
         }
         catch (Exception e)
         {
@@ -475,6 +477,30 @@ namespace JalleVo.Controllers
 
         return Request.CreateResponse(HttpStatusCode.BadRequest, "Could not get stream from Request");
       }
+    }
+
+    [HttpGet]
+    public HttpResponseMessage Close()
+    {
+      logger.Debug("/Encoder/Close");
+
+      if (_path == null)
+      {
+        return Request.CreateResponse(HttpStatusCode.BadRequest, "call Create first");
+      }
+
+      // Finishes the file and ends the session, so a new Create is accepted.
+      int result = encoderWrapper.Close();
+
+      if (memoryMappedFile != null)
+      {
+        memoryMappedFile.Dispose();
+        memoryMappedFile = null;
+      }
+
+      _path = null;
+
+      return Request.CreateResponse(result == 0 ? HttpStatusCode.OK : HttpStatusCode.InternalServerError, result);
     }
 
     // Statics

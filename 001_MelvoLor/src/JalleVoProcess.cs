@@ -43,7 +43,7 @@ namespace MelvoLor
                 throw new InvalidOperationException("Could not locate JalleVo executable");
             }
 
-            processStartInfo.FileName = actualServerLocation;
+            processStartInfo.FileName = Path.GetFullPath(actualServerLocation);
             // Arguments are space-separated: the port, then the quoted output path, then this
             // process's id.
             processStartInfo.Arguments = string.Format("{0} \"{1}\" {2}", port.ToString(), serverOutputPath, Process.GetCurrentProcess().Id.ToString());

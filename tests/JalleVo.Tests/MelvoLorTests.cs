@@ -1,0 +1,58 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using Xunit;
+
+namespace JalleVo.Tests
+{
+  public class MelvoLorTests
+  {
+    static string Probe(string arguments)
+    {
+      var info = new ProcessStartInfo("ffprobe", arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+      using (Process probe = Process.Start(info))
+      {
+        string output = probe.StandardOutput.ReadToEnd();
+        probe.WaitForExit();
+        return output.Trim();
+      }
+    }
+
+    [Fact]
+    public void FramesAndAudioSentThroughTheServiceEndInAVideoFile()
+    {
+      string folder = Path.Combine(Path.GetTempPath(), "melvolor-" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(folder);
+      const int width = 320, height = 240;
+      const long frameTicks = 400000; // 25 frames a second in 100 ns ticks
+
+      var client = global::MelvoLor.MelvoLor.CreateServer(folder);
+      Assert.True(client.Create("clip.avi", width, height, 8000, 1));
+
+      var frame = new byte[width * height * 3];
+      for (int i = 0; i < 4; i++)
+      {
+        for (int p = 0; p < frame.Length; p++) frame[p] = (byte)(p * (i + 1));
+        Assert.True(client.EncodeVideoMMF(i * frameTicks, frame, width, height, 2));
+      }
+      Assert.True(client.EncodeVideo(4 * frameTicks, frame, width, height, 2));
+      using (var bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb))
+      {
+        long bytesSent;
+        Assert.True(client.EncodeVideo(5 * frameTicks, bitmap, width, height, 2, out bytesSent));
+        Assert.Equal(frame.Length, bytesSent);
+      }
+      for (int block = 0; block < 5; block++)
+        Assert.True(client.EncodeAudio(block * 2000000, 8000, 1, new byte[3200]));
+
+      Assert.True(client.Close());
+
+      string file = Path.Combine(folder, "clip.avi");
+      Assert.Equal("6", Probe("-v error -select_streams v:0 -count_frames -show_entries stream=nb_read_frames -of csv=p=0 \"" + file + "\""));
+      Assert.Equal("320,240", Probe("-v error -select_streams v:0 -show_entries stream=width,height -of csv=p=0 \"" + file + "\""));
+      Assert.Equal("audio", Probe("-v error -select_streams a:0 -show_entries stream=codec_type -of csv=p=0 \"" + file + "\""));
+    }
+  }
+}

@@ -492,7 +492,7 @@ namespace EvmeMex
 					}
 				}
 
-				License license = new License( userName, issued, productName, expiryDate, expiryTicks, nodeCode, hostName, domainName, components, licenseKey, false );
+				License license = new License( userName, issued, productName, expiryDate, expiryTicks, nodeCode, domainName, hostName, components, licenseKey, false );
 
 				return ( license );
 			}

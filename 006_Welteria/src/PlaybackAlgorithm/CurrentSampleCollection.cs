@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Welteria.CCTVModel;
 
-namespace PlaybackAlgorithm
+namespace Welteria.LandaTor.PlaybackAlgorithm
 {
     /// <summary>
     /// Holds at most one sample per track stream, kept in ascending order by SuperSample.CompareTo.

@@ -4,7 +4,7 @@ using Welteria.BaseServerSvc;
 using Welteria.Core;
 using System.Media;
 
-namespace PlaybackAlgorithm
+namespace Welteria.LandaTor.PlaybackAlgorithm
 {
     /// <summary>
     /// Navigation methods return the samples current after the move, tagged with their stream

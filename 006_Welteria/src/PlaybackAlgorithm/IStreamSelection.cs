@@ -1,6 +1,6 @@
 using Welteria.CCTVModel;
 
-namespace PlaybackAlgorithm
+namespace Welteria.LandaTor.PlaybackAlgorithm
 {
     internal interface IStreamSelection
     {

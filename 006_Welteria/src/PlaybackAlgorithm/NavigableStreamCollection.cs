@@ -1,6 +1,6 @@
 using System;
 
-namespace PlaybackAlgorithm
+namespace Welteria.LandaTor.PlaybackAlgorithm
 {
     /// <summary>
     /// Base for one track's streams. Selection and type queries go to a StreamList, and a

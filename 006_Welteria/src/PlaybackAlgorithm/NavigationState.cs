@@ -1,4 +1,4 @@
-namespace PlaybackAlgorithm
+namespace Welteria.LandaTor.PlaybackAlgorithm
 {
     /// <summary>
     /// Snapshot of a navigator's active flags, new-stream default and current time. Later changes

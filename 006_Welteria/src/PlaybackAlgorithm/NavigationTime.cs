@@ -1,6 +1,6 @@
 using System;
 
-namespace PlaybackAlgorithm
+namespace Welteria.LandaTor.PlaybackAlgorithm
 {
     /// <summary>
     /// A tick count in the units of DateTime.Ticks, compared as a plain long. MinValue and MaxValue

@@ -1,4 +1,4 @@
-namespace PlaybackAlgorithm
+namespace Welteria.LandaTor.PlaybackAlgorithm
 {
     /// <summary>
     /// Result of a navigation step together with the sample it produced.

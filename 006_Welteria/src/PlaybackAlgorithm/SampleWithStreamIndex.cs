@@ -1,6 +1,6 @@
 using Welteria.CCTVModel;
 
-namespace PlaybackAlgorithm
+namespace Welteria.LandaTor.PlaybackAlgorithm
 {
     /// <summary>
     /// Pairs a sample with the index of the stream it came from. Both are set once in the

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Welteria.CCTVModel;
 
-namespace PlaybackAlgorithm
+namespace Welteria.LandaTor.PlaybackAlgorithm
 {
     /// <summary>
     /// A list of the streams.

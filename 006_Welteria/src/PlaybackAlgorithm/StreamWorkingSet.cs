@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace PlaybackAlgorithm
+namespace Welteria.LandaTor.PlaybackAlgorithm
 {
     /// <summary>
     /// A list of track stream indices

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 using Welteria.CCTVModel;
 
-namespace PlaybackAlgorithm
+namespace Welteria.LandaTor.PlaybackAlgorithm
 {
     /// <summary>
     /// An implementation of IStreamCOllection to provide a sequence of samples from one or more IStreams
@@ -85,10 +85,10 @@ namespace PlaybackAlgorithm
         public override void Reset()
         {
             base.Reset();
-            // Reset empties reportedStreams but does not empty alignUsingGoToTime. The next stream
-            // added then gets index 0 while the old flags are still there. Any code that adds
-            // streams after a Reset depends on that ordering.
+            // Both lists are emptied together, so the next stream added gets index 0 with its own
+            // flag.
             reportedStreams.Clear();
+            this.alignUsingGoToTime.Clear();
             this.alignmentSample = SuperSample.NotKnown;
             // Elementary streams affect the type of sample that is reported
             // By default, we report it all (more efficient to query/report fewer streams if required).
@@ -370,10 +370,10 @@ namespace PlaybackAlgorithm
 
             if (beforeStreamCount > 0)   // beforeStreamCount > 0 implies that totalStreams > 0
             {
-                // All streams past the end are treated as a special case only when every
-                // working-set stream is in that state, and this count includes inactive streams. A
-                // mix of streams that have ended and streams that have not gives NotKnown.
-                if (beforeStreamCount != workingSet.Count)
+                // All streams past the end are treated as a special case only when every active
+                // working-set stream is in that state. A mix of streams that have ended and
+                // streams that have not gives NotKnown.
+                if (beforeStreamCount != totalStreams)
                 {
                     sample = SuperSample.NotKnown;
                     return false;

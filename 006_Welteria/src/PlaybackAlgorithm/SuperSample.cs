@@ -1,6 +1,6 @@
 using Welteria.CCTVModel;
 
-namespace PlaybackAlgorithm
+namespace Welteria.LandaTor.PlaybackAlgorithm
 {
     /// <summary>
     /// The ordering is Failed, then TooEarly, then timed samples, then TooLate. Ties in each group

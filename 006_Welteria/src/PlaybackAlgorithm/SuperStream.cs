@@ -1,4 +1,4 @@
-namespace PlaybackAlgorithm {
+namespace Welteria.LandaTor.PlaybackAlgorithm {
     using System;
     using System.Windows.Forms;
     using Welteria;
@@ -374,7 +374,7 @@ namespace PlaybackAlgorithm {
         private bool StreamGoToTime (NavigationTime targetTime, out SuperSample sample) {
             bool ok = StreamGoToTimeCore(targetTime, out sample);
             if (sample.State == SampleState.Bad)
-                ok = !StreamPrevious(NavigationTime.MinValue, out sample);
+                ok = StreamPrevious(NavigationTime.MinValue, out sample);
             return ok;
         }
 

@@ -17,10 +17,10 @@ namespace Welteria.LandaTor
         ExceptionReporter exceptionReporter;
 
 
-        public ErrorUploadDialog(ExceptionReporter exr, LandaTorModel model, ErrorType errorType)
+        public ErrorUploadDialog(ExceptionReporter exr, LandaTorModel model = null, ErrorType type = ErrorType.Fatal)
             : base()
         {
-            Init(exr, model, errorType, "Operation");
+            Init(exr, model, type, "Operation");
         }
 
 

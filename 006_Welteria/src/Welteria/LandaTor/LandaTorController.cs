@@ -129,7 +129,7 @@ namespace Welteria.LandaTor
             }
             model.Clear();
             // Records a normal close in the user audit log.
-            UserEventLogger.Unload(UserEventLogger.CloseType.normal, "");
+            UserEventLogger.Unload(0, "");
         }
 
         public LoadTask LoadVideo(LoadDefinition loadDefinition)
@@ -323,7 +323,7 @@ namespace Welteria.LandaTor
             SvSampleTime TimeStamp = ((ISample)exportDefinition.Sample).TimeStamp;
             // The audit entry is written before printing, so it is recorded even if printing
             // fails. For SaveFrame it is written only after a successful write.
-            UserEventLogger.ImageExport(UserEventLogger.ImageExportType.print, stream,
+            UserEventLogger.ImageExport(UserEventLogger.ImageExportType.Printer, stream,
                 alarmId, TimeStamp.PlaybackTime, null);
             WelteriaPrinter welteriaPrinter = new WelteriaPrinter();
             welteriaPrinter.Print(exportDefinition.PageSource);
@@ -337,7 +337,7 @@ namespace Welteria.LandaTor
             int stream = ((Stream)exportDefinition.Stream).Number;
             long alarmId = 0;
             SvSampleTime TimeStamp = ((ISample)exportDefinition.Sample).TimeStamp;
-            UserEventLogger.ImageExport(UserEventLogger.ImageExportType.file, stream,
+            UserEventLogger.ImageExport(UserEventLogger.ImageExportType.BMP, stream,
                 alarmId, TimeStamp.PlaybackTime, null);
         }
 

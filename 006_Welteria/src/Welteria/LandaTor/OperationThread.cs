@@ -40,18 +40,15 @@ namespace Welteria.LandaTor
             this.ownerThread = Thread.CurrentThread;
 
             this.slots = new Dictionary<int, SlottedFunction>();
-            // Slot 0 is reserved for the single-argument Enslot. It starts out holding null and is
-            // overwritten on each call.
-            slots.Add(0, null);
+            // Slot 0 is reserved for the single-argument Enslot, which fills it on each call.
             //start the threadprocess
-            OperationThread.dbgCount++;
-            // The static count allows only one live instance at a time. It is incremented before
-            // this check, so a rejected second construction leaves the count raised, and every
-            // later construction is refused as well.
-            if (dbgCount != 1)
+            // The static count allows only one live instance at a time. It is checked before it
+            // is incremented, so a rejected construction leaves it unchanged.
+            if (dbgCount != 0)
             {
                 throw new Exception("Only one instance of OperationThread is allowed at a time.");
             }
+            OperationThread.dbgCount++;
 
             this.killThread = false;
             threadKilledEvent = new AutoResetEvent(false);
@@ -155,9 +152,6 @@ namespace Welteria.LandaTor
                                 this.slots.Remove(item.Key);
                             }
                             
-                            // The placeholder null in slot 0 reaches this block too. Its
-                            // NullReferenceException is caught below and reported through
-                            // OperationException.
                             try
                             {
                                 //call operation function specified by delegate

@@ -90,7 +90,7 @@ namespace Welteria.LandaTor
         #region private methods
         private string GetNodeCode()
         {
-            return LicenseManager.GetNodeCode();
+            return EvmeMex.LicenseManager.GetNodeCode();
         }
 
         /// <summary>

@@ -504,11 +504,10 @@ namespace Welteria.LandaTor
         private string _VideoExportComplete(TaskStatus result)
         {
             UserOperationResult UOperationResult = UserOperationResult.Cancelled;
-            // TaskStatus.Complete is recorded as Cancelled, and any status not listed also falls
-            // back to Cancelled.
+            // Any status not listed falls back to Cancelled.
             switch(result)
             {
-                case TaskStatus.Complete:
+                case TaskStatus.Cancelled:
                     UOperationResult = UserOperationResult.Cancelled;
                     break;
                 case TaskStatus.Failed:
@@ -526,7 +525,7 @@ namespace Welteria.LandaTor
             UserOperationResult UOperationResult = UserOperationResult.Cancelled;
             switch(result)
             {
-                case TaskStatus.Complete:
+                case TaskStatus.Cancelled:
                     UOperationResult = UserOperationResult.Cancelled;
                     break;
                 case TaskStatus.Failed:

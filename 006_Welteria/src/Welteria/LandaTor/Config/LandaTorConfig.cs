@@ -170,8 +170,8 @@ namespace Welteria.LandaTor.Config {
             }
             String manufacturerName = "Welteria Defence and Security";
 
-            string prodName = ProductIdentity.Current.Name;
-            string prodVersion = ProductIdentity.Current.PresentableVersion;
+            string prodName = ProductIdentity.Current?.Name;
+            string prodVersion = ProductIdentity.Current?.PresentableVersion;
 
             if ( String.IsNullOrEmpty(prodName)) prodName = "Common";
             if ( String.IsNullOrEmpty(prodVersion) ) prodVersion = "0.0.0.0";

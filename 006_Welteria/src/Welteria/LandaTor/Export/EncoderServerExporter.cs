@@ -236,7 +236,7 @@ namespace Welteria.LandaTor.Export
                 var result = exporter.Begin();
                 taskResults.Add(result);
 
-                if (result.TaskStatus == Welteria.TaskStatus.Complete)
+                if (result.TaskStatus == TaskStatus.Complete)
                 {
                     exportedFilenames.AddRange(exporter.GetExportedFilenames());
                 }

@@ -12,7 +12,7 @@ namespace Welteria.LandaTor.PlaybackController
     /// Plays navigator samples on its own background thread. SetSpeed is used to start and stop
     /// playback, and the step and seek methods run on the caller's thread.
     /// </summary>
-    class TrackNavigatorPlayer : IPlayer, IDisposable
+    public partial class PlaybackController : IPlayer, IDisposable
     {
         private bool            killPlaybackLoop;
         private Thread          playbackThread;
@@ -42,7 +42,7 @@ namespace Welteria.LandaTor.PlaybackController
         private SvSampleTime previousVideoTime = SvSampleTime.MinValue;
         
 
-        public TrackNavigatorPlayer()
+        public PlaybackController()
         {  
             this.playbackThreadPlayEvent = new ManualResetEvent(false);
             this.playbackThreadPausedEvent = new ManualResetEvent(false);
@@ -126,8 +126,7 @@ namespace Welteria.LandaTor.PlaybackController
                                     continue;
                                 }
                                 // An EndOfStream or NullValue state marks the end. It is then
-                                // reported through PlaybackHalted on every pass until something
-                                // clears videoEndOfStream.
+                                // reported through PlaybackHalted, and the player stops.
                                 if ((last.Sample.SampleState == SampleState.EndOfStream) || (last.Sample.SampleState == SampleState.NullValue))
                                 {
                                     this.videoEndOfStream = true;
@@ -197,11 +196,14 @@ namespace Welteria.LandaTor.PlaybackController
                             {
                                 // deliver media sample, and reset simple clock accumulator
                                 // Video Samples Handling
-                                if (last != null && last.Sample != null && last.Sample.Parent != null && last.Sample.Parent.StreamType == StreamType.Video)
+                                // In reverse the stepped samples were already shown above, so
+                                // only forward play delivers the sample here.
+                                if (this.currentSpeed > 0.0 && last != null && last.Sample != null && last.Sample.Parent != null && last.Sample.Parent.StreamType == StreamType.Video)
                                 {
                                     // Only video samples go to the handler, because the player
                                     // paces on video timestamps alone.
                                     this.OnSampleAvailable(last.Sample);
+                                    this.PlayAudioTo(last.Sample.TimeStamp);
                                 }
                                 //also update the MediaPlayer currentTime
                                 if (last != null && last.Sample != null)
@@ -237,6 +239,10 @@ namespace Welteria.LandaTor.PlaybackController
                     if (this.videoEndOfStream == true)
                     {
                         // buffer has been depleted of all display engine samples
+                        // The player stops itself: a SetSpeed(0) made by a PlaybackHalted
+                        // handler runs on this thread and is ignored.
+                        this.currentSpeed = 0;
+                        this.StopAudio();
                         this.OnPlaybackHalted(this.currentVideoTime);
                     }
                 }
@@ -244,9 +250,10 @@ namespace Welteria.LandaTor.PlaybackController
                 {
                     Logger.WriteLine(LogLevel.Error, "TrackNavigatorPlayer > Object failed exception {0}", ex.Message);
                 }
-                catch (System.Exception)
+                catch (System.Exception ex)
                 {
                     Logger.WriteLine(LogLevel.Error, "TrackNavigatorPlayer > Unhandled exception");
+                    this.OnOperationException(ex);
                 }
 
                 // Yields the timeslice, because the loop busy-waits while a sample is not yet due.
@@ -340,6 +347,7 @@ namespace Welteria.LandaTor.PlaybackController
                     Pause();
             else
                 Play(sender);
+            this.StopAudio();
         }
 
         public void Shutdown(object sender)

@@ -97,10 +97,10 @@ namespace Welteria.LandaTor.Export.UI
                 {
                     if (exportWorkerResult.Error != null)
                     {
-                        using (var errorDialog = new Welteria.LandaTor.WelteriaDebug.ErrorUploadDialog(
+                        using (var errorDialog = new Welteria.LandaTor.ErrorUploadDialog(
                                         new ExceptionReporter(exportWorkerResult.Error), 
                                         null,
-                                        Welteria.LandaTor.WelteriaDebug.ErrorUploadDialog.ErrorType.NonFatal))
+                                        Welteria.LandaTor.ErrorUploadDialog.ErrorType.NonFatal))
                         {
                             errorDialog.ShowDialog();
                         }
@@ -108,10 +108,10 @@ namespace Welteria.LandaTor.Export.UI
                     }
                     else
                     {
-                        using (var errorDialog = new Welteria.LandaTor.WelteriaDebug.ErrorUploadDialog(
+                        using (var errorDialog = new Welteria.LandaTor.ErrorUploadDialog(
                                         new ExceptionReporter((exportWorkerResult as AggregateTaskResult).Error), 
                                         null,
-                                        Welteria.LandaTor.WelteriaDebug.ErrorUploadDialog.ErrorType.NonFatal))
+                                        Welteria.LandaTor.ErrorUploadDialog.ErrorType.NonFatal))
                         {
                             errorDialog.ShowDialog();
                         }

@@ -277,10 +277,9 @@ namespace Welteria.LandaTor.MVC.Controller
                             Model.Decoder.Release();
                             Model.Decoder = null;
                             SetLoadState(LoadState.NotLoaded, null);
-                            // A decoder that loads but exposes no audio or video stream ends the
-                            // whole search here, so later candidates are never tried and the
-                            // method falls through to FailedToLoad.
-                            break;
+                            // A decoder that loads but exposes no audio or video stream is
+                            // dropped and the next candidate is tried.
+                            continue;
                         }
                     }
                     else
@@ -315,6 +314,7 @@ namespace Welteria.LandaTor.MVC.Controller
                             && !(ex is OperationNotDoneException)
                             && !(ex is ObjectFailedException))
                         {
+                            Logger.Message -= Logger_Message;
                             throw;
                         }
 

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using Stream = System.IO.Stream;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;

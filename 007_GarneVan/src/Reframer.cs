@@ -87,7 +87,7 @@ namespace GarneVan
                         // The read offset per plane is the bytes already taken from this input
                         // frame, divided by the plane count.
                         System.IntPtr srcPtr = new System.IntPtr(
-                            p.ToInt32() +
+                            p.ToInt64() +
                             (inputFrame.Size - bytesAtInput) / numberOfPlanes);
                         Marshal.Copy(
                             srcPtr, stagingBuffers[i],

@@ -178,11 +178,16 @@ namespace Welteria.LandaTor.PlaybackAlgorithm
             return CurrentSamples;
         }
 
+        /// <summary>
+        /// Past the end of every stream the result is the end marker (a sample whose state is
+        /// TooLate) with Result true, also when the track could not move.
+        /// </summary>
         public SSIResult NextVideoSample(NavigationTime endTime)
         {
             SuperSample sample;
             SSIResult result;
-            result.Result = track.NextVideoSample(position, endTime, AllStreams(), out sample);
+            result.Result = track.NextVideoSample(position, endTime, AllStreams(), out sample) ||
+                sample.State == SampleState.TooLate;
             result.Sample = new SampleWithStreamIndex(sample.Sample, sample.TrackStreamIndex);
             if (result.Result)
             {

@@ -10,3 +10,11 @@ namespace Welteria.RecordingFileStructure { }
 namespace Welteria.RecordingFileStructure.Support { }
 namespace Welteria.LandaTor.Vision { }
 namespace GarneVan { }
+namespace Welteria.Logging { }
+namespace Welteria.LandaTor.WelteriaDebug { }
+namespace Welteria.Privilege { }
+namespace Welteria.Export.Test { }
+namespace Welteria.LibraryCmd { }
+namespace Welteria.LandaTor.Plugins { }
+namespace Welteria.LandaTor.XML { }
+namespace Welteria.LandaTor.MVC.View { }

@@ -143,6 +143,19 @@ namespace Welteria.CCTVModel
             }
         }
 
+        /// <summary>
+        /// The times of the first and last samples, or Empty for a stream without samples.
+        /// </summary>
+        internal SvSampleTime FirstTime
+        {
+            get { return Times.Length > 0 ? new SvSampleTime(Times[0]) : SvSampleTime.Empty; }
+        }
+
+        internal SvSampleTime LastTime
+        {
+            get { return Times.Length > 0 ? new SvSampleTime(Times[Times.Length - 1]) : SvSampleTime.Empty; }
+        }
+
         protected abstract ISample MakeSample(int index, SvSampleTime time);
 
         private ISample MakeSample(int index)

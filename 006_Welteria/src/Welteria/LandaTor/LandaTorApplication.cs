@@ -67,20 +67,22 @@ namespace Welteria.LandaTor
         {
             //Start with logging very verbose
             Logger.MaximumLevel = (LogLevel)Int32.MaxValue;
+            // The user specified path is the configuration file's; Initialise loads the rest of it later.
+            LandaTorConfig config = (ConfigurationManager.GetSection(ProductIdentity.Default.Name) as LandaTorConfig) ?? LandaTorConfig.Default;
 
             //Check the log folder exists
             try
             {
-                if (!Directory.Exists(Path.GetDirectoryName(LandaTorConfig.Default.AppErrorLog)))
+                if (!Directory.Exists(Path.GetDirectoryName(config.AppErrorLog)))
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(LandaTorConfig.Default.AppErrorLog));
+                    Directory.CreateDirectory(Path.GetDirectoryName(config.AppErrorLog));
                 }
             }
             catch (Exception)
             {
                 //Don't even try to continue
                 UserMessage.Show(
-                    "Could not start AppErrorLog on specified path: " + LandaTorConfig.Default.AppErrorLog +
+                    "Could not start AppErrorLog on specified path: " + config.AppErrorLog +
                     " Fix config file and retry.", "Invalid path", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
@@ -88,13 +90,13 @@ namespace Welteria.LandaTor
             //Open the log
             try
             {
-                Logger.SetFile(LandaTorConfig.Default.AppErrorLog); //Direct log to user specified path
+                Logger.SetFile(config.AppErrorLog); //Direct log to user specified path
             }
             catch (Exception ex)
             {
                 //Don't even try to continue
                 UserMessage.Show(
-                    "Could not start AppErrorLog on specified path: " + LandaTorConfig.Default.AppErrorLog +
+                    "Could not start AppErrorLog on specified path: " + config.AppErrorLog +
                     " because of exception " + ex.Message, "Invalid Path", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
@@ -128,9 +130,10 @@ namespace Welteria.LandaTor
 
             //Need to set working directory
             string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-            if (path.StartsWith(@"file:\" ))
+            if (path.StartsWith(@"file:\" ) || path.StartsWith("file:/"))
             {
-                path = path.Substring(6);
+                // Windows gives "file:\C:\dir", Mono on Unix "file:/dir", whose '/' belongs to the path.
+                path = path.Substring(path[5] == '/' ? 5 : 6);
             }
             try
             {

@@ -98,6 +98,14 @@ namespace Welteria.LandaTor.Export
       return newSample;
     }
 
+    /// <summary>
+    /// No longer used (see IExportLayout); a layout has no thumbnail.
+    /// </summary>
+    public Image Thumbnail
+    {
+      get { return null; }
+    }
+
     [DataMember]
     public bool FixedSize
     {

@@ -179,7 +179,7 @@ namespace Welteria.LandaTor.PlaybackController
                             long videoTimestamp = last.Sample.TimeStamp.PlaybackTime;
                             // Duration is the gap between recorded timestamps. For example, stamps
                             // 1,000,000 ticks apart at speed 2 give 500,000 ticks of wall time.
-                            double videoDuration = videoTimestamp - this.previousVideoTime.PlaybackTime;
+                            double videoDuration = Math.Abs(videoTimestamp - this.previousVideoTime.PlaybackTime);
                             if (this.previousVideoTime == SvSampleTime.Empty)
                                 videoDuration = 0;
 
@@ -239,9 +239,10 @@ namespace Welteria.LandaTor.PlaybackController
                     if (this.videoEndOfStream == true)
                     {
                         // buffer has been depleted of all display engine samples
-                        // The player stops itself: a SetSpeed(0) made by a PlaybackHalted
-                        // handler runs on this thread and is ignored.
+                        // The player stops itself, dropping the end sample: a SetSpeed(0) made
+                        // by a PlaybackHalted handler runs on this thread and is ignored.
                         this.currentSpeed = 0;
+                        last = null;
                         this.StopAudio();
                         this.OnPlaybackHalted(this.currentVideoTime);
                     }

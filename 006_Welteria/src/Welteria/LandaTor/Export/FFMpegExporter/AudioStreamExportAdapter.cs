@@ -78,6 +78,16 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
             // An extra reference is taken so the frame outlives the encoder's use of it until
             // MoveNext releases it.
             currentFrame.AddRef();
+
+            // The first MoveNext reads the next sample, so the stream is stepped back over the
+            // first one, as the video adapter does, or that block would be lost.
+            try
+            {
+                this.stream.GetPreviousSample(SvGetSampleParams.Default);
+            }
+            catch (Welteria.CCTVModel.EndOfStreamBeforeStartException)
+            {
+            }
         }
 
 

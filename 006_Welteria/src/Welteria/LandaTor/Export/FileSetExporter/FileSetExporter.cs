@@ -176,7 +176,7 @@ namespace Welteria.LandaTor.Export.FileSetExporter
             {
                 // One data sheet per stream, for example "Stream 3.csv", stored beside that
                 // stream's frames.
-                dataFilename = folderName + "\\Stream " + stream.Number + "." + this.ExportDefinition.Configuration.DataDumpFormat.PermittedExtension;
+                dataFilename = Path.Combine(folderName, "Stream " + stream.Number + "." + this.ExportDefinition.Configuration.DataDumpFormat.PermittedExtension);
 
                 if (File.Exists(dataFilename))
                     return TaskResult.Failed("Could not create data dump file - file already exists");

@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Linq;
+using Welteria;
+using Welteria.CCTVModel;
+using Welteria.LandaTor;
+using Welteria.LandaTor.Export;
+using Xunit;
+
+namespace Viewer.Tests
+{
+    /// <summary>
+    /// Exports 0.4 s .. 1.6 s of the fixture's recording (camera 1 at 5 frames/s, 64x48, and 8 kHz
+    /// audio) through ExportTask with the export configurations that ship beside the program, one
+    /// per engine, and reads the result with ffprobe.
+    /// </summary>
+    public class ExportTests : IClassFixture<RecordingFixture>, IDisposable
+    {
+        readonly RecordingFixture recording;
+        readonly Decoder decoder;
+        readonly ITrack track;
+        readonly string output;
+
+        public ExportTests(RecordingFixture recording)
+        {
+            this.recording = recording;
+            output = Path.Combine(recording.Folder, "export-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(output);
+            var decoders = new DecoderCollection(null, null, null);
+            decoder = new Decoder(ActivityThread.Instance, decoders, decoders.GetAutoDetectDecoders(recording.Path2Cameras).Single());
+            decoder.Load(recording.Path2Cameras);
+            track = decoder.Tracks.Single();
+        }
+
+        public void Dispose()
+        {
+            decoder.Close();
+            decoder.Release();
+        }
+
+        static SvSampleTime Ms(long milliseconds)
+        {
+            return new SvSampleTime(RecordingFixture.Start + milliseconds * TimeSpan.TicksPerMillisecond);
+        }
+
+        static LandaTorController Controller()
+        {
+            return new LandaTorController(new LandaTorModel(new DecoderCollection(null, null, null)), new RecordingSampleHandler());
+        }
+
+        TaskResult Export(string configuration, ExportDestination destination, params IStream[] streams)
+        {
+            ExportConfiguration config = ExportConfigurationCollection.GetNamedConfiguration(configuration);
+            Assert.NotNull(config);
+            ExportTask task = Controller().ExportVideo(new ExportDefinition(Ms(400), Ms(1600), streams, config, destination));
+            double progress = 0;
+            task.ProgressChanged += p => { progress = p; return false; };
+            TaskResult result = task.Begin();
+            Assert.True(result.TaskStatus == TaskStatus.Success, result.ToString());
+            Assert.InRange(progress, 0.5, 1.0);
+            return result;
+        }
+
+        static string Probe(string file, string arguments)
+        {
+            return System.Text.Encoding.UTF8.GetString(RecordingFixture.Run("ffprobe", "-v error " + arguments + " -of csv=p=0 \"" + file + "\"")).Trim();
+        }
+
+        [Fact]
+        public void FFMpegEngineWritesTheCameraAndItsAudioIntoOneAviFile()
+        {
+            // The destination's extension is replaced by the configuration's container.
+            Export("AVI (Motion JPEG)", new ExportDestination(null, output, "camera 1.mov", ExportDestination.ExportDestinationType.File),
+                track.Streams[0], track.Streams[2]);
+
+            string file = Path.Combine(output, "camera 1.avi");
+            Assert.Equal("mjpeg,video,64,48", Probe(file, "-select_streams v -show_entries stream=codec_type,codec_name,width,height"));
+            Assert.Equal("mp2,audio,44100", Probe(file, "-select_streams a -show_entries stream=codec_type,codec_name,sample_rate"));
+            // Camera 1's frames of 0.4 .. 1.6 s: 0.4, 0.6, ... 1.6.
+            Assert.Equal("7", Probe(file, "-select_streams v -count_packets -show_entries stream=nb_read_packets").Split(',').Last());
+        }
+
+        [Fact]
+        public void FileSetEngineWritesOneBitmapPerFrameAndATimingSheet()
+        {
+            Export("Still images (BMP)", new ExportDestination(null, output, "stills", ExportDestination.ExportDestinationType.Folder),
+                track.Streams[0]);
+
+            string folder = Path.Combine(output, "stills");
+            // The end time is exclusive here: 0.4 .. 1.4 s.
+            Assert.Equal(new[] { "000000.bmp", "000001.bmp", "000002.bmp", "000003.bmp", "000004.bmp", "000005.bmp" },
+                Directory.GetFiles(folder, "*.bmp").Select(Path.GetFileName).OrderBy(n => n).ToArray());
+            Assert.Equal("64,48", Probe(Path.Combine(folder, "000000.bmp"), "-show_entries stream=width,height"));
+            string[] sheet = File.ReadAllLines(Path.Combine(folder, "Stream " + track.Streams[0].Number + ".csv"));
+            Assert.Equal(7, sheet.Length);
+            Assert.StartsWith((RecordingFixture.Start + 400 * TimeSpan.TicksPerMillisecond) + ",", sheet[1]);
+
+            // A second export into the same, now full, folder is refused.
+            ExportTask again = Controller().ExportVideo(new ExportDefinition(Ms(400), Ms(1600), new[] { track.Streams[0] },
+                ExportConfigurationCollection.GetNamedConfiguration("Still images (BMP)"),
+                new ExportDestination(null, output, "stills", ExportDestination.ExportDestinationType.Folder)));
+            TaskResult refused = again.Begin();
+            Assert.Equal(TaskStatus.Error, refused.TaskStatus);
+            Assert.Equal("Output folder is not empty.", refused.Message);
+        }
+
+        [Fact]
+        public void EncoderServerEngineWritesTheFileThroughTheEncoderService()
+        {
+            Export("AVI (encoder service)", new ExportDestination(null, output, "served", ExportDestination.ExportDestinationType.File),
+                track.Streams[0], track.Streams[2]);
+
+            string file = Path.Combine(output, "served.avi");
+            Assert.Equal("video,64,48", Probe(file, "-select_streams v -show_entries stream=codec_type,width,height"));
+            Assert.Equal("6", Probe(file, "-select_streams v -count_frames -show_entries stream=nb_read_frames"));
+            Assert.Equal("audio", Probe(file, "-select_streams a -show_entries stream=codec_type"));
+        }
+    }
+}

@@ -283,6 +283,21 @@ namespace Viewer.Tests
         }
 
         [Fact]
+        public void TheSelectCamerasDialogHidesAnUncheckedCamera()
+        {
+            LoadRecording();
+
+            WhenDialogShows(dialog =>
+            {
+                All(dialog).OfType<FlowLayoutPanel>().SelectMany(p => All(p)).OfType<CheckBox>().First().Checked = false;
+                All(dialog).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            });
+            ToolButton("Select which cameras to show").PerformClick();
+
+            WaitFor(() => Cameras.Length == 1 && Cameras[0].Stream.Number == 2);
+        }
+
+        [Fact]
         public void TheLoudspeakerSaysTheAudioNeedsAnUpgrade()
         {
             LoadRecording();

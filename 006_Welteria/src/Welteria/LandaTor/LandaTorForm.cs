@@ -7,7 +7,8 @@ namespace Welteria.LandaTor
 {
     /// <summary>
     /// The viewer's main window: a LandaTorView filling the parent form given, which is the form
-    /// Application.Run drives (ParentForm). Closing that form closes the loaded video.
+    /// Application.Run drives (ParentForm). Closing that form disposes the view, which closes the
+    /// loaded video.
     /// </summary>
     public class LandaTorForm : UserControl
     {
@@ -23,7 +24,6 @@ namespace Welteria.LandaTor
             parent.ClientSize = new Size(1024, 768);
             parent.StartPosition = FormStartPosition.CenterScreen;
             parent.Controls.Add(this);
-            parent.FormClosed += parent_FormClosed;
         }
 
         public event EventHandler AboutClicked;
@@ -51,11 +51,6 @@ namespace Welteria.LandaTor
         {
             if (AboutClicked != null)
                 AboutClicked(this, e);
-        }
-
-        private void parent_FormClosed(object sender, FormClosedEventArgs e)
-        {
-            LandaTorView.Dispose();
         }
     }
 }

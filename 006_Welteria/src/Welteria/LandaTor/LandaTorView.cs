@@ -26,7 +26,6 @@ namespace Welteria.LandaTor
 
         public event EventHandler AboutClicked;
 
-        private UIFlags uiFlags;
         private LandaTorModel model;
         private LandaTorController controller;
         private LandaTorMenu menu;
@@ -34,6 +33,7 @@ namespace Welteria.LandaTor
         private LandaTorControls landaTorControls;
         private Panel videoPanel;
         private Panel controlsPanel;
+        private bool supportAudio;
         /// <summary>
         /// The control of each selected stream. Read by the playback thread, so kept under its own
         /// lock.
@@ -42,8 +42,10 @@ namespace Welteria.LandaTor
 
         public LandaTorView(ProductIdentity productIdentity, UIFlags uiFlags, DecoderCollection decoders)
         {
-            this.uiFlags = uiFlags;
             HostEnvironment hostEnvironment = productIdentity.HostEnvironment;
+            // Audio is heard in LandaTor+ when the configuration allows it.
+            bool productPlaysAudio = productIdentity.HasFeature(ProductIdentity.ProductFeatures.Plus);
+            supportAudio = LandaTorConfig.Current.EnableAudio && productPlaysAudio;
 
             model = new LandaTorModel(decoders);
             // The view follows the selection before the controller does, so the controls of newly
@@ -65,7 +67,7 @@ namespace Welteria.LandaTor
             menu.About += menu_About;
 
             toolStrip = new LandaTorToolStrip(LandaTorConfig.Current.EnableStoryboard, LandaTorConfig.Current.EnableAudio,
-                productIdentity.HasFeature(ProductIdentity.ProductFeatures.Plus), hostEnvironment, model);
+                productPlaysAudio, hostEnvironment, model);
             toolStrip.LoadFile += menu_LoadFile;
             toolStrip.CloseFile += menu_CloseFile;
             toolStrip.SelectChannels += toolStrip_SelectChannels;
@@ -104,11 +106,6 @@ namespace Welteria.LandaTor
             Controls.Add(toolStrip.ToolStrip);
             Controls.Add(menu.MenuStrip);
             Size = new Size(800, 600);
-        }
-
-        public UIFlags Flags
-        {
-            get { return uiFlags; }
         }
 
         public LandaTorModel Model
@@ -365,7 +362,7 @@ namespace Welteria.LandaTor
             using (OpenFileDialog dialog = new OpenFileDialog())
             {
                 dialog.Title = "Open CCTV video file";
-                dialog.InitialDirectory = LandaTorConfig.ExpandString(LandaTorConfig.Current.InitialOpenFilePath);
+                dialog.InitialDirectory = LandaTorConfig.Current.InitialOpenFilePath;
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
                     LoadFile(dialog.FileName, DecoderInfo.Unknown.Name);
@@ -395,8 +392,6 @@ namespace Welteria.LandaTor
         private void menu_Quit(object sender, EventArgs e)
         {
             Form form = FindForm();
-            while (form != null && form.ParentForm != null)
-                form = form.ParentForm;
             if (form != null)
                 form.Close();
         }
@@ -409,8 +404,7 @@ namespace Welteria.LandaTor
 
         private void toolStrip_SelectChannels(object sender, EventArgs e)
         {
-            using (CameraSelectionForm form = new CameraSelectionForm(this,
-                LandaTorConfig.Current.EnableAudio && ProductIdentity.Current.HasFeature(ProductIdentity.ProductFeatures.Plus)))
+            using (CameraSelectionForm form = new CameraSelectionForm(this, supportAudio))
             {
                 form.ShowDialog(this);
             }
@@ -450,7 +444,7 @@ namespace Welteria.LandaTor
 
         /// <summary>
         /// Tiles the video controls of the selected streams in a grid, in stream number order; in
-        /// OneStream mode the one selected camera fills the view.
+        /// OneStream mode the one camera selected fills the view.
         /// </summary>
         private void LayoutSampleControls()
         {
@@ -460,8 +454,6 @@ namespace Welteria.LandaTor
                 controls = sampleControls.Values.OfType<VideoSampleControl>().ToList();
             }
             controls.Sort();
-            if (model.DisplayMode == DisplayMode.OneStream && controls.Count > 1)
-                controls = controls.Take(1).ToList();
             int columns = (int)Math.Ceiling(Math.Sqrt(controls.Count));
             int rows = columns == 0 ? 0 : (controls.Count + columns - 1) / columns;
             Size area = videoPanel.ClientSize;

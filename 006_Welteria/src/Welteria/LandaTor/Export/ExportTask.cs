@@ -1,5 +1,6 @@
 using System;
 using Welteria.CCTVModel;
+using Welteria.Export;
 
 namespace Welteria.LandaTor.Export
 {
@@ -76,6 +77,35 @@ namespace Welteria.LandaTor.Export
                         exporter.Message += exporter_Message;
                         exporter.ProgressChanged += exporter_ProgressChanged;
                         return exporter.Begin();
+                    }
+                case ExportEngine.DVD:
+                    {
+                        var exporter = new DVD.DVDExporter();
+                        exporter.Init(ExportDefinition);
+                        exporter.ExportEvent += (sender, e) =>
+                        {
+                            if (e.Value == ExportEventType.MessageChanged)
+                            {
+                                OnMessage(exporter.ErrorMessage);
+                            }
+                        };
+                        exporter.ExportProgress += (sender, e) =>
+                        {
+                            if (OnProgressChanged(e.Value) || abortRequested)
+                            {
+                                exporter.Abort();
+                            }
+                        };
+                        exporter.Begin();
+                        if (exporter.Succeeded)
+                        {
+                            return TaskResult.Succeeded(exporter.ErrorMessage);
+                        }
+                        if (exporter.Aborted)
+                        {
+                            return TaskResult.Cancelled;
+                        }
+                        return TaskResult.Failed(exporter.Exception, exporter.ErrorMessage);
                     }
                 default:
                     return TaskResult.Failed("The export engine " + engine + " is not available.");

@@ -9,7 +9,7 @@ namespace Welteria.LandaTor.Export {
     /// Wraps one native encoder instance; every encode writes into one shared buffer, so an
     /// instance must not be used from two threads at once.
     /// </summary>
-    class IppEncoder {
+    class IppEncoder : IIppEncoder {
         /// <summary>
         /// All native entry points use the C calling convention and take the handle returned by
         /// GetIppEncoder.

@@ -3,7 +3,6 @@ using Welteria.Video.IPP;
 using System.Drawing.Imaging;
 using Welteria.CCTVModel;
 using System.Security.Cryptography;
-using Welteria.Guid;
 
 namespace Welteria.LandaTor.Export
 {

@@ -22,6 +22,7 @@ namespace Welteria.LandaTor.Export.DVD
         /// Duplicate frames and skip gaps.
         /// </summary>
         DuplicateFramesAndSkipGaps,
+        NoGaps = DuplicateFramesAndSkipGaps,
         /// <summary>
         /// Duplicate frames and keep gaps.
         /// </summary>

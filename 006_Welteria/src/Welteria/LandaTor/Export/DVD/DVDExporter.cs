@@ -7,7 +7,6 @@ using Welteria.LandaTor.Export;
 using Welteria.LandaTor.Export.DVD.DVDAuthoring;
 using System.Reflection;
 using System.Diagnostics.CodeAnalysis;
-using Welteria.LandaTor.License;
 using Welteria.Export;
 namespace Welteria.LandaTor.Export.DVD
 {

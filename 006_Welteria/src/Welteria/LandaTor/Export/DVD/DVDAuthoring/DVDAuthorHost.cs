@@ -725,7 +725,7 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
     {
         public DVDAuthorProcess(string inputFile, string outputPath)
         {
-            processStartInfo.FileName = @"DVDExporter\BinaryTools\dvdauthor.exe";
+            processStartInfo.FileName = "dvdauthor";
             processStartInfo.WorkingDirectory = Path.GetDirectoryName(inputFile);
             processStartInfo.Arguments = "-o \"" + outputPath + "\" -x \"" + inputFile + "\"";
         }
@@ -742,7 +742,7 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
             if (!Directory.Exists(inputPath))
                 throw new ArgumentException("Path must be an existing folder", "inputPath");
 
-            processStartInfo.FileName = @"DVDExporter\BinaryTools\mkisofs.exe";
+            processStartInfo.FileName = "mkisofs";
             processStartInfo.WorkingDirectory = inputPath;
             processStartInfo.Arguments = "-A LandaTor_1_2 -publisher LandaTor_1_2 -p LandaTor_1_2 " +
                                          "-dvd-video -V LandaTorExport_1_2 -o \"" + outputFile + "\" \"" + inputPath +
@@ -788,7 +788,7 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
 
         public MplexProcess(string inputVideo, string inputAudio, string outputFile)
         {
-            processStartInfo.FileName = @"DVDExporter\BinaryTools\mplex.exe";
+            processStartInfo.FileName = "mplex";
             processStartInfo.WorkingDirectory = Path.GetDirectoryName(inputVideo);
             processStartInfo.Arguments = "-f8 -v2 -o \"" + outputFile + "\" \"" + inputVideo + "\" \"" + inputAudio +
                                          "\"";
@@ -865,7 +865,7 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
         {
             StoreAllOutput = false;
 
-            processStartInfo.FileName = @"DVDExporter\BinaryTools\spumux.exe";
+            processStartInfo.FileName = "spumux";
             processStartInfo.Arguments = "\"" + xmlDef + "\"";
             processStartInfo.WorkingDirectory = Path.GetDirectoryName(inputFile);
             processStartInfo.RedirectStandardInput = true;

@@ -14,6 +14,7 @@ namespace Viewer.Tests
     /// audio) through ExportTask with the export configurations that ship beside the program, one
     /// per engine, and reads the result with ffprobe.
     /// </summary>
+    [Collection("ViewerCoreGlobals")]
     public class ExportTests : IClassFixture<RecordingFixture>, IDisposable
     {
         readonly RecordingFixture recording;
@@ -114,6 +115,32 @@ namespace Viewer.Tests
             Assert.Equal("video,64,48", Probe(file, "-select_streams v -show_entries stream=codec_type,width,height"));
             Assert.Equal("6", Probe(file, "-select_streams v -count_frames -show_entries stream=nb_read_frames"));
             Assert.Equal("audio", Probe(file, "-select_streams a -show_entries stream=codec_type"));
+        }
+
+        [Fact]
+        public void DvdEngineAuthorsADvdVideoDiscImage()
+        {
+            // The DVD picture carries the camera's details, drawn for the product in use.
+            ProductIdentity.Current = ProductIdentity.Current ?? ProductIdentity.Default;
+            Export("DVD (PAL)", new ExportDestination(Path.Combine(output, "staging"), output, "disc.iso", ExportDestination.ExportDestinationType.File),
+                track.Streams[0], track.Streams[2]);
+
+            string title = Path.Combine(output, "title.vob");
+            File.WriteAllBytes(title, RecordingFixture.Run("isoinfo", "-i \"" + Path.Combine(output, "disc.iso") + "\" -x \"/VIDEO_TS/VTS_01_1.VOB;1\""));
+            Assert.StartsWith("mpeg2video,video,720,576", Probe(title, "-select_streams v -show_entries stream=codec_name,codec_type,width,height"));
+            Assert.Equal("audio", Probe(title, "-select_streams a -show_entries stream=codec_type"));
+        }
+    
+        [Fact]
+        public void CancellingFromTheProgressHandlerStopsTheExportAndRemovesThePartFile()
+        {
+            ExportTask task = Controller().ExportVideo(new ExportDefinition(Ms(0), Ms(2000), new[] { track.Streams[1] },
+                ExportConfigurationCollection.GetNamedConfiguration("MP4 (MPEG-4)"),
+                new ExportDestination(null, output, "cancelled.mp4", ExportDestination.ExportDestinationType.File)));
+            task.ProgressChanged += p => p > 0.3;
+
+            Assert.Equal(TaskStatus.Cancelled, task.Begin().TaskStatus);
+            Assert.False(File.Exists(Path.Combine(output, "cancelled.mp4")));
         }
     }
 }

@@ -18,3 +18,4 @@ namespace Welteria.LibraryCmd { }
 namespace Welteria.LandaTor.Plugins { }
 namespace Welteria.LandaTor.XML { }
 namespace Welteria.LandaTor.MVC.View { }
+namespace SMARTDOT.MDbase { }

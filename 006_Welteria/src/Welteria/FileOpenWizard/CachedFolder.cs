@@ -405,7 +405,7 @@ namespace Welteria.FileOpenWizard
                 {
                     // Only the root gets a trailing separator: the root gives "C:\", while C: > a
                     // gives "C:\a" with no trailing separator.
-                    sb.Append('\\');
+                    sb.Append(backSlash);
                 }
 
                 return sb.ToString();

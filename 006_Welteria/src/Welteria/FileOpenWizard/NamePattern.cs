@@ -289,8 +289,8 @@ namespace Welteria.FileOpenWizard
                     // maxsize == 0 is for fixed (and size too but overlooked)
                     if (pp.MaxSize == 0 || pp.MinSize != pp.MaxSize)
                     {
-                        // cannot guess on this one - go on with the next one.
-                        continue;
+                        // cannot guess on this one - the gap below starts here.
+                        break;
                     }
 
                     // set length to the only possible one.

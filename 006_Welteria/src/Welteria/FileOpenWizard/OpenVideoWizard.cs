@@ -317,8 +317,8 @@ namespace Welteria.FileOpenWizard
         {
             // add a trailing backslash if the path doesn't already end in one
             //  
-            if (!path.EndsWith("\\"))
-                path += '\\';
+            if (!path.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                path += Path.DirectorySeparatorChar;
 
             if (LandaTorConfig.Current.WizardSpecialDVDHandling)
             {

@@ -42,11 +42,11 @@ namespace Welteria.FileOpenWizard
             }
 
             // we do not support absolute paths in this version - all paths are relative
-            if (source[0] == System.IO.Path.DirectorySeparatorChar)
+            if (source[startIndex] == System.IO.Path.DirectorySeparatorChar)
             {
                 return null;
             }
-            else if ((length >= 2) && (source[1] == ':'))
+            else if ((length >= 2) && (source[startIndex + 1] == ':'))
             {
                 return null;
             }

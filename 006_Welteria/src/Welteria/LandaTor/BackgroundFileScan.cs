@@ -166,7 +166,7 @@ namespace Welteria.LandaTor
                                 if (System.IO.File.Exists(item))
                                 {
                                     System.Diagnostics.ProcessStartInfo processInfo =
-                                            new System.Diagnostics.ProcessStartInfo("ffmpeg-55.exe", "-i \"" + item + "\"");
+                                            new System.Diagnostics.ProcessStartInfo(Config.LandaTorConfig.Current.FileScanProbeTool, "-i \"" + item + "\"");
                                     processInfo.RedirectStandardOutput = true;
                                     processInfo.RedirectStandardError = true;
                                     processInfo.CreateNoWindow = true;

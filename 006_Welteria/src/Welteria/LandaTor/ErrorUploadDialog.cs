@@ -167,7 +167,7 @@ namespace Welteria.LandaTor
                 // success and failure.
                 this.Enabled = false;
                 str = FogBugz.BugReport.Submit(
-                                        "http://bugs.vendor.example/scoutSubmit.asp",
+                                        Welteria.LandaTor.Config.LandaTorConfig.Current.ErrorSubmitURL,
                                         "BugzScout",
                                         "LandaTor 2.1",
                                         "Misc",

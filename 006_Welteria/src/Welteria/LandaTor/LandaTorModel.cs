@@ -91,6 +91,31 @@ namespace Welteria.LandaTor
 
         public event EventHandler<EventArgs<SvSampleTime>> ExportEndTimeChanged;
 
+        /// <summary>
+        /// The start and end of the part to export (Convert menu), Empty until set.
+        /// </summary>
+        public SvSampleTime ExportStartTime
+        {
+            get { return exportStartTime; }
+            set
+            {
+                exportStartTime = value;
+                if (ExportStartTimeChanged != null)
+                    ExportStartTimeChanged(this, new EventArgs<SvSampleTime>(value));
+            }
+        }
+
+        public SvSampleTime ExportEndTime
+        {
+            get { return exportEndTime; }
+            set
+            {
+                exportEndTime = value;
+                if (ExportEndTimeChanged != null)
+                    ExportEndTimeChanged(this, new EventArgs<SvSampleTime>(value));
+            }
+        }
+
         public event EventHandler<EventArgs<bool>> FootPedalConnectedChanged;
 
         public bool FootPedalConnected
@@ -311,6 +336,8 @@ namespace Welteria.LandaTor
             DisplayMode = DisplayMode.AllStreams;
             PlaybackSpeed = 0;
             SetCurrentClockTime(this, SvSampleTime.Empty);
+            ExportStartTime = SvSampleTime.Empty;
+            ExportEndTime = SvSampleTime.Empty;
             LoadUrl = null;
             LoadState = LoadState.NotLoaded;
         }
@@ -318,6 +345,8 @@ namespace Welteria.LandaTor
         private LoadState loadState;
         private double playbackSpeed;
         private bool footPedalConnected;
+        private SvSampleTime exportStartTime = SvSampleTime.Empty;
+        private SvSampleTime exportEndTime = SvSampleTime.Empty;
         private DisplayMode displayMode;
         private ITrack selectedTrack;
         private List<ITrack> knownTracks = new List<ITrack>();

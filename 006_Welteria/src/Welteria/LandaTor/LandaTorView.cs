@@ -5,6 +5,8 @@ using System.Linq;
 using System.Windows.Forms;
 using Welteria.CCTVModel;
 using Welteria.LandaTor.Config;
+using Welteria.LandaTor.Export;
+using Welteria.LandaTor.Export.UI;
 using Welteria.LandaTor.MVC.Controller;
 using Welteria.LandaTor.PlaybackController;
 
@@ -21,7 +23,9 @@ namespace Welteria.LandaTor
         [Flags]
         public enum UIFlags
         {
-            None = 0
+            None = 0,
+            /// <summary>The Debug menu (frame rate, decoder list, logging level) is shown.</summary>
+            DebugMenu = 1
         }
 
         public event EventHandler AboutClicked;
@@ -65,14 +69,37 @@ namespace Welteria.LandaTor
             menu.CloseFile += menu_CloseFile;
             menu.Quit += menu_Quit;
             menu.About += menu_About;
+            menu.ExportFrame += menu_ExportFrame;
+            menu.PrintFrame += menu_PrintFrame;
+            menu.SetStartTimeClicked += menu_SetStartTimeClicked;
+            menu.SetEndTimeClicked += menu_SetEndTimeClicked;
+            menu.GotoStartTimeClicked += menu_GotoStartTimeClicked;
+            menu.GotoEndTimeClicked += menu_GotoEndTimeClicked;
+            menu.SaveVideo += menu_SaveVideo;
+            menu.Licensing += menu_Licensing;
+            menu.ShowFramerate += menu_ShowFramerate;
+            menu.DecoderList += menu_DecoderList;
+            menu.LogLevel += menu_LogLevel;
+            menu.ConfigureFootpedal += menu_ConfigureFootpedal;
+            menu.SendLogFiles += menu_SendLogFiles;
+            menu.ShowLogFiles += menu_ShowLogFiles;
+            menu.ClearLogFiles += menu_ClearLogFiles;
+            if ((uiFlags & UIFlags.DebugMenu) != 0)
+                menu.ShowDebugMenu();
+            menu.WizardLoadFile += menu_WizardLoadFile;
 
             toolStrip = new LandaTorToolStrip(LandaTorConfig.Current.EnableStoryboard, LandaTorConfig.Current.EnableAudio,
                 productPlaysAudio, hostEnvironment, model);
             toolStrip.LoadFile += menu_LoadFile;
             toolStrip.CloseFile += menu_CloseFile;
+            toolStrip.WizardLoadFile += menu_WizardLoadFile;
             toolStrip.SelectChannels += toolStrip_SelectChannels;
             toolStrip.SelectedTrackChanged += toolStrip_SelectedTrackChanged;
             toolStrip.TimeClick += menu_GoToTime;
+            toolStrip.ExportFrame += menu_ExportFrame;
+            toolStrip.PrintFrame += menu_PrintFrame;
+            toolStrip.Alert += toolStrip_Alert;
+            Logger.Message += Logger_Message;
 
             landaTorControls = new LandaTorControls(hostEnvironment);
             landaTorControls.Dock = DockStyle.Fill;
@@ -132,14 +159,25 @@ namespace Welteria.LandaTor
         /// </summary>
         public void LoadFile(string path, string decoderName)
         {
+            LoadFile(new LoadDefinition(path, model.DecoderCollection.FindDecoder(decoderName)));
+        }
+
+        /// <summary>
+        /// Loads the file with the decoders the definition lists, best first.
+        /// </summary>
+        private void LoadFile(LoadDefinition loadDefinition)
+        {
+            string path = loadDefinition.Path;
             if (model.LoadState == LoadState.LoadInProgress)
                 return;
-            DecoderInfo decoderInfo = model.DecoderCollection.FindDecoder(decoderName);
             Cursor = Cursors.WaitCursor;
             TaskResult result;
+            LoadTask task = null;
+            lock (errorMessages)
+                errorMessages.Clear();
             try
             {
-                LoadTask task = controller.LoadVideo(new LoadDefinition(path, decoderInfo));
+                task = controller.LoadVideo(loadDefinition);
                 result = task.Begin();
             }
             catch (Exception ex)
@@ -158,6 +196,8 @@ namespace Welteria.LandaTor
             {
                 UserMessage.Show(this, SyreNoResources.FailedToLoadText + Environment.NewLine + path, ApplicationResources.ApplicationTitle,
                     MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                if (task != null && LandaTorConfig.Current.ReportLoadFailures)
+                    ShowLoadFailureReport(task);
             }
         }
 
@@ -370,6 +410,44 @@ namespace Welteria.LandaTor
             }
         }
 
+        private FileOpenWizard.OpenVideoWizard openVideoWizard;
+
+        /// <summary>
+        /// The open video wizard searches a folder (the configured one, or a drive or folder the
+        /// user chooses) with the decoders' search rules and lists what it finds. The video picked
+        /// is loaded here: loaded, the wizard ends; not loaded, the user may pick again.
+        /// </summary>
+        private void menu_WizardLoadFile(object sender, EventArgs e)
+        {
+            if (openVideoWizard != null)
+            {
+                if (openVideoWizard.IsActive)
+                    return;
+                openVideoWizard.Dispose();
+            }
+            openVideoWizard = new FileOpenWizard.OpenVideoWizard(TopLevelControl as Form, model.DecoderCollection);
+            openVideoWizard.wizardCompleteEvent += openVideoWizard_wizardCompleteEvent;
+            openVideoWizard.SelectVideo();
+        }
+
+        private void openVideoWizard_wizardCompleteEvent(object sender, FileOpenWizard.VideoSearchWorkerEventArgs e)
+        {
+            FileOpenWizard.OpenVideoWizard wizard = (FileOpenWizard.OpenVideoWizard)sender;
+            FileOpenWizard.LoadCandidate candidate = e.LoadCandidate;
+            // Null when the wizard has ended (its "New Disk" may start it again); it is disposed when
+            // the next one starts, or with the view.
+            if (candidate == null)
+                return;
+            LoadDefinition loadDefinition = new LoadDefinition(candidate.Path);
+            for (int i = 0; i < candidate.DecoderCount; i++)
+                loadDefinition.Add(candidate.Decoder(i), candidate.RuleNumber(i), candidate.LoadConfidence(i));
+            LoadFile(loadDefinition);
+            if (model.LoadState == LoadState.Loaded && model.LoadUrl == candidate.Path)
+                wizard.ShutDownWizard();
+            else
+                wizard.AllowUserRetry();
+        }
+
         private void menu_CloseFile(object sender, EventArgs e)
         {
             controller.CloseVideo();
@@ -398,9 +476,270 @@ namespace Welteria.LandaTor
 
         private void menu_About(object sender, EventArgs e)
         {
+            ShowAboutBox();
             if (AboutClicked != null)
                 AboutClicked(this, EventArgs.Empty);
         }
+
+        #region About, licence, debug menu, reports and foot pedal
+
+        /// <summary>
+        /// The last Error lines logged since the current file began to load: the toolbar's alert.
+        /// </summary>
+        private readonly List<string> errorMessages = new List<string>();
+
+        private void menu_Licensing(object sender, EventArgs e)
+        {
+            ShowAboutBox();
+        }
+
+        /// <summary>
+        /// The splash form as About box: the licence held, the node code to license this machine
+        /// by, a link to buy a licence and one to activate one.
+        /// </summary>
+        private void ShowAboutBox()
+        {
+            EvmeMex.License license = EvmeMex.LicenseManager.CurrentLicense;
+            using (SplashForm form = new SplashForm(ApplicationResources.ApplicationTitle, SyreNoResources.LegalText,
+                SyreNoResources.CustomLogoBitmap ?? SyreNoResources.WelteriaLogoBitmap))
+            {
+                form.BackColor = SyreNoResources.BackgroundColour;
+                form.ForeColor = SyreNoResources.ForegroundColour;
+                form.LicenseHolder = license.LicensedUser;
+                form.LicenseExpires = license.ExpiryDate;
+                form.LicenseText3 = EvmeMex.LicenseManager.IsLicensed ? SyreNoResources.LicensedSupportText : SyreNoResources.UnlicensedText1;
+                form.LicenseText4 = EvmeMex.LicenseManager.IsLicensed ? "" : SyreNoResources.UnlicensedText2;
+                form.ShowActivation += splashForm_ShowActivation;
+                if (form.ShowDialog(this) == DialogResult.Yes)
+                {
+                    try
+                    {
+                        System.Diagnostics.Process.Start(LandaTorConfig.Current.BuyUrl);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.WriteLine(LogLevel.Error, "LandaTorView > could not open {0}: {1}", LandaTorConfig.Current.BuyUrl, ex.Message);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Asks for the licence code and activates it online with the Nalpeiron licence service. The
+        /// licence found by that is read at the next start.
+        /// </summary>
+        private void splashForm_ShowActivation(object sender, EventArgs e)
+        {
+            TextBox code = new TextBox();
+            code.Width = 300;
+            if (!AskFor("Activate a licence", "Licence code:", code) || code.Text.Trim() == "")
+                return;
+            if (new EvmeMex.Nalpeiron.NalpeironLicenseManager().Activate(code.Text.Trim()))
+            {
+                UserMessage.Show((Form)sender, "The licence is activated. Start " + ApplicationResources.ApplicationTitle + " again to use it.",
+                    "Activate a licence", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+            else
+            {
+                UserMessage.Show((Form)sender, "The licence could not be activated. " + ApplicationResources.ApplicationTitle + " carries on unlicensed.",
+                    "Activate a licence", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+        }
+
+        private void menu_ShowFramerate(object sender, EventArgs e)
+        {
+            LandaTorConfig.Current.ShowFramerate = !LandaTorConfig.Current.ShowFramerate;
+        }
+
+        private void menu_DecoderList(object sender, EventArgs e)
+        {
+            new WelteriaDebug.DecoderInfoForm(model.DecoderCollection).Show(FindForm());
+        }
+
+        private void menu_LogLevel(object sender, EventArgs e)
+        {
+            WelteriaDebug.LoggerLevelControl form = new WelteriaDebug.LoggerLevelControl();
+            form.Show(FindForm());
+            form.LogLevel = Logger.MaximumLevel;
+            form.LogLevelChanged += (s, level) => Logger.MaximumLevel = level.Value;
+        }
+
+        /// <summary>
+        /// The foot pedal setting kept in the registry: how far releasing Play jumps back.
+        /// </summary>
+        private void menu_ConfigureFootpedal(object sender, EventArgs e)
+        {
+            FootPedal.FootPedalConfiguration configuration = new FootPedal.FootPedalConfiguration();
+            NumericUpDown seconds = new NumericUpDown();
+            seconds.Maximum = 3600;
+            seconds.Value = Math.Min(Math.Max(configuration.RewindSeconds, 0), 3600);
+            if (AskFor("Configure footpedal", "Seconds to go back when Play is released:", seconds))
+                configuration.RewindSeconds = (int)seconds.Value;
+        }
+
+        private void Logger_Message(LogLevel level, string message)
+        {
+            if (level == LogLevel.Error)
+            {
+                lock (errorMessages)
+                {
+                    errorMessages.Add(message);
+                    if (errorMessages.Count > 20)
+                        errorMessages.RemoveAt(0);
+                }
+            }
+        }
+
+        private void toolStrip_Alert(object sender, EventArgs e)
+        {
+            string text;
+            lock (errorMessages)
+                text = string.Join(Environment.NewLine, errorMessages);
+            UserMessage.Show(this, text, "Problems playing this video", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+        }
+
+        /// <summary>
+        /// Offers to send a report of the failed load, with a scan of the file's folder, by HTTP or
+        /// mail as configured.
+        /// </summary>
+        private void ShowLoadFailureReport(LoadTask task)
+        {
+            string modelString = "Load URL: " + task.LoadDefinition.Path + Environment.NewLine + "Decoder Name: " + model.DecoderInfo;
+            LoadFailureReportForm form = new LoadFailureReportForm(FindForm(), new LoadFailureReportTask(task, task.LoadDefinition.Path, modelString), null);
+            form.Show();
+        }
+
+        /// <summary>
+        /// The log files: the error log and the user event log, kept in one folder.
+        /// </summary>
+        private static string LogFolder
+        {
+            get { return System.IO.Path.GetDirectoryName(LandaTorConfig.Current.AppErrorLog); }
+        }
+
+        /// <summary>
+        /// Sends the log files as a report, by HTTP or mail as the load-failure report goes.
+        /// </summary>
+        private void menu_SendLogFiles(object sender, EventArgs e)
+        {
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            text.AppendLine("Log files of " + ProductIdentity.Current.Name + " " + ProductIdentity.Current.Version + " on " + Environment.MachineName);
+            foreach (string file in new[] { LandaTorConfig.Current.AppErrorLog, LandaTorConfig.Current.LogFilePath })
+            {
+                text.AppendLine();
+                text.AppendLine("**** " + file + " ****");
+                try
+                {
+                    // The logs are open for writing while the program runs.
+                    using (System.IO.StreamReader reader = new System.IO.StreamReader(new System.IO.FileStream(file,
+                        System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite)))
+                    {
+                        text.AppendLine(reader.ReadToEnd());
+                    }
+                }
+                catch (Exception ex)
+                {
+                    text.AppendLine(ex.Message);
+                }
+            }
+            SubmitReportTask submit = new SubmitReportTask(new SubmitReportParams
+            {
+                ReportText = text.ToString(),
+                SubmissionURL = LandaTorConfig.Current.LoadFailureURL,
+                SendViaEmail = LandaTorConfig.Current.LoadFailureUseEmail,
+                RecipientAddress = LandaTorConfig.Current.LoadFailureRecipientAddress,
+                SenderAddress = LandaTorConfig.Current.LoadFailureSenderAddress,
+                PickupFolder = LandaTorConfig.Current.LoadFailureMailPickupFolder
+            });
+            submit.Completed += (s, result) =>
+            {
+                if (result.Value.TaskStatus == TaskStatus.Success)
+                    UserMessage.Show(this, "The log files were sent.", "Send Log Files", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                else
+                    UserMessage.Show(this, "The log files could not be sent: " + (result.Value.Error != null ? result.Value.Error.Message : ""),
+                        "Send Log Files", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            };
+            new WelteriaDebug.BackgroundTaskNotificationUI(submit).Show("Sending log files");
+        }
+
+        private void menu_ShowLogFiles(object sender, EventArgs e)
+        {
+            try
+            {
+                System.Diagnostics.Process.Start(LogFolder);
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteLine(LogLevel.Warning, "LandaTorView > could not show {0}: {1}", LogFolder, ex.Message);
+                UserMessage.Show(this, "The log files are in " + LogFolder, "Show Log Files", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+        }
+
+        /// <summary>
+        /// Deletes the files in the log folder, all but the error log being written.
+        /// </summary>
+        private void menu_ClearLogFiles(object sender, EventArgs e)
+        {
+            if (UserMessage.Show(this, "Delete the log files in " + LogFolder + "?", "Clear Log Files",
+                MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+                return;
+            int deleted = 0;
+            if (System.IO.Directory.Exists(LogFolder))
+            {
+                foreach (string file in System.IO.Directory.GetFiles(LogFolder))
+                {
+                    if (System.IO.Path.GetFullPath(file) == System.IO.Path.GetFullPath(LandaTorConfig.Current.AppErrorLog))
+                        continue;
+                    try
+                    {
+                        System.IO.File.Delete(file);
+                        deleted++;
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.WriteLine(LogLevel.Warning, "LandaTorView > could not delete {0}: {1}", file, ex.Message);
+                    }
+                }
+            }
+            Logger.WriteLine(LogLevel.Warning, "LandaTorView > {0} log files deleted", deleted);
+        }
+
+        /// <summary>
+        /// A small dialog holding one labelled input. True when the user pressed OK.
+        /// </summary>
+        private bool AskFor(string title, string caption, Control input)
+        {
+            using (Form dialog = new Form())
+            {
+                Label label = new Label();
+                label.Text = caption;
+                label.AutoSize = true;
+                label.Location = new Point(12, 12);
+                input.Location = new Point(12, 36);
+                Button ok = new Button();
+                ok.Text = "OK";
+                ok.DialogResult = DialogResult.OK;
+                Button cancel = new Button();
+                cancel.Text = "Cancel";
+                cancel.DialogResult = DialogResult.Cancel;
+                int width = Math.Max(input.Right, 250) + 12;
+                ok.SetBounds(width - 174, input.Bottom + 12, 75, 24);
+                cancel.SetBounds(width - 87, input.Bottom + 12, 75, 24);
+
+                dialog.Text = title;
+                dialog.FormBorderStyle = FormBorderStyle.FixedDialog;
+                dialog.MaximizeBox = false;
+                dialog.MinimizeBox = false;
+                dialog.StartPosition = FormStartPosition.CenterParent;
+                dialog.ClientSize = new Size(width, ok.Bottom + 12);
+                dialog.AcceptButton = ok;
+                dialog.CancelButton = cancel;
+                dialog.Controls.AddRange(new Control[] { label, input, ok, cancel });
+                return dialog.ShowDialog(Form.ActiveForm ?? FindForm()) == DialogResult.OK;
+            }
+        }
+
+        #endregion
 
         private void toolStrip_SelectChannels(object sender, EventArgs e)
         {
@@ -438,6 +777,144 @@ namespace Welteria.LandaTor
         private void videoPanel_Resize(object sender, EventArgs e)
         {
             LayoutSampleControls();
+        }
+
+        #endregion
+
+        #region Save and print frame, Convert menu
+
+        /// <summary>
+        /// The frame shown for the one selected camera (save and print need exactly one), ready
+        /// to be written to path; null when no frame is shown.
+        /// </summary>
+        private ExportSampleDefinition CurrentFrame(string path)
+        {
+            if (model.SelectedVideoStreams.Length != 1)
+                return null;
+            VideoStream stream = model.SelectedVideoStreams[0] as VideoStream;
+            VideoSampleControl control = GetSampleControl(stream) as VideoSampleControl;
+            VideoSample sample = control != null ? control.GetSample() as VideoSample : null;
+            if (sample == null)
+                return null;
+            string trackName = model.SelectedTrack != null ? model.SelectedTrack.Name : null;
+            return new ExportSampleDefinition(path, stream, sample, new TrackedFrameExporter(sample, stream, trackName));
+        }
+
+        private void menu_ExportFrame(object sender, EventArgs e)
+        {
+            if (CurrentFrame(null) == null)
+                return;
+            string path;
+            using (SaveFileDialog dialog = new SaveFileDialog())
+            {
+                dialog.Title = "Save frame";
+                dialog.Filter = "Bitmap (*.bmp)|*.bmp|JPEG (*.jpg)|*.jpg";
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                    return;
+                path = dialog.FileName;
+            }
+            try
+            {
+                controller.SaveFrame(CurrentFrame(path));
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteLine(LogLevel.Error, "LandaTorView::SaveFrame > {0}", ex.ToString());
+                UserMessage.Show(this, "The frame could not be saved: " + ex.Message, ApplicationResources.ApplicationTitle,
+                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+        }
+
+        private void menu_PrintFrame(object sender, EventArgs e)
+        {
+            ExportSampleDefinition frame = CurrentFrame(null);
+            if (frame == null)
+                return;
+            try
+            {
+                controller.PrintFrame(frame);
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteLine(LogLevel.Error, "LandaTorView::PrintFrame > {0}", ex.ToString());
+                UserMessage.Show(this, "The frame could not be printed: " + ex.Message, ApplicationResources.ApplicationTitle,
+                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+        }
+
+        private void menu_SetStartTimeClicked(object sender, EventArgs e)
+        {
+            model.ExportStartTime = model.CurrentClockTime;
+        }
+
+        private void menu_SetEndTimeClicked(object sender, EventArgs e)
+        {
+            model.ExportEndTime = model.CurrentClockTime;
+        }
+
+        private void menu_GotoStartTimeClicked(object sender, EventArgs e)
+        {
+            if (model.ExportStartTime != SvSampleTime.Empty)
+                controller.GoToTime(model.ExportStartTime.PlaybackTime, this);
+        }
+
+        private void menu_GotoEndTimeClicked(object sender, EventArgs e)
+        {
+            if (model.ExportEndTime != SvSampleTime.Empty)
+                controller.GoToTime(model.ExportEndTime.PlaybackTime, this);
+        }
+
+        /// <summary>
+        /// Convert › Save video: the part and the configuration (SaveVideoDialog, from the start
+        /// and end points, else the whole recording), where to save it, then the export of the
+        /// selected streams with its progress (ExportProgressDialog2).
+        /// </summary>
+        private void menu_SaveVideo(object sender, EventArgs e)
+        {
+            TimeRange range = model.TimeRange;
+            SvSampleTime start = model.ExportStartTime != SvSampleTime.Empty ? model.ExportStartTime : range.FirstTime;
+            SvSampleTime end = model.ExportEndTime != SvSampleTime.Empty ? model.ExportEndTime : range.LastTime;
+            ExportConfiguration configuration;
+            try
+            {
+                using (SaveVideoDialog dialog = new SaveVideoDialog(range.FirstTime, range.LastTime, start, end, model.SelectedStreams))
+                {
+                    if (dialog.ShowDialog(this) != DialogResult.OK || dialog.ExportConfiguration == null)
+                        return;
+                    configuration = dialog.ExportConfiguration;
+                    start = dialog.StartTime;
+                    end = dialog.EndTime;
+                }
+
+                ExportDefinition definition = new ExportDefinition(start, end, model.SelectedStreams, configuration, null);
+                ExportDestination.ExportDestinationType destinationType = ExportDestination.ExportDestinationType.File;
+                if (configuration.Engine == ExportEngine.FILESET)
+                    destinationType = ExportDestination.ExportDestinationType.Folder;
+                else if (configuration.Engine == ExportEngine.FFMPEG)
+                    destinationType = Export.FFMpegExporter.FFMpegExporter.GetExportDestinationType(definition);
+                using (SaveFileDialog dialog = new SaveFileDialog())
+                {
+                    dialog.Title = "Save video";
+                    if (destinationType == ExportDestination.ExportDestinationType.File && configuration.FileFormat != null)
+                        dialog.Filter = configuration.FileFormat.Description + "|*." + configuration.FileFormat.PermittedExtension;
+                    if (dialog.ShowDialog(this) != DialogResult.OK)
+                        return;
+                    definition.Destination = new ExportDestination(LandaTorConfig.Current.ExportTempPath,
+                        System.IO.Path.GetDirectoryName(dialog.FileName), System.IO.Path.GetFileName(dialog.FileName), destinationType);
+                }
+
+                using (ExportProgressDialog2 progress = new ExportProgressDialog2(controller.ExportVideo(definition), false))
+                {
+                    progress.ShowDialog(this);
+                }
+            }
+            finally
+            {
+                // The thumbnails and the export read the streams themselves: the view goes back to
+                // the frame it showed.
+                if (model.CurrentClockTime != SvSampleTime.Empty)
+                    controller.GoToTime(model.CurrentClockTime.PlaybackTime, this);
+            }
         }
 
         #endregion
@@ -510,7 +987,10 @@ namespace Welteria.LandaTor
                 controller.Close(this);
                 controller.Dispose();
                 menu.Dispose();
+                if (openVideoWizard != null)
+                    openVideoWizard.Dispose();
                 toolStrip.Dispose();
+                Logger.Message -= Logger_Message;
             }
             base.Dispose(disposing);
         }

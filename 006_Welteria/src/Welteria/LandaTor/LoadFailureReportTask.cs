@@ -150,7 +150,8 @@ namespace Welteria.LandaTor
                 SubmissionURL = Config.LandaTorConfig.Current.LoadFailureURL,
                 SendViaEmail = Welteria.LandaTor.Config.LandaTorConfig.Current.LoadFailureUseEmail,
                 RecipientAddress = Welteria.LandaTor.Config.LandaTorConfig.Current.LoadFailureRecipientAddress,
-                SenderAddress = Welteria.LandaTor.Config.LandaTorConfig.Current.LoadFailureSenderAddress
+                SenderAddress = Welteria.LandaTor.Config.LandaTorConfig.Current.LoadFailureSenderAddress,
+                PickupFolder = Welteria.LandaTor.Config.LandaTorConfig.Current.LoadFailureMailPickupFolder
             });
 
             submitReportTask.Completed += submitReportTask_Completed;

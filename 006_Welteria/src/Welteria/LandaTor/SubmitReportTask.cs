@@ -15,6 +15,7 @@ namespace Welteria.LandaTor {
         public bool SendViaEmail { get; set; }
         public string SenderAddress { get; set; }
         public string RecipientAddress { get; set; }
+        public string PickupFolder { get; set; }
     }
 
     /// <summary>
@@ -73,6 +74,10 @@ namespace Welteria.LandaTor {
                     // With no arguments SmtpClient takes host and port from the mailSettings
                     // section of the application configuration.
                     var smtp = new SmtpClient();
+                    if (!string.IsNullOrEmpty(param.PickupFolder)) {
+                        smtp.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
+                        smtp.PickupDirectoryLocation = param.PickupFolder;
+                    }
                     smtp.Send(message);
                     e.Result = TaskResult.Succeeded("Email message sent");
                 } else {

@@ -376,6 +376,31 @@ namespace Welteria.LandaTor.Config {
         }
 
         /// <summary>
+        /// The folder report mails are written to (SMTP pickup folder) instead of being sent to the
+        /// mail server of the mailSettings section; empty sends them.
+        /// </summary>
+        [ConfigurationProperty("LoadFailureMailPickupFolder", IsRequired = false, DefaultValue = "")]
+        public string LoadFailureMailPickupFolder {
+            get { return ExpandString((string)base["LoadFailureMailPickupFolder"]); }
+        }
+
+        /// <summary>
+        /// The FFmpeg program the load-failure scan probes each file with.
+        /// </summary>
+        [ConfigurationProperty("FileScanProbeTool", IsRequired = false, DefaultValue = "ffmpeg-55.exe")]
+        public string FileScanProbeTool {
+            get { return ExpandString((string)base["FileScanProbeTool"]); }
+        }
+
+        /// <summary>
+        /// Where the crash report dialog posts its BugzScout report.
+        /// </summary>
+        [ConfigurationProperty("ErrorSubmitURL", IsRequired = false, DefaultValue = "http://bugs.vendor.example/scoutSubmit.asp")]
+        public string ErrorSubmitURL {
+            get { return ExpandString((string)base["ErrorSubmitURL"]); }
+        }
+
+        /// <summary>
         /// Returned without expansion, so placeholders or environment variables in this value are
         /// not resolved here.
         /// </summary>

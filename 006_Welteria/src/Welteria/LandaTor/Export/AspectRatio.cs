@@ -30,5 +30,13 @@ namespace Welteria.LandaTor.Export
             return new RectangleF(rectangle.X + (rectangle.Width - fitted.Width) / 2,
                 rectangle.Y + (rectangle.Height - fitted.Height) / 2, fitted.Width, fitted.Height);
         }
+
+        /// <summary>
+        /// The same in whole pixels.
+        /// </summary>
+        public static Rectangle ResizeAndCenterInRectangle(Size size, Rectangle rectangle)
+        {
+            return Rectangle.Round(ResizeAndCenterInRectangle((SizeF)size, (RectangleF)rectangle));
+        }
     }
 }

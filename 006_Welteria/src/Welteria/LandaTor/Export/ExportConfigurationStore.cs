@@ -48,7 +48,7 @@ namespace Welteria.LandaTor.Export
         {
             get
             {
-                return string.Format(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Welteria Defence and Security\LandaTor\ExportConfigurations"));
+                return string.Format(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Welteria Defence and Security\LandaTor\ExportConfigurations".Replace('\\', Path.DirectorySeparatorChar)));
             }
         }
 

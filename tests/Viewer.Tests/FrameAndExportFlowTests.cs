@@ -1,0 +1,342 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
+using Welteria.CCTVModel;
+using Welteria.Controls;
+using Welteria.LandaTor;
+using Welteria.LandaTor.Config;
+using Welteria.LandaTor.Export.UI;
+using Xunit;
+
+namespace Viewer.Tests
+{
+    /// <summary>
+    /// Save frame, print frame, the Convert menu and Save video, driven through the window's menu,
+    /// keys and dialogs as a user would. Runs under Xvfb.
+    /// </summary>
+    [Collection("ViewerCoreGlobals")]
+    public class FrameAndExportFlowTests : IClassFixture<RecordingFixture>, IDisposable
+    {
+        readonly RecordingFixture recording;
+        readonly ProductIdentity identityBefore;
+        readonly List<string> messages = new List<string>();
+        readonly UserMessageEventHandler onMessage;
+        readonly Form parent = new Form();
+        readonly LandaTorForm window;
+        readonly string output;
+
+        public FrameAndExportFlowTests(RecordingFixture recording)
+        {
+            this.recording = recording;
+            output = Path.Combine(recording.Folder, "flow-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(output);
+            identityBefore = ProductIdentity.Current;
+            ProductIdentity.Current = ProductIdentity.Default;
+            LandaTorConfig.Current.LogFilePath = Path.Combine(recording.Folder, "events.csv");
+            onMessage = m => { messages.Add(m.Message); return DialogResult.OK; };
+            UserMessage.ShowMessage += onMessage;
+            window = new LandaTorForm(parent, ProductIdentity.Current, LandaTorView.UIFlags.None, new DecoderCollection(null, null, null));
+            parent.Show();
+            Application.DoEvents();
+        }
+
+        public void Dispose()
+        {
+            if (!parent.IsDisposed)
+                parent.Close();
+            Application.DoEvents();
+            UserMessage.ShowMessage -= onMessage;
+            ProductIdentity.Current = identityBefore;
+        }
+
+        LandaTorModel Model { get { return window.LandaTorView.Model; } }
+
+        static long Ms(long milliseconds)
+        {
+            return RecordingFixture.Start + milliseconds * TimeSpan.TicksPerMillisecond;
+        }
+
+        static void WaitFor(Func<bool> condition)
+        {
+            DateTime until = DateTime.Now.AddSeconds(20);
+            while (!condition() && DateTime.Now < until)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Application.DoEvents();
+            Assert.True(condition());
+        }
+
+        static IEnumerable<Control> All(Control control)
+        {
+            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        VideoSampleControl[] Cameras
+        {
+            get { return All(window).OfType<VideoSampleControl>().OrderBy(c => c.Stream.Number).ToArray(); }
+        }
+
+        ToolStripMenuItem MenuItem(string caption)
+        {
+            MenuStrip menu = All(window).OfType<MenuStrip>().First();
+            return menu.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
+                .First(i => i.Text.StartsWith(caption));
+        }
+
+        void PressKeys(Keys keys)
+        {
+            Message message = new Message();
+            typeof(LandaTorView).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(window.LandaTorView, new object[] { message, keys });
+        }
+
+        /// <summary>
+        /// Handles the modal dialogs that show from now on, one step each, in order: a step
+        /// returns false while its dialog is not ready yet.
+        /// </summary>
+        static void WhenDialogsShow(params Func<Form, bool>[] steps)
+        {
+            var queue = new Queue<Func<Form, bool>>(steps);
+            var timer = new System.Windows.Forms.Timer { Interval = 10 };
+            Form handled = null;
+            timer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && f != handled);
+                if (dialog == null)
+                    return;
+                if (queue.Peek()(dialog))
+                {
+                    handled = dialog;
+                    queue.Dequeue();
+                    if (queue.Count == 0)
+                        timer.Stop();
+                }
+            };
+            timer.Start();
+        }
+
+        /// <summary>
+        /// Types the path into a file dialog and presses its Save button.
+        /// </summary>
+        static Func<Form, bool> SaveAs(string path)
+        {
+            return dialog =>
+            {
+                All(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                All(dialog).OfType<Button>().First(b => b.Text == "Save").PerformClick();
+                return true;
+            };
+        }
+
+        void Load(string path, int cameras)
+        {
+            window.LoadFile(path, DecoderInfo.Unknown.Name);
+            WaitFor(() => Cameras.Length == cameras && Cameras.All(c => c.GetSample() != null));
+        }
+
+        void GoTo(long milliseconds)
+        {
+            WhenDialogsShow(dialog =>
+            {
+                All(dialog).OfType<DateTimePicker>().Single().Value = new DateTime(Ms(milliseconds));
+                dialog.AcceptButton.PerformClick();
+                return true;
+            });
+            PressKeys(Keys.Control | Keys.G);
+            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(milliseconds));
+        }
+
+        /// <summary>
+        /// One red 320x240 camera, 1 s.
+        /// </summary>
+        string RedRecording()
+        {
+            string red = Path.Combine(recording.Folder, "red.mkv");
+            if (!File.Exists(red))
+                RecordingFixture.Run("ffmpeg", "-v error -y -f lavfi -i color=c=red:size=320x240:rate=5 -t 1 -c:v mpeg4 -q:v 2 \"" + red + "\"");
+            return red;
+        }
+
+        static bool IsRed(Color c) { return c.R > 200 && c.G < 60 && c.B < 60; }
+
+        static bool IsWhite(Color c) { return c.R > 230 && c.G > 230 && c.B > 230; }
+
+        static bool IsDark(Color c) { return c.R < 100 && c.G < 100 && c.B < 100; }
+
+        [DllImport("libdl.so.2")]
+        static extern IntPtr dlopen(string file, int mode);
+
+        [Fact]
+        public void CtrlSSavesTheShownFrameAsBitmapOrJpegWithItsDetailsBelow()
+        {
+            // The page is the frame's size: the picture is scaled into its top part and centred,
+            // the details are written below it on white.
+            Load(RedRecording(), 1);
+            Assert.True(MenuItem("&Save frame").Enabled);
+
+            foreach (string name in new[] { "frame.bmp", "frame.jpg" })
+            {
+                string path = Path.Combine(output, name);
+                WhenDialogsShow(SaveAs(path));
+                PressKeys(Keys.Control | Keys.S);
+
+                Assert.True(File.Exists(path), name);
+                using (Bitmap saved = new Bitmap(path))
+                {
+                    Assert.Equal(name.EndsWith(".jpg") ? ImageFormat.Jpeg.Guid : ImageFormat.Bmp.Guid, saved.RawFormat.Guid);
+                    Assert.Equal(new Size(320, 240), saved.Size);
+                    Assert.True(IsRed(saved.GetPixel(160, 4)));
+                    Assert.True(IsWhite(saved.GetPixel(4, 4)));
+                    Assert.Contains(Enumerable.Range(120 * 320, 120 * 320).Select(i => saved.GetPixel(i % 320, i / 320)), IsDark);
+                }
+            }
+            Assert.Empty(messages);
+        }
+
+        [Fact]
+        public void CtrlPPrintsTheShownFrameOnTheDefaultPrinter()
+        {
+            // The printer stand-in (stubs/Cups) delivers each job as PostScript into the spool
+            // folder; Ghostscript turns the A4 page into a picture at 20 dots per inch.
+            Assert.NotEqual(IntPtr.Zero, dlopen(Path.Combine(Path.GetDirectoryName(typeof(LandaTorView).Assembly.Location), "libcups.so.2"), 0x102));
+            Environment.SetEnvironmentVariable("LANDATOR_PRINT_SPOOL", output);
+            Load(RedRecording(), 1);
+
+            PressKeys(Keys.Control | Keys.P);
+
+            Assert.Empty(messages);
+            string job = Directory.GetFiles(output, "job-*.ps").Single();
+            Assert.StartsWith("%!PS", File.ReadAllText(job));
+            string page = Path.Combine(output, "page.png");
+            RecordingFixture.Run("gs", "-q -sDEVICE=png16m -r20 -o \"" + page + "\" \"" + job + "\"");
+            using (Bitmap printed = new Bitmap(page))
+            {
+                // A4 at 20 dots per inch, 1 inch margins: the 4:3 picture fills the width between
+                // them from the top margin. (The details below it are not checked: libgdiplus
+                // leaves text laid out in a rectangle out of its PostScript pages.)
+                Assert.Equal(new Size(165, 234), printed.Size);
+                Assert.True(IsRed(printed.GetPixel(82, 30)));
+                Assert.True(IsRed(printed.GetPixel(82, 105)));
+                Assert.True(IsWhite(printed.GetPixel(10, 30)));
+            }
+        }
+
+        [Fact]
+        public void TheInfoIconOfACameraShowsItsFramesTimeInformation()
+        {
+            Load(recording.Path2Cameras, 2);
+            VideoSampleControl camera = Cameras[1];
+            RectangleF icon = (RectangleF)typeof(VideoSampleControl).GetField("infoIconRect", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(camera);
+            Assert.False(icon.IsEmpty);
+
+            string title = null;
+            string[] rows = null;
+            WhenDialogsShow(dialog =>
+            {
+                title = dialog.Text;
+                rows = All(dialog).OfType<ListView>().Single().Items.Cast<ListViewItem>()
+                    .Select(i => i.SubItems[0].Text + "=" + i.SubItems[1].Text).ToArray();
+                dialog.AcceptButton.PerformClick();
+                return true;
+            });
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(camera,
+                new object[] { new MouseEventArgs(MouseButtons.Left, 1, (int)(icon.X + icon.Width / 2), (int)(icon.Y + icon.Height / 2), 0) });
+
+            Assert.StartsWith("Time Information - ", title);
+            Assert.Contains("Playback time=" + camera.GetSample().TimeStamp.ToString(TimeBasis.Playback), rows);
+            Assert.Equal(5, rows.Length);
+        }
+
+        [Fact]
+        public void SetStartAndEndThenSaveVideoExportsThatPartAndCancelStopsAnExport()
+        {
+            Load(recording.Path2Cameras, 2);
+            GoTo(400);
+            PressKeys(Keys.Control | Keys.N);
+            GoTo(1600);
+            PressKeys(Keys.Control | Keys.M);
+            Assert.Contains(new SvSampleTime(Ms(1600)).ToString(TimeBasis.NormalizedTimeBasis), MenuItem("Set &end point").Text);
+            PressKeys(Keys.Control | Keys.Shift | Keys.N);
+            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(400));
+
+            // Save video: the still images configuration, a folder, and the progress to the end.
+            string stills = Path.Combine(output, "stills");
+            bool finished = false;
+            long startShown = 0;
+            WhenDialogsShow(
+                dialog =>
+                {
+                    ComboBox configurations = All(dialog).OfType<ComboBox>().Single();
+                    configurations.SelectedItem = configurations.Items.Cast<Welteria.LandaTor.Export.ExportConfiguration>()
+                        .Single(c => c.Name == "Still images (BMP)");
+                    startShown = ((SaveVideoDialog)dialog).StartTime.PlaybackTime;
+                    dialog.AcceptButton.PerformClick();
+                    return true;
+                },
+                SaveAs(stills),
+                dialog =>
+                {
+                    Button ok = All(dialog).OfType<Button>().Single(b => b.Text == "OK");
+                    if (!ok.Visible)
+                        return false;
+                    finished = true;
+                    ok.PerformClick();
+                    return true;
+                });
+            MenuItem("Save &video").PerformClick();
+
+            Assert.Equal(Ms(400), startShown);
+            Assert.True(finished);
+            // Camera 1 (5 frames/s) from 0.4 s up to, not including, 1.6 s; camera 2 at 10 frames/s.
+            // Each camera's frames go in "Stream N" (in a folder of its name).
+            Assert.Equal(6, Directory.GetFiles(Path.Combine(stills, "Stream 1"), "*.bmp", SearchOption.AllDirectories).Length);
+            Assert.Equal(12, Directory.GetFiles(Path.Combine(stills, "Stream 2"), "*.bmp", SearchOption.AllDirectories).Length);
+            Assert.Equal(Ms(400), Model.CurrentClockTime.PlaybackTime);
+
+            // A second export, of the whole recording, cancelled as soon as it starts: the progress
+            // dialog closes by itself, without waiting for OK, and the export stops short.
+            Model.ExportStartTime = SvSampleTime.Empty;
+            Model.ExportEndTime = SvSampleTime.Empty;
+            string cancelled = Path.Combine(output, "cancelled");
+            bool cancelClicked = false, okShown = false;
+            WhenDialogsShow(
+                dialog =>
+                {
+                    ComboBox configurations = All(dialog).OfType<ComboBox>().Single();
+                    configurations.SelectedItem = configurations.Items.Cast<Welteria.LandaTor.Export.ExportConfiguration>()
+                        .Single(c => c.Name == "Still images (BMP)");
+                    dialog.AcceptButton.PerformClick();
+                    return true;
+                },
+                SaveAs(cancelled),
+                dialog =>
+                {
+                    Button ok = All(dialog).OfType<Button>().Single(b => b.Text == "OK");
+                    if (ok.Visible)
+                    {
+                        okShown = true;
+                        ok.PerformClick();
+                        return true;
+                    }
+                    All(dialog).OfType<Button>().Single(b => b.Text == "Cancel").PerformClick();
+                    cancelClicked = true;
+                    return true;
+                });
+            MenuItem("Save &video").PerformClick();
+
+            Assert.True(cancelClicked);
+            Assert.False(okShown);
+            // The whole recording is 10 + 20 frames.
+            Assert.InRange(Directory.GetFiles(cancelled, "*.bmp", SearchOption.AllDirectories).Length, 0, 29);
+        }
+    }
+}

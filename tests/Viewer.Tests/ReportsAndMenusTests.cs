@@ -1,0 +1,365 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using EvmeMex;
+using Welteria;
+using Welteria.CCTVModel;
+using Welteria.LandaTor;
+using Welteria.LandaTor.Config;
+using Xunit;
+
+namespace Viewer.Tests
+{
+    /// <summary>
+    /// The Help, Debug and Footpedal menus, the toolbar alert, the crash report dialog and the
+    /// load-failure report, driven through the window under Xvfb. Reports go to the report server
+    /// stand-in (stubs/FogBugzServer), started here on a free port, or to a mail pickup folder.
+    /// </summary>
+    [Collection("ViewerCoreGlobals")]
+    public class ReportsAndMenusTests : IClassFixture<RecordingFixture>, IDisposable
+    {
+        readonly RecordingFixture recording;
+        readonly ProductIdentity identityBefore;
+        readonly LandaTorConfig configBefore = LandaTorConfig.Current;
+        readonly List<string> messages = new List<string>();
+        readonly UserMessageEventHandler onMessage;
+        readonly Form parent = new Form();
+        readonly LandaTorForm window;
+        readonly string folder = Path.Combine(Path.GetTempPath(), "ReportsAndMenusTests-" + Guid.NewGuid());
+        Process server;
+
+        public ReportsAndMenusTests(RecordingFixture recording)
+        {
+            this.recording = recording;
+            Directory.CreateDirectory(folder);
+            identityBefore = ProductIdentity.Current;
+            ProductIdentity.Current = ProductIdentity.Default;
+            LandaTorConfig.Current.LogFilePath = Path.Combine(recording.Folder, "events.csv");
+            onMessage = m => { lock (messages) messages.Add(m.Message); return DialogResult.OK; };
+            UserMessage.ShowMessage += onMessage;
+            window = new LandaTorForm(parent, ProductIdentity.Current, LandaTorView.UIFlags.DebugMenu, new DecoderCollection(null, null, null));
+            parent.Show();
+            Application.DoEvents();
+        }
+
+        public void Dispose()
+        {
+            if (!parent.IsDisposed)
+                parent.Close();
+            Application.DoEvents();
+            UserMessage.ShowMessage -= onMessage;
+            ProductIdentity.Current = identityBefore;
+            LandaTorConfig.Current = configBefore;
+            if (server != null)
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
+            Directory.Delete(folder, true);
+        }
+
+        LandaTorModel Model { get { return window.LandaTorView.Model; } }
+
+        static void WaitFor(Func<bool> condition, int seconds = 10)
+        {
+            DateTime until = DateTime.Now.AddSeconds(seconds);
+            while (!condition() && DateTime.Now < until)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Application.DoEvents();
+            Assert.True(condition());
+        }
+
+        static IEnumerable<Control> All(Control control)
+        {
+            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        ToolStripMenuItem MenuItem(string caption)
+        {
+            MenuStrip menu = All(window).OfType<MenuStrip>().First();
+            return menu.Items.OfType<ToolStripMenuItem>().SelectMany(m => new[] { m }.Concat(m.DropDownItems.OfType<ToolStripMenuItem>()))
+                .First(i => i.Text.StartsWith(caption));
+        }
+
+        static Form OpenForm(string typeName)
+        {
+            return Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == typeName);
+        }
+
+        static void Raise(object target, string method, params object[] args)
+        {
+            MethodInfo m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            m.Invoke(target, args);
+        }
+
+        static object Field(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        /// <summary>
+        /// Handles the first modal form that matches, once it shows.
+        /// </summary>
+        static void WhenDialogShows(Func<Form, bool> match, Action<Form> handle)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && match(f));
+                if (dialog == null)
+                    return;
+                timer.Stop();
+                handle(dialog);
+            };
+            timer.Start();
+        }
+
+        /// <summary>
+        /// The viewer's settings as read from an app.config section holding these attributes.
+        /// </summary>
+        void UseSettings(string attributes)
+        {
+            string file = Path.Combine(folder, "settings.config");
+            File.WriteAllText(file,
+                "<?xml version=\"1.0\"?><configuration><configSections>" +
+                "<section name=\"LandaTor\" type=\"Welteria.LandaTor.Config.LandaTorConfig, LandaTor\" />" +
+                "</configSections><LandaTor " + attributes + " /></configuration>");
+            var map = new ExeConfigurationFileMap { ExeConfigFilename = file };
+            LandaTorConfig.Current = (LandaTorConfig)ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None).GetSection("LandaTor");
+            LandaTorConfig.Current.LogFilePath = Path.Combine(recording.Folder, "events.csv");
+        }
+
+        /// <summary>
+        /// The viewer's settings as shipped (LandaTor.exe.config).
+        /// </summary>
+        void UseShippedSettings()
+        {
+            var map = new ExeConfigurationFileMap { ExeConfigFilename = typeof(LandaTorConfig).Assembly.Location + ".config" };
+            LandaTorConfig.Current = (LandaTorConfig)ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None).GetSection(ProductIdentity.Current.Name);
+            LandaTorConfig.Current.LogFilePath = Path.Combine(recording.Folder, "events.csv");
+        }
+
+        /// <summary>
+        /// Starts the report server stand-in on a free port; its reports go to the folder given.
+        /// </summary>
+        string StartReportServer(string reports)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string exe = Path.Combine(Path.GetDirectoryName(typeof(ReportsAndMenusTests).Assembly.Location), "FogBugzServer.exe");
+            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " \"" + reports + "\"")
+                { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.StartsWith("Listening on", server.StandardOutput.ReadLine());
+            return "http://localhost:" + port + "/scoutSubmit.asp";
+        }
+
+        [Fact]
+        public void AboutShowsTheNodeCode()
+        {
+            string nodeCode = null;
+            WhenDialogShows(f => f.GetType().Name == "SplashForm", dialog =>
+            {
+                nodeCode = All(dialog).OfType<TextBox>().Single(t => t.Name == "textBoxNodeCode").Text;
+                All(dialog).OfType<Button>().Single(b => b.Text == "Ok").PerformClick();
+            });
+            MenuItem("&About").PerformClick();
+
+            Assert.Equal(LicenseManager.GetNodeCode(), nodeCode);
+        }
+
+        [Fact]
+        public void LicenceActivationIsRefusedWithoutTheLicenceLibrary()
+        {
+            WhenDialogShows(f => f.GetType().Name == "SplashForm", splash =>
+            {
+                WhenDialogShows(f => f.Text == "Activate a licence", ask =>
+                {
+                    All(ask).OfType<TextBox>().Single().Text = "AAAA-BBBB-CCCC";
+                    All(ask).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                });
+                LinkLabel activate = All(splash).OfType<LinkLabel>().Single(l => l.Name == "linkLabelActivate");
+                Raise(activate, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(null));
+                splash.Close();
+            });
+            MenuItem("&License").PerformClick();
+
+            Assert.Contains("\"filechck.dll\" missing.", messages);
+            Assert.Contains(messages, m => m.Contains("could not be activated"));
+            Assert.False(LicenseManager.IsLicensed);
+            Assert.Same(LicenseManager.DefaultLicense, LicenseManager.LookForNalpeironLicenses(ProductIdentity.Current, null));
+        }
+
+        [Fact]
+        public void TheDecoderListListsTheEnginesPlugIn()
+        {
+            Assert.True(MenuItem("&Debug").Available);
+
+            MenuItem("Decoder &list").PerformClick();
+
+            Form list = OpenForm("DecoderInfoForm");
+            string plugIn = new DecoderCollection(null, null, null).Decoders.Single().Name;
+            Assert.Contains("000: " + plugIn, All(list).OfType<TextBox>().Single().Text);
+            list.Close();
+        }
+
+        [Fact]
+        public void ChangingTheLogLevelTakesEffect()
+        {
+            LogLevel before = Logger.MaximumLevel;
+            var logged = new List<string>();
+            Logger.MessageEventHandler handler = (level, message) => { lock (logged) logged.Add(message); };
+            Logger.Message += handler;
+            try
+            {
+                MenuItem("Set log&ging level").PerformClick();
+                Form control = OpenForm("LoggerLevelControl");
+                TrackBar slider = All(control).OfType<TrackBar>().Single();
+                slider.Value = Array.IndexOf(Enum.GetValues(typeof(LogLevel)), LogLevel.Error);
+                Raise(slider, "OnScroll", EventArgs.Empty);
+                control.Close();
+
+                Assert.Equal(LogLevel.Error, Logger.MaximumLevel);
+                Logger.WriteLine(LogLevel.Debug, "ReportsAndMenusTests debug line");
+                Logger.WriteLine(LogLevel.Error, "ReportsAndMenusTests error line");
+                Assert.DoesNotContain("ReportsAndMenusTests debug line", logged);
+                Assert.Contains("ReportsAndMenusTests error line", logged);
+            }
+            finally
+            {
+                Logger.Message -= handler;
+                Logger.MaximumLevel = before;
+            }
+        }
+
+        [Fact]
+        public void ACrashReportSentByHttpReachesTheReportServer()
+        {
+            string reports = Path.Combine(folder, "reports");
+            UseSettings("ErrorSubmitURL=\"" + StartReportServer(reports) + "\"");
+            string answer = null;
+            using (var dialog = new ErrorUploadDialog(new ExceptionReporter(new InvalidOperationException("decoder crashed")), Model))
+            {
+                dialog.Show(parent);
+                All(dialog).OfType<TextBox>().Single(t => t.Name == "textBoxUser").Text = "I pressed play";
+                WhenDialogShows(f => f.Text == "Error Report Submitted", box =>
+                {
+                    answer = box.Text;
+                    box.Close();
+                });
+                All(dialog).OfType<Button>().Single(b => b.Text == "Report Error").PerformClick();
+            }
+
+            Assert.NotNull(answer);
+            string report = File.ReadAllText(Directory.GetFiles(reports).Single());
+            Assert.Contains("Description: Message: decoder crashed", report);
+            Assert.Contains("Extra: I pressed play", report);
+            Assert.Contains("Email: support@vendor.example", report);
+        }
+
+        [Fact]
+        public void SendLogFilesPostsTheLogsToTheReportServer()
+        {
+            string reports = Path.Combine(folder, "reports");
+            string errorLog = Path.Combine(folder, "errorlog.txt");
+            File.WriteAllText(errorLog, "2026-01-02 03:04:05.000 Error decoder stalled" + Environment.NewLine);
+            UseSettings("LoadFailureURL=\"" + StartReportServer(reports) + "\" AppErrorLog=\"" + errorLog + "\"");
+
+            MenuItem("Send Log Files").PerformClick();
+
+            WaitFor(() => Directory.Exists(reports) && Directory.GetFiles(reports).Length == 1);
+            string report = File.ReadAllText(Directory.GetFiles(reports).Single());
+            Assert.Contains("**** " + errorLog + " ****", report);
+            Assert.Contains("Error decoder stalled", report);
+        }
+
+        [Fact]
+        public void ALoadFailureReportByMailLandsInThePickupFolder()
+        {
+            string pickup = Path.Combine(folder, "mail");
+            Directory.CreateDirectory(pickup);
+            string failed = Path.Combine(folder, "failed");
+            Directory.CreateDirectory(failed);
+            string notVideo = Path.Combine(failed, "notes.txt");
+            File.WriteAllText(notVideo, "not a recording");
+            UseSettings("LoadFailureUseEmail=\"true\" LoadFailureMailPickupFolder=\"" + pickup + "\" FileScanProbeTool=\"ffmpeg\" " +
+                        "LoadFailureRecipientAddress=\"reports@vendor.example\"");
+
+            window.LoadFile(notVideo, DecoderInfo.Unknown.Name);
+
+            Form form = Application.OpenForms.OfType<LoadFailureReportForm>().Single(f => f.Owner == parent);
+            All(form).OfType<TextBox>().Single(t => t.Name == "textBoxEmail").Text = "user@example.org";
+            All(form).OfType<Button>().Single(b => b.Text == "Send after scan").PerformClick();
+            WaitFor(() => Directory.GetFiles(pickup).Length == 1, 30);
+            string mail = File.ReadAllText(Directory.GetFiles(pickup).Single());
+            Assert.Contains("To: reports@vendor.example", mail);
+            Assert.Contains("Failed to load " + notVideo, mail);
+            Assert.Contains("Probe " + notVideo, mail);
+            Assert.Contains("user@example.org", mail);
+            form.Close();
+        }
+
+        [Fact]
+        public void FootPedalPlayDrivesPlaybackAndReleaseGoesBackTheConfiguredSeconds()
+        {
+            UseShippedSettings();
+            window.LoadFile(recording.Path2Cameras, DecoderInfo.Unknown.Name);
+            WaitFor(() => Model.LoadState == LoadState.Loaded && Model.CurrentClockTime.PlaybackTime == RecordingFixture.Start);
+            object usb = Field(Field(Field(window.LandaTorView, "controller"), "footPedal"), "usb");
+            var configuration = new Welteria.LandaTor.FootPedal.FootPedalConfiguration();
+            int rewindBefore = configuration.RewindSeconds;
+            try
+            {
+                Raise(usb, "RaiseSpecifiedDeviceArrived");
+                WaitFor(() => MenuItem("Foot&pedal").Available);
+                WhenDialogShows(f => f.Text == "Configure footpedal", dialog =>
+                {
+                    All(dialog).OfType<NumericUpDown>().Single().Value = 1;
+                    All(dialog).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                });
+                MenuItem("Configure footpedal").PerformClick();
+                Assert.Equal(1, configuration.RewindSeconds);
+
+                Raise(usb, "RaiseDataReceived", new byte[] { 0, 0x02 });
+                Assert.Equal(1.0, Model.PlaybackSpeed);
+                WaitFor(() => Model.CurrentClockTime.PlaybackTime >= RecordingFixture.Start + 12 * TimeSpan.TicksPerSecond / 10);
+                long released = Model.CurrentClockTime.PlaybackTime;
+                Raise(usb, "RaiseDataReceived", new byte[] { 0, 0x00 });
+
+                Assert.Equal(0, Model.PlaybackSpeed);
+                WaitFor(() => Model.CurrentClockTime.PlaybackTime < released - TimeSpan.TicksPerSecond / 2);
+            }
+            finally
+            {
+                configuration.RewindSeconds = rewindBefore;
+            }
+        }
+
+        [Fact]
+        public void TheToolbarAlertTellsTheErrorsLoggedWhilePlaying()
+        {
+            window.LoadFile(recording.Path2Cameras, DecoderInfo.Unknown.Name);
+            WaitFor(() => Model.LoadState == LoadState.Loaded);
+            ToolStrip toolStrip = All(window).OfType<ToolStrip>().First(t => !(t is MenuStrip));
+            ToolStripItem alert = toolStrip.Items.Cast<ToolStripItem>().First(i => (i.ToolTipText ?? "").StartsWith("There were some problems"));
+
+            Logger.WriteLine(LogLevel.Error, "camera 2 lost its picture");
+            WaitFor(() => alert.Available);
+            alert.PerformClick();
+
+            Assert.Contains(messages, m => m.Contains("camera 2 lost its picture"));
+        }
+    }
+}

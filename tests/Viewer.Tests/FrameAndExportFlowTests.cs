@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Welteria.CCTVModel;
@@ -172,9 +173,6 @@ namespace Viewer.Tests
 
         static bool IsDark(Color c) { return c.R < 100 && c.G < 100 && c.B < 100; }
 
-        [DllImport("libdl.so.2")]
-        static extern IntPtr dlopen(string file, int mode);
-
         [Fact]
         public void CtrlSSavesTheShownFrameAsBitmapOrJpegWithItsDetailsBelow()
         {
@@ -205,16 +203,18 @@ namespace Viewer.Tests
         [Fact]
         public void CtrlPPrintsTheShownFrameOnTheDefaultPrinter()
         {
-            // The printer stand-in (stubs/Cups) delivers each job as PostScript into the spool
-            // folder; Ghostscript turns the A4 page into a picture at 20 dots per inch.
-            Assert.NotEqual(IntPtr.Zero, dlopen(Path.Combine(Path.GetDirectoryName(typeof(LandaTorView).Assembly.Location), "libcups.so.2"), 0x102));
-            Environment.SetEnvironmentVariable("LANDATOR_PRINT_SPOOL", output);
+            // The default printer is a CUPS queue whose device is a file (.ci/run sets it up);
+            // Ghostscript turns the A4 page into a picture at 20 dots per inch.
+            string device = Encoding.ASCII.GetString(RecordingFixture.Run("lpstat", "-v"));
+            string job = device.Substring(device.IndexOf("///") + 2).Trim();
+            File.Delete(job);
             Load(RedRecording(), 1);
 
             PressKeys(Keys.Control | Keys.P);
 
             Assert.Empty(messages);
-            string job = Directory.GetFiles(output, "job-*.ps").Single();
+            for (int wait = 0; wait < 300 && Encoding.ASCII.GetString(RecordingFixture.Run("lpstat", "-o")).Trim() != ""; wait++)
+                Thread.Sleep(100);
             Assert.StartsWith("%!PS", File.ReadAllText(job));
             string page = Path.Combine(output, "page.png");
             RecordingFixture.Run("gs", "-q -sDEVICE=png16m -r20 -o \"" + page + "\" \"" + job + "\"");

@@ -866,8 +866,8 @@ namespace Welteria.LandaTor
 
         /// <summary>
         /// Convert › Save video: the part and the configuration (SaveVideoDialog, from the start
-        /// and end points, else the whole recording), where to save it, then the export of the
-        /// selected streams with its progress (ExportProgressDialog2).
+        /// and end points, else the whole recording), where to save it (or, for a disc, the burner),
+        /// then the export of the selected streams with its progress (ExportProgressDialog2).
         /// </summary>
         private void menu_SaveVideo(object sender, EventArgs e)
         {
@@ -892,6 +892,24 @@ namespace Welteria.LandaTor
                     destinationType = ExportDestination.ExportDestinationType.Folder;
                 else if (configuration.Engine == ExportEngine.FFMPEG)
                     destinationType = Export.FFMpegExporter.FFMpegExporter.GetExportDestinationType(definition);
+                if (configuration.FileFormat is Export.FileFormats.BURN)
+                {
+                    // Burned to a disc: the burner is chosen instead of a file, and the disc image
+                    // is made in the staging folder.
+                    if (!Export.DVD.DVDService.Initialise())
+                    {
+                        UserMessage.Show(this, "No DVD burner was found.", ApplicationResources.ApplicationTitle,
+                            MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        return;
+                    }
+                    using (Export.DVD.DVDDeviceDialog dialog = new Export.DVD.DVDDeviceDialog())
+                    {
+                        if (dialog.ShowDialog(this) != DialogResult.OK)
+                            return;
+                        definition.Destination = new ExportDestination(dialog.SelectedDeviceID, LandaTorConfig.Current.ExportTempPath, "LandaTor Disc.iso");
+                    }
+                }
+                else
                 using (SaveFileDialog dialog = new SaveFileDialog())
                 {
                     dialog.Title = "Save video";

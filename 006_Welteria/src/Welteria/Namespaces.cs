@@ -19,3 +19,4 @@ namespace Welteria.LandaTor.Plugins { }
 namespace Welteria.LandaTor.XML { }
 namespace Welteria.LandaTor.MVC.View { }
 namespace SMARTDOT.MDbase { }
+namespace MCDB { }

@@ -11,6 +11,7 @@ using Welteria.LandaTor;
 using Welteria.LandaTor.Config;
 using Welteria.LandaTor.Export;
 using Xunit;
+using static Viewer.Tests.Ui;
 
 namespace Viewer.Tests
 {
@@ -27,11 +28,6 @@ namespace Viewer.Tests
         public DvdBurnTests(RecordingFixture recording)
         {
             this.recording = recording;
-        }
-
-        static IEnumerable<Control> All(Control control)
-        {
-            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
         }
 
         [Fact]
@@ -62,8 +58,7 @@ namespace Viewer.Tests
                 // The modal dialogs in turn: the configuration, the burner (OK once it is ready to
                 // burn), and the progress to its end.
                 string burner = null;
-                var steps = new Queue<Func<Form, bool>>(new Func<Form, bool>[]
-                {
+                var steps = WhenDialogsShow(
                     dialog =>
                     {
                         ComboBox configurations = All(dialog).OfType<ComboBox>().Single();
@@ -76,23 +71,9 @@ namespace Viewer.Tests
                         burner = All(dialog).OfType<ComboBox>().Single().Text;
                         return Click(All(dialog).OfType<Button>().Single(b => b.Text == "OK"), b => b.Enabled);
                     },
-                    dialog => Click(All(dialog).OfType<Button>().Single(b => b.Text == "OK"), b => b.Visible)
-                });
-                var timer = new System.Windows.Forms.Timer { Interval = 10 };
-                Form handled = null;
-                timer.Tick += (s, e) =>
-                {
-                    Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && f != handled);
-                    if (dialog != null && steps.Count > 0 && steps.Peek()(dialog))
-                    {
-                        handled = dialog;
-                        steps.Dequeue();
-                    }
-                };
-                timer.Start();
+                    dialog => Click(All(dialog).OfType<Button>().Single(b => b.Text == "OK"), b => b.Visible));
                 All(window).OfType<MenuStrip>().First().Items.OfType<ToolStripMenuItem>()
                     .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).First(i => i.Text.StartsWith("Save &video")).PerformClick();
-                timer.Stop();
                 Assert.Empty(steps);
                 Assert.Equal("Disc file " + disc, burner);
             }

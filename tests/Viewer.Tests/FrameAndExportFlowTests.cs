@@ -15,6 +15,7 @@ using Welteria.LandaTor;
 using Welteria.LandaTor.Config;
 using Welteria.LandaTor.Export.UI;
 using Xunit;
+using static Viewer.Tests.Ui;
 
 namespace Viewer.Tests
 {
@@ -23,67 +24,15 @@ namespace Viewer.Tests
     /// keys and dialogs as a user would. Runs under Xvfb.
     /// </summary>
     [Collection("ViewerCoreGlobals")]
-    public class FrameAndExportFlowTests : IClassFixture<RecordingFixture>, IDisposable
+    public class FrameAndExportFlowTests : WindowHarness, IClassFixture<RecordingFixture>
     {
-        readonly RecordingFixture recording;
-        readonly ProductIdentity identityBefore;
-        readonly List<string> messages = new List<string>();
-        readonly UserMessageEventHandler onMessage;
-        readonly Form parent = new Form();
-        readonly LandaTorForm window;
         readonly string output;
 
         public FrameAndExportFlowTests(RecordingFixture recording)
+            : base(recording)
         {
-            this.recording = recording;
             output = Path.Combine(recording.Folder, "flow-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(output);
-            identityBefore = ProductIdentity.Current;
-            ProductIdentity.Current = ProductIdentity.Default;
-            LandaTorConfig.Current.LogFilePath = Path.Combine(recording.Folder, "events.csv");
-            onMessage = m => { messages.Add(m.Message); return DialogResult.OK; };
-            UserMessage.ShowMessage += onMessage;
-            window = new LandaTorForm(parent, ProductIdentity.Current, LandaTorView.UIFlags.None, new DecoderCollection(null, null, null));
-            parent.Show();
-            Application.DoEvents();
-        }
-
-        public void Dispose()
-        {
-            if (!parent.IsDisposed)
-                parent.Close();
-            Application.DoEvents();
-            UserMessage.ShowMessage -= onMessage;
-            ProductIdentity.Current = identityBefore;
-        }
-
-        LandaTorModel Model { get { return window.LandaTorView.Model; } }
-
-        static long Ms(long milliseconds)
-        {
-            return RecordingFixture.Start + milliseconds * TimeSpan.TicksPerMillisecond;
-        }
-
-        static void WaitFor(Func<bool> condition)
-        {
-            DateTime until = DateTime.Now.AddSeconds(20);
-            while (!condition() && DateTime.Now < until)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            Application.DoEvents();
-            Assert.True(condition());
-        }
-
-        static IEnumerable<Control> All(Control control)
-        {
-            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-        }
-
-        VideoSampleControl[] Cameras
-        {
-            get { return All(window).OfType<VideoSampleControl>().OrderBy(c => c.Stream.Number).ToArray(); }
         }
 
         ToolStripMenuItem MenuItem(string caption)
@@ -91,38 +40,6 @@ namespace Viewer.Tests
             MenuStrip menu = All(window).OfType<MenuStrip>().First();
             return menu.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
                 .First(i => i.Text.StartsWith(caption));
-        }
-
-        void PressKeys(Keys keys)
-        {
-            Message message = new Message();
-            typeof(LandaTorView).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(window.LandaTorView, new object[] { message, keys });
-        }
-
-        /// <summary>
-        /// Handles the modal dialogs that show from now on, one step each, in order: a step
-        /// returns false while its dialog is not ready yet.
-        /// </summary>
-        static void WhenDialogsShow(params Func<Form, bool>[] steps)
-        {
-            var queue = new Queue<Func<Form, bool>>(steps);
-            var timer = new System.Windows.Forms.Timer { Interval = 10 };
-            Form handled = null;
-            timer.Tick += (s, e) =>
-            {
-                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && f != handled);
-                if (dialog == null)
-                    return;
-                if (queue.Peek()(dialog))
-                {
-                    handled = dialog;
-                    queue.Dequeue();
-                    if (queue.Count == 0)
-                        timer.Stop();
-                }
-            };
-            timer.Start();
         }
 
         /// <summary>
@@ -141,7 +58,7 @@ namespace Viewer.Tests
         void Load(string path, int cameras)
         {
             window.LoadFile(path, DecoderInfo.Unknown.Name);
-            WaitFor(() => Cameras.Length == cameras && Cameras.All(c => c.GetSample() != null));
+            WaitFor(() => Cameras.Length == cameras && Cameras.All(c => c.GetSample() != null), 20);
         }
 
         void GoTo(long milliseconds)
@@ -153,7 +70,7 @@ namespace Viewer.Tests
                 return true;
             });
             PressKeys(Keys.Control | Keys.G);
-            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(milliseconds));
+            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(milliseconds), 20);
         }
 
         /// <summary>
@@ -266,7 +183,7 @@ namespace Viewer.Tests
             PressKeys(Keys.Control | Keys.M);
             Assert.Contains(new SvSampleTime(Ms(1600)).ToString(TimeBasis.NormalizedTimeBasis), MenuItem("Set &end point").Text);
             PressKeys(Keys.Control | Keys.Shift | Keys.N);
-            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(400));
+            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(400), 20);
 
             // Save video: the still images configuration, a folder, and the progress to the end.
             string stills = Path.Combine(output, "stills");

@@ -9,6 +9,7 @@ using Welteria.FileOpenWizard;
 using Welteria.LandaTor;
 using Welteria.LandaTor.Config;
 using Xunit;
+using static Viewer.Tests.Ui;
 
 namespace Viewer.Tests
 {
@@ -64,22 +65,6 @@ namespace Viewer.Tests
                 .ToArray();
         }
 
-        static void WaitFor(Func<bool> condition)
-        {
-            DateTime until = DateTime.Now.AddSeconds(20);
-            while (!condition() && DateTime.Now < until)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            Assert.True(condition());
-        }
-
-        static IEnumerable<Control> All(Control control)
-        {
-            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-        }
-
         /// <summary>
         /// Posts to the window's thread.
         /// </summary>
@@ -127,10 +112,10 @@ namespace Viewer.Tests
                     .First(i => i.ToolTipText == "Wizard for Opening CCTV video files").PerformClick();
                 Form deviceForm = null;
                 WaitFor(() => (deviceForm = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Open Video Wizard")) != null
-                    && All(deviceForm).OfType<ListBox>().Single().Items.Count == 1);
+                    && All(deviceForm).OfType<ListBox>().Single().Items.Count == 1, 20);
                 Assert.Equal("Browse for a folder...", All(deviceForm).OfType<ListBox>().Single().Items[0].ToString());
                 All(deviceForm).OfType<Button>().Single(b => b.Text == "Cancel").PerformClick();
-                WaitFor(() => deviceForm.IsDisposed);
+                WaitFor(() => deviceForm.IsDisposed, 20);
 
                 LandaTorConfig.Current.FileOpenWizardFolder = folder;
                 ToolStripMenuItem menuItem = All(window).OfType<MenuStrip>().Single().Items.OfType<ToolStripMenuItem>()
@@ -141,7 +126,7 @@ namespace Viewer.Tests
                 WaitFor(() => (selectForm = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Select CCTV Video")) != null
                     && selectForm.Visible
                     && All(selectForm).OfType<Button>().Single(b => b.Text == "OK").Enabled == false
-                    && !All(selectForm).OfType<ProgressBar>().Single().Visible);
+                    && !All(selectForm).OfType<ProgressBar>().Single().Visible, 20);
                 ListView list = All(selectForm).OfType<ListView>().Single();
                 Assert.Same(parent, selectForm.Owner);
 
@@ -156,16 +141,16 @@ namespace Viewer.Tests
                 Assert.True(ok.Enabled);
                 ok.PerformClick();
 
-                WaitFor(() => window.LandaTorView.Model.LoadState == LoadState.Loaded);
+                WaitFor(() => window.LandaTorView.Model.LoadState == LoadState.Loaded, 20);
                 Assert.Equal(camera, window.LandaTorView.Model.LoadUrl);
                 Assert.Single(window.LandaTorView.Model.KnownStreams);
-                WaitFor(() => !selectForm.Visible);
+                WaitFor(() => !selectForm.Visible, 20);
                 Assert.Empty(messages);
 
                 // A folder with no video in it ends the next search with a message.
                 LandaTorConfig.Current.FileOpenWizardFolder = Path.GetDirectoryName(MakeFile("empty/notes.txt"));
                 menuItem.PerformClick();
-                WaitFor(() => messages.Contains("No video files found"));
+                WaitFor(() => messages.Contains("No video files found"), 20);
             }
             finally
             {

@@ -15,6 +15,7 @@ using Welteria.CCTVModel;
 using Welteria.LandaTor;
 using Welteria.LandaTor.Config;
 using Xunit;
+using static Viewer.Tests.Ui;
 
 namespace Viewer.Tests
 {
@@ -24,39 +25,21 @@ namespace Viewer.Tests
     /// stand-in (stubs/FogBugzServer), started here on a free port, or to a mail pickup folder.
     /// </summary>
     [Collection("ViewerCoreGlobals")]
-    public class ReportsAndMenusTests : IClassFixture<RecordingFixture>, IDisposable
+    public class ReportsAndMenusTests : WindowHarness, IClassFixture<RecordingFixture>
     {
-        readonly RecordingFixture recording;
-        readonly ProductIdentity identityBefore;
         readonly LandaTorConfig configBefore = LandaTorConfig.Current;
-        readonly List<string> messages = new List<string>();
-        readonly UserMessageEventHandler onMessage;
-        readonly Form parent = new Form();
-        readonly LandaTorForm window;
         readonly string folder = Path.Combine(Path.GetTempPath(), "ReportsAndMenusTests-" + Guid.NewGuid());
         Process server;
 
         public ReportsAndMenusTests(RecordingFixture recording)
+            : base(recording, LandaTorView.UIFlags.DebugMenu)
         {
-            this.recording = recording;
             Directory.CreateDirectory(folder);
-            identityBefore = ProductIdentity.Current;
-            ProductIdentity.Current = ProductIdentity.Default;
-            LandaTorConfig.Current.LogFilePath = Path.Combine(recording.Folder, "events.csv");
-            onMessage = m => { lock (messages) messages.Add(m.Message); return DialogResult.OK; };
-            UserMessage.ShowMessage += onMessage;
-            window = new LandaTorForm(parent, ProductIdentity.Current, LandaTorView.UIFlags.DebugMenu, new DecoderCollection(null, null, null));
-            parent.Show();
-            Application.DoEvents();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            if (!parent.IsDisposed)
-                parent.Close();
-            Application.DoEvents();
-            UserMessage.ShowMessage -= onMessage;
-            ProductIdentity.Current = identityBefore;
+            base.Dispose();
             LandaTorConfig.Current = configBefore;
             if (server != null)
             {
@@ -64,25 +47,6 @@ namespace Viewer.Tests
                 server.WaitForExit();
             }
             Directory.Delete(folder, true);
-        }
-
-        LandaTorModel Model { get { return window.LandaTorView.Model; } }
-
-        static void WaitFor(Func<bool> condition, int seconds = 10)
-        {
-            DateTime until = DateTime.Now.AddSeconds(seconds);
-            while (!condition() && DateTime.Now < until)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            Application.DoEvents();
-            Assert.True(condition());
-        }
-
-        static IEnumerable<Control> All(Control control)
-        {
-            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
         }
 
         ToolStripMenuItem MenuItem(string caption)

@@ -11,6 +11,7 @@ using Welteria.LandaTor;
 using Welteria.LandaTor.Config;
 using Welteria.UI.Controls;
 using Xunit;
+using static Viewer.Tests.Ui;
 
 namespace Viewer.Tests
 {
@@ -20,69 +21,16 @@ namespace Viewer.Tests
     /// audio, 2 s). Runs under Xvfb.
     /// </summary>
     [Collection("ViewerCoreGlobals")]
-    public class WindowTests : IClassFixture<RecordingFixture>, IDisposable
+    public class WindowTests : WindowHarness, IClassFixture<RecordingFixture>
     {
-        readonly RecordingFixture recording;
-        readonly ProductIdentity identityBefore;
-        readonly List<string> messages = new List<string>();
-        readonly UserMessageEventHandler onMessage;
-        readonly Form parent = new Form();
-        readonly LandaTorForm window;
-
         public WindowTests(RecordingFixture recording)
+            : base(recording)
         {
-            this.recording = recording;
-            identityBefore = ProductIdentity.Current;
-            ProductIdentity.Current = ProductIdentity.Default;
-            LandaTorConfig.Current.LogFilePath = Path.Combine(recording.Folder, "events.csv");
-            onMessage = m => { messages.Add(m.Message); return DialogResult.OK; };
-            UserMessage.ShowMessage += onMessage;
-            window = new LandaTorForm(parent, ProductIdentity.Current, LandaTorView.UIFlags.None, new DecoderCollection(null, null, null));
-            parent.Show();
-            Application.DoEvents();
-        }
-
-        public void Dispose()
-        {
-            if (!parent.IsDisposed)
-                parent.Close();
-            Application.DoEvents();
-            UserMessage.ShowMessage -= onMessage;
-            ProductIdentity.Current = identityBefore;
-        }
-
-        LandaTorModel Model { get { return window.LandaTorView.Model; } }
-
-        static long Ms(long milliseconds)
-        {
-            return RecordingFixture.Start + milliseconds * TimeSpan.TicksPerMillisecond;
-        }
-
-        static void WaitFor(Func<bool> condition)
-        {
-            DateTime until = DateTime.Now.AddSeconds(10);
-            while (!condition() && DateTime.Now < until)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            Application.DoEvents();
-            Assert.True(condition());
-        }
-
-        IEnumerable<Control> All(Control control)
-        {
-            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
         }
 
         T Find<T>() where T : Control
         {
             return All(window).OfType<T>().First();
-        }
-
-        VideoSampleControl[] Cameras
-        {
-            get { return All(window).OfType<VideoSampleControl>().OrderBy(c => c.Stream.Number).ToArray(); }
         }
 
         ToolStripMenuItem MenuItem(string caption)
@@ -107,13 +55,6 @@ namespace Viewer.Tests
         {
             typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, control.Height / 2, 0) });
-        }
-
-        void PressKeys(Keys keys)
-        {
-            Message message = new Message();
-            typeof(LandaTorView).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(window.LandaTorView, new object[] { message, keys });
         }
 
         /// <summary>

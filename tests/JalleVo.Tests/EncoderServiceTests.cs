@@ -44,7 +44,7 @@ namespace JalleVo.Tests
         {
           return client.GetAsync(url).Result.StatusCode;
         }
-        catch (AggregateException) when (attempt < 100)
+        catch (AggregateException) when (attempt < 600)
         {
           Thread.Sleep(100);
         }

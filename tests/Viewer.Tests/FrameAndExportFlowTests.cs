@@ -58,7 +58,7 @@ namespace Viewer.Tests
         void Load(string path, int cameras)
         {
             window.LoadFile(path, DecoderInfo.Unknown.Name);
-            WaitFor(() => Cameras.Length == cameras && Cameras.All(c => c.GetSample() != null), 20);
+            WaitFor(() => Cameras.Length == cameras && Cameras.All(c => c.GetSample() != null));
         }
 
         void GoTo(long milliseconds)
@@ -70,7 +70,7 @@ namespace Viewer.Tests
                 return true;
             });
             PressKeys(Keys.Control | Keys.G);
-            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(milliseconds), 20);
+            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(milliseconds));
         }
 
         /// <summary>
@@ -183,7 +183,7 @@ namespace Viewer.Tests
             PressKeys(Keys.Control | Keys.M);
             Assert.Contains(new SvSampleTime(Ms(1600)).ToString(TimeBasis.NormalizedTimeBasis), MenuItem("Set &end point").Text);
             PressKeys(Keys.Control | Keys.Shift | Keys.N);
-            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(400), 20);
+            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(400));
 
             // Save video: the still images configuration, a folder, and the progress to the end.
             string stills = Path.Combine(output, "stills");

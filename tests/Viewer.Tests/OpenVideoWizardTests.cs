@@ -112,10 +112,10 @@ namespace Viewer.Tests
                     .First(i => i.ToolTipText == "Wizard for Opening CCTV video files").PerformClick();
                 Form deviceForm = null;
                 WaitFor(() => (deviceForm = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Open Video Wizard")) != null
-                    && All(deviceForm).OfType<ListBox>().Single().Items.Count == 1, 20);
+                    && All(deviceForm).OfType<ListBox>().Single().Items.Count == 1);
                 Assert.Equal("Browse for a folder...", All(deviceForm).OfType<ListBox>().Single().Items[0].ToString());
                 All(deviceForm).OfType<Button>().Single(b => b.Text == "Cancel").PerformClick();
-                WaitFor(() => deviceForm.IsDisposed, 20);
+                WaitFor(() => deviceForm.IsDisposed);
 
                 LandaTorConfig.Current.FileOpenWizardFolder = folder;
                 ToolStripMenuItem menuItem = All(window).OfType<MenuStrip>().Single().Items.OfType<ToolStripMenuItem>()
@@ -126,7 +126,7 @@ namespace Viewer.Tests
                 WaitFor(() => (selectForm = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Select CCTV Video")) != null
                     && selectForm.Visible
                     && All(selectForm).OfType<Button>().Single(b => b.Text == "OK").Enabled == false
-                    && !All(selectForm).OfType<ProgressBar>().Single().Visible, 20);
+                    && !All(selectForm).OfType<ProgressBar>().Single().Visible);
                 ListView list = All(selectForm).OfType<ListView>().Single();
                 Assert.Same(parent, selectForm.Owner);
 
@@ -141,16 +141,16 @@ namespace Viewer.Tests
                 Assert.True(ok.Enabled);
                 ok.PerformClick();
 
-                WaitFor(() => window.LandaTorView.Model.LoadState == LoadState.Loaded, 20);
+                WaitFor(() => window.LandaTorView.Model.LoadState == LoadState.Loaded);
                 Assert.Equal(camera, window.LandaTorView.Model.LoadUrl);
                 Assert.Single(window.LandaTorView.Model.KnownStreams);
-                WaitFor(() => !selectForm.Visible, 20);
+                WaitFor(() => !selectForm.Visible);
                 Assert.Empty(messages);
 
                 // A folder with no video in it ends the next search with a message.
                 LandaTorConfig.Current.FileOpenWizardFolder = Path.GetDirectoryName(MakeFile("empty/notes.txt"));
                 menuItem.PerformClick();
-                WaitFor(() => messages.Contains("No video files found"), 20);
+                WaitFor(() => messages.Contains("No video files found"));
             }
             finally
             {

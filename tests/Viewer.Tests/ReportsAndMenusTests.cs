@@ -266,7 +266,7 @@ namespace Viewer.Tests
             Form form = Application.OpenForms.OfType<LoadFailureReportForm>().Single(f => f.Owner == parent);
             All(form).OfType<TextBox>().Single(t => t.Name == "textBoxEmail").Text = "user@example.org";
             All(form).OfType<Button>().Single(b => b.Text == "Send after scan").PerformClick();
-            WaitFor(() => Directory.GetFiles(pickup).Length == 1, 30);
+            WaitFor(() => Directory.GetFiles(pickup).Length == 1);
             string mail = File.ReadAllText(Directory.GetFiles(pickup).Single());
             Assert.Contains("To: reports@vendor.example", mail);
             Assert.Contains("Failed to load " + notVideo, mail);

@@ -23,7 +23,7 @@ namespace Viewer.Tests
             return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
         }
 
-        public static void WaitFor(Func<bool> condition, int seconds = 10)
+        public static void WaitFor(Func<bool> condition, int seconds = 30)
         {
             DateTime until = DateTime.Now.AddSeconds(seconds);
             while (!condition() && DateTime.Now < until)

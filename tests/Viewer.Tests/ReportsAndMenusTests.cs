@@ -77,16 +77,13 @@ namespace Viewer.Tests
         /// </summary>
         static void WhenDialogShows(Func<Form, bool> match, Action<Form> handle)
         {
-            var timer = new System.Windows.Forms.Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
+            WhenDialogsShow(dialog =>
             {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && match(f));
-                if (dialog == null)
-                    return;
-                timer.Stop();
+                if (!match(dialog))
+                    return false;
                 handle(dialog);
-            };
-            timer.Start();
+                return true;
+            });
         }
 
         /// <summary>

@@ -57,23 +57,6 @@ namespace Viewer.Tests
                 .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, control.Height / 2, 0) });
         }
 
-        /// <summary>
-        /// Handles the next modal dialog once it is showing.
-        /// </summary>
-        static void WhenDialogShows(Action<Form> handle)
-        {
-            var timer = new System.Windows.Forms.Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
-                if (dialog == null)
-                    return;
-                timer.Stop();
-                handle(dialog);
-            };
-            timer.Start();
-        }
-
         void LoadRecording()
         {
             window.LoadFile(recording.Path2Cameras, DecoderInfo.Unknown.Name);
@@ -99,10 +82,11 @@ namespace Viewer.Tests
             RecordingFixture.Run("ffmpeg", "-v error -y -f lavfi -i testsrc=size=64x48:rate=5 -t 1 -c:v mpeg4 \"" + oneCamera + "\"");
             LoadRecording();
 
-            WhenDialogShows(dialog =>
+            WhenDialogsShow(dialog =>
             {
                 All(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = oneCamera;
                 All(dialog).OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                return true;
             });
             MenuItem("&Open video").PerformClick();
 
@@ -194,10 +178,11 @@ namespace Viewer.Tests
         {
             LoadRecording();
 
-            WhenDialogShows(dialog =>
+            WhenDialogsShow(dialog =>
             {
                 All(dialog).OfType<DateTimePicker>().Single().Value = new DateTime(Ms(1000));
                 dialog.AcceptButton.PerformClick();
+                return true;
             });
             PressKeys(Keys.Control | Keys.G);
 
@@ -228,10 +213,11 @@ namespace Viewer.Tests
         {
             LoadRecording();
 
-            WhenDialogShows(dialog =>
+            WhenDialogsShow(dialog =>
             {
                 All(dialog).OfType<FlowLayoutPanel>().SelectMany(p => All(p)).OfType<CheckBox>().First().Checked = false;
                 All(dialog).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                return true;
             });
             ToolButton("Select which cameras to show").PerformClick();
 

@@ -76,8 +76,6 @@ public class ProductIdentity
 	string name;
 	Guid id;
 	string licensedSupportText;
-	string supportEmail;
-	string copyrightText;
 	Color backgroundColour;
 	string customLogoBitmapName;
 	string welteriaLogoBitmapName;
@@ -92,8 +90,6 @@ public class ProductIdentity
 		this.name                     = name;
 		this.id                       = id;
 		this.licensedSupportText      = licensedSupportText;
-		this.supportEmail             = supportEmail;
-		this.copyrightText            = copyrightText;
 		this.backgroundColour         = backgroundColour;
 		this.customLogoBitmapName     = customLogoBitmapName;
 		this.welteriaLogoBitmapName   = welteriaLogoBitmapName;

@@ -9,9 +9,7 @@ namespace Welteria.VideoProcessing.AudioProcessing { }
 namespace Welteria.RecordingFileStructure { }
 namespace Welteria.RecordingFileStructure.Support { }
 namespace Welteria.LandaTor.Vision { }
-namespace GarneVan { }
 namespace Welteria.Logging { }
-namespace Welteria.LandaTor.WelteriaDebug { }
 namespace Welteria.Privilege { }
 namespace Welteria.Export.Test { }
 namespace Welteria.LibraryCmd { }

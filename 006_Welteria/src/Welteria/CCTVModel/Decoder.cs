@@ -85,6 +85,7 @@ namespace Welteria
                 return new QueryResult(System.IO.File.Exists(path) ? CCTVModel.QueryResult.WillAttempt : CCTVModel.QueryResult.CannotHandleURL, null);
 
             MediaFile file = MediaFile.Probe(path);
+            queried = file;
             if (file == null)
                 return new QueryResult(CCTVModel.QueryResult.CannotHandleURL, null);
             return new QueryResult(CCTVModel.QueryResult.WillAttempt, String.Format("{0}: {1} video, {2} audio",
@@ -103,7 +104,8 @@ namespace Welteria
         public void Load(string path)
         {
             OnLoadingProgress(0);
-            MediaFile file = MediaFile.Probe(path);
+            // The slow query that comes before Load has already read the file's header.
+            MediaFile file = queried != null && queried.Path == path ? queried : MediaFile.Probe(path);
             if (file == null)
                 throw new ObjectFailedException(Info.Name + " cannot handle " + path);
             for (int i = 0; i < file.Streams.Length; i++)
@@ -161,6 +163,7 @@ namespace Welteria
                     s.StopDecoder();
                 file = null;
             }
+            queried = null;
             tracks = new ITrack[0];
             resources = new string[0];
         }
@@ -176,5 +179,7 @@ namespace Welteria
         private ITrack[] tracks;
         private string[] resources;
         private MediaFile file;
+        /// <summary>What the last slow query read, for Load.</summary>
+        private MediaFile queried;
     }
 }

@@ -15,22 +15,15 @@ namespace Welteria.CCTVModel
     /// </summary>
     public class DecoderCollection
     {
-        /// <param name="decoders">Null for the engine's plug-ins.</param>
+        /// <param name="decoders">Every caller passes null: the decoders are the engine's plug-ins.</param>
         public DecoderCollection(DecoderInfo[] decoders, string blocklistUrl, string exportBlocklistUrl)
         {
             HashSet<string> blocked = ReadList(blocklistUrl);
             HashSet<string> exportBlocked = ReadList(exportBlocklistUrl);
             List<DecoderInfo> list = new List<DecoderInfo>();
-            if (decoders == null)
+            foreach (PluginDescription plugin in DecoderEngine.Plugins)
             {
-                foreach (PluginDescription plugin in DecoderEngine.Plugins)
-                {
-                    list.Add(new DecoderInfo(plugin, Names(plugin.Name, plugin.ComponentId).Any(exportBlocked.Contains)));
-                }
-            }
-            else
-            {
-                list.AddRange(decoders);
+                list.Add(new DecoderInfo(plugin, Names(plugin.Name, plugin.ComponentId).Any(exportBlocked.Contains)));
             }
             this.decoders = list.Where(d => !Names(d.Name, d.ComponentId).Any(blocked.Contains)).ToArray();
         }

@@ -124,9 +124,14 @@ namespace Welteria.CCTVModel
             get { return timezoneContext.hasTimezoneOffset; }
         }
 
+        private long Ticks(TimeBasis timeBasis)
+        {
+            return timeBasis == TimeBasis.Playback ? playbackTime : AdjustedDisplayTime;
+        }
+
         private DateTime ToDateTime(TimeBasis timeBasis)
         {
-            return new DateTime(timeBasis == TimeBasis.Playback ? playbackTime : AdjustedDisplayTime);
+            return new DateTime(Ticks(timeBasis));
         }
 
         public int Year(TimeBasis timeBasis) { return ToDateTime(timeBasis).Year; }
@@ -142,7 +147,7 @@ namespace Welteria.CCTVModel
         /// </summary>
         public string ToString(TimeBasis timeBasis)
         {
-            long ticks = timeBasis == TimeBasis.Playback ? playbackTime : AdjustedDisplayTime;
+            long ticks = Ticks(timeBasis);
             if (this == Empty || ticks < DateTime.MinValue.Ticks || ticks > DateTime.MaxValue.Ticks)
                 return "--:--:--";
             return new DateTime(ticks).ToString(timeBasis == TimeBasis.Clock ? "HH:mm:ss.fff" : "yyyy-MM-dd HH:mm:ss.fff",

@@ -68,7 +68,15 @@ namespace Welteria.LandaTor
             //Start with logging very verbose
             Logger.MaximumLevel = (LogLevel)Int32.MaxValue;
             // The user specified path is the configuration file's; Initialise loads the rest of it later.
-            LandaTorConfig config = (ConfigurationManager.GetSection(ProductIdentity.Default.Name) as LandaTorConfig) ?? LandaTorConfig.Default;
+            LandaTorConfig config = LandaTorConfig.Default;
+            try
+            {
+                config = (ConfigurationManager.GetSection(ProductIdentity.Default.Name) as LandaTorConfig) ?? config;
+            }
+            catch (ConfigurationErrorsException)
+            {
+                // Initialise reports the broken configuration file.
+            }
 
             //Check the log folder exists
             try

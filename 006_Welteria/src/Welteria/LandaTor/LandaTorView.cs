@@ -460,10 +460,15 @@ namespace Welteria.LandaTor
             SvSampleTime time = model.CurrentClockTime;
             if (time == SvSampleTime.Empty || time.PlaybackTime == long.MinValue || time.PlaybackTime == long.MaxValue)
                 time = model.TimeRange.FirstTime;
-            DateTime? chosen = AskForTime(new DateTime(time.PlaybackTime));
-            if (chosen.HasValue)
+            DateTimePicker picker = new DateTimePicker();
+            picker.Format = DateTimePickerFormat.Custom;
+            picker.CustomFormat = "dd/MM/yyyy HH:mm:ss";
+            picker.ShowUpDown = true;
+            picker.Value = new DateTime(time.PlaybackTime);
+            picker.Width = 220;
+            if (AskFor("Go to time", "Time:", picker))
             {
-                controller.GoToTime(chosen.Value.Ticks, this);
+                controller.GoToTime(picker.Value.Ticks, this);
             }
         }
 
@@ -957,44 +962,6 @@ namespace Welteria.LandaTor
                 int column = i % columns, row = i / columns;
                 controls[i].Bounds = new Rectangle(column * area.Width / columns, row * area.Height / rows,
                     area.Width / columns, area.Height / rows);
-            }
-        }
-
-        /// <summary>
-        /// Asks for the time to go to, starting from the given one. Null when cancelled.
-        /// </summary>
-        private DateTime? AskForTime(DateTime initial)
-        {
-            using (Form dialog = new Form())
-            {
-                DateTimePicker picker = new DateTimePicker();
-                picker.Format = DateTimePickerFormat.Custom;
-                picker.CustomFormat = "dd/MM/yyyy HH:mm:ss";
-                picker.ShowUpDown = true;
-                picker.Value = initial;
-                picker.SetBounds(12, 12, 220, 24);
-
-                Button ok = new Button();
-                ok.Text = "OK";
-                ok.DialogResult = DialogResult.OK;
-                ok.SetBounds(76, 48, 75, 24);
-                Button cancel = new Button();
-                cancel.Text = "Cancel";
-                cancel.DialogResult = DialogResult.Cancel;
-                cancel.SetBounds(157, 48, 75, 24);
-
-                dialog.Text = "Go to time";
-                dialog.FormBorderStyle = FormBorderStyle.FixedDialog;
-                dialog.MaximizeBox = false;
-                dialog.MinimizeBox = false;
-                dialog.StartPosition = FormStartPosition.CenterParent;
-                dialog.ClientSize = new Size(244, 84);
-                dialog.AcceptButton = ok;
-                dialog.CancelButton = cancel;
-                dialog.Controls.AddRange(new Control[] { picker, ok, cancel });
-                if (dialog.ShowDialog(this) != DialogResult.OK)
-                    return null;
-                return picker.Value;
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Welteria.LandaTor.Export;
 
 namespace Welteria.Export.Rendering
 {
@@ -25,8 +26,7 @@ namespace Welteria.Export.Rendering
         public PointF RenderImage(Graphics graphics, RectangleF extent, Image image, Size aspect, RenderImageCentering centering)
         {
             SizeF shape = aspect.Width > 0 && aspect.Height > 0 ? (SizeF)aspect : (SizeF)image.Size;
-            float scale = Math.Min(extent.Width / shape.Width, extent.Height / shape.Height);
-            SizeF size = new SizeF(shape.Width * scale, shape.Height * scale);
+            SizeF size = AspectRatio.ResizeToFitRectangle(shape, extent);
             float x = extent.Left;
             if (centering == RenderImageCentering.Centered)
             {

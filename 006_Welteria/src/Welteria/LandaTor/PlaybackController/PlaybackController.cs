@@ -15,7 +15,6 @@ namespace Welteria.LandaTor.PlaybackController
     {
         private static readonly TimeSpan AudioLead = TimeSpan.FromSeconds(1);
 
-        private IActivityThread activityThread;
         private bool enableAudio;
         private object audioLock = new object();
         private List<ISampleControl> playingAudioControls = new List<ISampleControl>();
@@ -25,7 +24,6 @@ namespace Welteria.LandaTor.PlaybackController
         public PlaybackController(IActivityThread activityThread, bool enableAudio)
             : this()
         {
-            this.activityThread = activityThread;
             this.enableAudio = enableAudio;
         }
 

@@ -18,7 +18,6 @@ namespace FFMpegNet
         [DllImport(Lib)] public static extern IntPtr fn_find_encoder(int id);
         [DllImport(Lib)] public static extern IntPtr fn_find_encoder_by_name(string name);
         [DllImport(Lib)] public static extern int fn_codec_type(IntPtr codec);
-        [DllImport(Lib)] public static extern int fn_codec_id(IntPtr codec);
         [DllImport(Lib)] public static extern IntPtr fn_ctx_alloc(IntPtr codec);
         [DllImport(Lib)] public static extern long fn_ctx_get(IntPtr ctx, int field);
         [DllImport(Lib)] public static extern void fn_ctx_set(IntPtr ctx, int field, long value);

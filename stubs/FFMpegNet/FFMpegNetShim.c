@@ -31,10 +31,8 @@ const AVCodec *fn_find_encoder_by_name(const char *name)
 }
 
 int fn_codec_type(const AVCodec *c) { return c->type; }
-int fn_codec_id(const AVCodec *c) { return c->id; }
 
 AVCodecContext *fn_ctx_alloc(const AVCodec *c) { return avcodec_alloc_context3(c); }
-void fn_ctx_free(AVCodecContext *ctx) { avcodec_free_context(&ctx); }
 
 enum { F_WIDTH, F_HEIGHT, F_PIXFMT, F_SAMPLEFMT, F_SAMPLERATE, F_CHANNELS, F_LAYOUT, F_BITRATE, F_FLAGS,
        F_FRAMESIZE, F_TBNUM, F_TBDEN, F_TYPE, F_CODECID, F_GLOBALQUALITY, F_STRICT };
@@ -169,7 +167,6 @@ const AVOutputFormat *fn_guess_format(const char *name, const char *filename, co
     return av_guess_format(name, filename, mime);
 }
 int fn_format_flags(const AVOutputFormat *f) { return f->flags; }
-const char *fn_format_name(const AVOutputFormat *f) { return f->name; }
 const AVOutputFormat *fn_muxer_iterate(void **opaque) { return av_muxer_iterate(opaque); }
 
 AVFormatContext *fn_format_alloc(void) { return avformat_alloc_context(); }
@@ -192,24 +189,24 @@ int fn_stream_from_codec(AVStream *st, AVCodecContext *c)
     return avcodec_parameters_from_context(st->codecpar, c);
 }
 
-int fn_write_header(AVFormatContext *s) { return avformat_write_header(s, NULL); }
-
 /* Packets come in the codec's time base; an empty packet (an encoder holding a frame back) is skipped.
  * Where the container's coarser time base (AVI audio counts whole codec frames) rounds two packets
- * onto the same time, the later one is moved on by one unit, as the muxer wants rising times. */
+ * onto the same time, the later one is moved on by one unit, as the muxer wants rising times.
+ * Each file starts afresh at its header. */
 static int64_t last_dts[64];
-static AVFormatContext *last_context;
+
+int fn_write_header(AVFormatContext *s)
+{
+    for (int k = 0; k < 64; k++)
+        last_dts[k] = AV_NOPTS_VALUE;
+    return avformat_write_header(s, NULL);
+}
 
 int fn_write_packet(AVFormatContext *s, AVPacket *p, int tbnum, int tbden)
 {
     int i = p->stream_index;
     if (p->size == 0)
         return 0;
-    if (last_context != s) {
-        last_context = s;
-        for (int k = 0; k < 64; k++)
-            last_dts[k] = AV_NOPTS_VALUE;
-    }
     av_packet_rescale_ts(p, (AVRational){ tbnum, tbden }, s->streams[i]->time_base);
     if (i < 64 && p->dts != AV_NOPTS_VALUE) {
         if (last_dts[i] != AV_NOPTS_VALUE && p->dts <= last_dts[i]) {

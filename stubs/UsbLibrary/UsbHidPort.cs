@@ -48,28 +48,10 @@ namespace UsbLibrary
         {
         }
 
-        public void RaiseDeviceArrived()
-        {
-            if (DeviceArrived != null)
-                DeviceArrived(this, EventArgs.Empty);
-        }
-
-        public void RaiseDeviceRemoved()
-        {
-            if (DeviceRemoved != null)
-                DeviceRemoved(this, EventArgs.Empty);
-        }
-
         public void RaiseSpecifiedDeviceArrived()
         {
             if (SpecifiedDeviceArrived != null)
                 SpecifiedDeviceArrived(this, EventArgs.Empty);
-        }
-
-        public void RaiseSpecifiedDeviceRemoved()
-        {
-            if (SpecifiedDeviceRemoved != null)
-                SpecifiedDeviceRemoved(this, EventArgs.Empty);
         }
 
         /// <summary>

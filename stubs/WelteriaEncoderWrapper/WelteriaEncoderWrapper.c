@@ -25,7 +25,13 @@ int Create(const char *path, int image_width, int image_height, int rate, int ch
     video_file = fopen(video_path, "wb");
     audio_file = fopen(audio_path, "wb");
     if (video_file == NULL || audio_file == NULL)
+    {
+        if (video_file != NULL)
+            fclose(video_file);
+        if (audio_file != NULL)
+            fclose(audio_file);
         return -1;
+    }
     width = image_width;
     height = image_height;
     sample_rate = rate;

@@ -1,13 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Welteria.CCTVModel;
 using Welteria.Controls;
 using Welteria.LandaTor;
 using Welteria.LandaTor.CommandLineInterface;
 using Xunit;
+using static Viewer.Tests.Ui;
 
 namespace Viewer.Tests
 {
@@ -19,8 +19,7 @@ namespace Viewer.Tests
         /// </summary>
         private static DecoderCollection StartDecoders()
         {
-            LandaTorDecodersInterface.Instance.InitLandaTorDecoders(new Welteria.CCTVModel.Structs.SvInitParams("YOUR_APPLICATION_KEY",
-                "Example Vision Ltd", "LandaTor", "filechk.dll", 13, 844, 482, 2932, 100, true, new Logger.LoggingCallback(Logger.WriteLineNative)));
+            RecordingFixture.StartDecoders();
             return new DecoderCollection(null, null, null);
         }
 
@@ -47,22 +46,12 @@ namespace Viewer.Tests
 
             Assert.True(commandLine.hasLoadPath);
             Assert.Same(DecoderInfo.Unknown, commandLine.selectedDecoder);
-            Assert.Equal("Unknown", commandLine.selectedDecoder.Name);
         }
     }
 
     [Collection("ViewerCoreGlobals")]
     public class TransportControlsTests
     {
-        /// <summary>
-        /// Lets the slider go at a track position, as a user drag or key press ends.
-        /// </summary>
-        private static void UserMovesTo(SpeedControl slider, int value)
-        {
-            slider.Value = value;
-            typeof(TrackBar).GetMethod("OnScroll", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(slider, new object[] { EventArgs.Empty });
-        }
-
         [Fact]
         public void SpeedSliderSnapsToItsStopsFromMinus8To8AndPausesAtZero()
         {

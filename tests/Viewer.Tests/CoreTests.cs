@@ -62,16 +62,34 @@ namespace Viewer.Tests
         }
     }
 
-    [Collection("ViewerCoreGlobals")]
-    public class ConfigTests
+    /// <summary>
+    /// The viewer's settings files: a LandaTorConfig section read from an app.config file, and an
+    /// app.config file written with a LandaTor section.
+    /// </summary>
+    static class ConfigFiles
     {
-        static LandaTorConfig ReadSection(string configFile, string sectionName)
+        internal static LandaTorConfig ReadSection(string configFile, string sectionName)
         {
             var map = new ExeConfigurationFileMap { ExeConfigFilename = configFile };
             Configuration configuration = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
             return (LandaTorConfig)configuration.GetSection(sectionName);
         }
 
+        /// <summary>
+        /// Writes an app.config file whose LandaTor section holds these attributes.
+        /// </summary>
+        internal static void WriteLandaTorSection(string configFile, string attributes)
+        {
+            File.WriteAllText(configFile,
+                "<?xml version=\"1.0\"?><configuration><configSections>" +
+                "<section name=\"LandaTor\" type=\"Welteria.LandaTor.Config.LandaTorConfig, LandaTor\" />" +
+                "</configSections><LandaTor " + attributes + " /></configuration>");
+        }
+    }
+
+    [Collection("ViewerCoreGlobals")]
+    public class ConfigTests
+    {
         [Fact]
         public void ShippedSectionNamedAfterTheProductParsesWithPathsUnderHome()
         {
@@ -80,7 +98,7 @@ namespace Viewer.Tests
             try
             {
                 string shipped = typeof(LandaTorConfig).Assembly.Location + ".config";
-                LandaTorConfig config = ReadSection(shipped, ProductIdentity.Current.Name);
+                LandaTorConfig config = ConfigFiles.ReadSection(shipped, ProductIdentity.Current.Name);
 
                 Assert.NotNull(config);
                 Assert.Equal(LogLevel.Status, config.LogLevel);
@@ -100,14 +118,11 @@ namespace Viewer.Tests
         public void LogLevelNamingNoMemberFailsWhenRead()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".config");
-            File.WriteAllText(file,
-                "<?xml version=\"1.0\"?><configuration><configSections>" +
-                "<section name=\"LandaTor\" type=\"Welteria.LandaTor.Config.LandaTorConfig, LandaTor\" />" +
-                "</configSections><LandaTor LogLevel=\"LOUD\" /></configuration>");
+            ConfigFiles.WriteLandaTorSection(file, "LogLevel=\"LOUD\"");
 
             try
             {
-                Assert.Throws<ConfigurationErrorsException>(() => ReadSection(file, "LandaTor").LogLevel);
+                Assert.Throws<ConfigurationErrorsException>(() => ConfigFiles.ReadSection(file, "LandaTor").LogLevel);
             }
             finally
             {

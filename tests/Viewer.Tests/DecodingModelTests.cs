@@ -6,6 +6,7 @@ using System.Linq;
 using Welteria;
 using Welteria.CCTVModel;
 using Xunit;
+using static Viewer.Tests.RecordingFixture;
 
 namespace Viewer.Tests
 {
@@ -26,6 +27,22 @@ namespace Viewer.Tests
             Run("ffmpeg", "-v error -f lavfi -i testsrc=size=64x48:rate=5 -f lavfi -i testsrc2=size=64x48:rate=10 " +
                 "-f lavfi -i sine=frequency=440:sample_rate=8000 -t 2 -map 0 -map 1 -map 2 -c:v mpeg4 -c:a pcm_s16le " +
                 "-metadata creation_time=2026-01-02T03:04:05Z \"" + Path2Cameras + "\"");
+            StartDecoders();
+        }
+
+        /// <summary>
+        /// The fixture recording's time this many milliseconds after its start.
+        /// </summary>
+        public static long Ms(long milliseconds)
+        {
+            return Start + milliseconds * TimeSpan.TicksPerMillisecond;
+        }
+
+        /// <summary>
+        /// Starts the decoder engine with its plug-ins, as the program does at start-up.
+        /// </summary>
+        public static void StartDecoders()
+        {
             LandaTorDecodersInterface.Instance.InitLandaTorDecoders(new Welteria.CCTVModel.Structs.SvInitParams(
                 "YOUR_APPLICATION_KEY", "Example Vision Ltd", "LandaTor", "filechk.dll", 13, 844, 482, 2932, 100, true,
                 new Logger.LoggingCallback(Logger.WriteLineNative)));
@@ -44,6 +61,32 @@ namespace Viewer.Tests
             }
         }
 
+        /// <summary>
+        /// What ffprobe says of the file with these arguments, as comma-separated values.
+        /// </summary>
+        public static string Probe(string file, string arguments)
+        {
+            return System.Text.Encoding.UTF8.GetString(Run("ffprobe", "-v error " + arguments + " -of csv=p=0 \"" + file + "\"")).Trim();
+        }
+
+        /// <summary>
+        /// Copies the first title's video (VIDEO_TS/VTS_01_1.VOB) out of a DVD disc image into the file.
+        /// </summary>
+        public static string ExtractFirstTitle(string discImage, string file)
+        {
+            File.WriteAllBytes(file, Run("isoinfo", "-i \"" + discImage + "\" -x \"/VIDEO_TS/VTS_01_1.VOB;1\""));
+            return file;
+        }
+
+        /// <summary>
+        /// Records a one-camera clip at the path: 64x48 at 5 frames/s, 1 s long.
+        /// </summary>
+        public static string MakeOneCameraClip(string path)
+        {
+            Run("ffmpeg", "-v error -y -f lavfi -i testsrc=size=64x48:rate=5 -t 1 -c:v mpeg4 \"" + path + "\"");
+            return path;
+        }
+
         public void Dispose()
         {
             Directory.Delete(Folder, true);
@@ -57,11 +100,6 @@ namespace Viewer.Tests
         public DecodingModelTests(RecordingFixture recording)
         {
             this.recording = recording;
-        }
-
-        static long Ms(long milliseconds)
-        {
-            return RecordingFixture.Start + milliseconds * TimeSpan.TicksPerMillisecond;
         }
 
         [Fact]

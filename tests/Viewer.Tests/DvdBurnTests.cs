@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Welteria.CCTVModel;
 using Welteria.Controls;
@@ -11,6 +9,7 @@ using Welteria.LandaTor;
 using Welteria.LandaTor.Config;
 using Welteria.LandaTor.Export;
 using Xunit;
+using static Viewer.Tests.RecordingFixture;
 using static Viewer.Tests.Ui;
 
 namespace Viewer.Tests
@@ -21,13 +20,20 @@ namespace Viewer.Tests
     /// disc file (appSetting BurnerDiscFile).
     /// </summary>
     [Collection("ViewerCoreGlobals")]
-    public class DvdBurnTests : IClassFixture<RecordingFixture>
+    public class DvdBurnTests : WindowHarness, IClassFixture<RecordingFixture>
     {
-        readonly RecordingFixture recording;
+        readonly string stagingBefore = LandaTorConfig.Current.ExportTempPath;
 
         public DvdBurnTests(RecordingFixture recording)
+            : base(recording)
         {
-            this.recording = recording;
+            LandaTorConfig.Current.ExportTempPath = Path.Combine(recording.Folder, "staging");
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            LandaTorConfig.Current.ExportTempPath = stagingBefore;
         }
 
         [Fact]
@@ -36,62 +42,40 @@ namespace Viewer.Tests
             // The burner's disc is the file the test project's App.config names.
             string disc = ConfigurationManager.AppSettings["BurnerDiscFile"];
             File.Delete(disc);
-            ProductIdentity identityBefore = ProductIdentity.Current;
-            string stagingBefore = LandaTorConfig.Current.ExportTempPath;
-            ProductIdentity.Current = ProductIdentity.Default;
-            LandaTorConfig.Current.ExportTempPath = Path.Combine(recording.Folder, "staging");
-            var parent = new Form();
-            try
-            {
-                var window = new LandaTorForm(parent, ProductIdentity.Current, LandaTorView.UIFlags.None, new DecoderCollection(null, null, null));
-                parent.Show();
-                window.LoadFile(recording.Path2Cameras, DecoderInfo.Unknown.Name);
-                DateTime until = DateTime.Now.AddSeconds(20);
-                while (All(window).OfType<VideoSampleControl>().Count(c => c.GetSample() != null) < 2 && DateTime.Now < until)
+            Load(recording.Path2Cameras, 2);
+            Model.ExportStartTime = new SvSampleTime(Ms(400));
+            Model.ExportEndTime = new SvSampleTime(Ms(1600));
+
+            // The modal dialogs in turn: the configuration, the burner (OK once it is ready to
+            // burn), and the progress to its end.
+            string burner = null;
+            var steps = WhenDialogsShow(
+                dialog =>
                 {
-                    Application.DoEvents();
-                    Thread.Sleep(10);
-                }
-                window.LandaTorView.Model.ExportStartTime = new SvSampleTime(RecordingFixture.Start + 400 * TimeSpan.TicksPerMillisecond);
-                window.LandaTorView.Model.ExportEndTime = new SvSampleTime(RecordingFixture.Start + 1600 * TimeSpan.TicksPerMillisecond);
+                    ComboBox configurations = All(dialog).OfType<ComboBox>().Single();
+                    configurations.SelectedItem = configurations.Items.Cast<ExportConfiguration>().Single(c => c.Name == "DVD burn (PAL)");
+                    dialog.AcceptButton.PerformClick();
+                    return true;
+                },
+                dialog =>
+                {
+                    burner = All(dialog).OfType<ComboBox>().Single().Text;
+                    return ClickWhen(All(dialog).OfType<Button>().Single(b => b.Text == "OK"), b => b.Enabled);
+                },
+                dialog => ClickWhen(All(dialog).OfType<Button>().Single(b => b.Text == "OK"), b => b.Visible));
+            MenuItem("Save &video").PerformClick();
+            Assert.Empty(steps);
+            Assert.Equal("Disc file " + disc, burner);
+            Assert.Empty(messages);
 
-                // The modal dialogs in turn: the configuration, the burner (OK once it is ready to
-                // burn), and the progress to its end.
-                string burner = null;
-                var steps = WhenDialogsShow(
-                    dialog =>
-                    {
-                        ComboBox configurations = All(dialog).OfType<ComboBox>().Single();
-                        configurations.SelectedItem = configurations.Items.Cast<ExportConfiguration>().Single(c => c.Name == "DVD burn (PAL)");
-                        dialog.AcceptButton.PerformClick();
-                        return true;
-                    },
-                    dialog =>
-                    {
-                        burner = All(dialog).OfType<ComboBox>().Single().Text;
-                        return Click(All(dialog).OfType<Button>().Single(b => b.Text == "OK"), b => b.Enabled);
-                    },
-                    dialog => Click(All(dialog).OfType<Button>().Single(b => b.Text == "OK"), b => b.Visible));
-                All(window).OfType<MenuStrip>().First().Items.OfType<ToolStripMenuItem>()
-                    .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).First(i => i.Text.StartsWith("Save &video")).PerformClick();
-                Assert.Empty(steps);
-                Assert.Equal("Disc file " + disc, burner);
-            }
-            finally
-            {
-                parent.Close();
-                Application.DoEvents();
-                ProductIdentity.Current = identityBefore;
-                LandaTorConfig.Current.ExportTempPath = stagingBefore;
-            }
-
-            string title = Path.Combine(recording.Folder, "burned.vob");
-            File.WriteAllBytes(title, RecordingFixture.Run("isoinfo", "-i \"" + disc + "\" -x \"/VIDEO_TS/VTS_01_1.VOB;1\""));
-            Assert.StartsWith("mpeg2video,video,720,576", System.Text.Encoding.UTF8.GetString(RecordingFixture.Run("ffprobe",
-                "-v error -select_streams v -show_entries stream=codec_name,codec_type,width,height -of csv=p=0 \"" + title + "\"")));
+            string title = ExtractFirstTitle(disc, Path.Combine(recording.Folder, "burned.vob"));
+            Assert.StartsWith("mpeg2video,video,720,576", Probe(title, "-select_streams v -show_entries stream=codec_name,codec_type,width,height"));
         }
 
-        static bool Click(Button button, Func<Button, bool> ready)
+        /// <summary>
+        /// Clicks the button once it is ready; false while it is not.
+        /// </summary>
+        static bool ClickWhen(Button button, Func<Button, bool> ready)
         {
             if (!ready(button))
                 return false;

@@ -6,6 +6,7 @@ using Welteria.CCTVModel;
 using Welteria.LandaTor;
 using Welteria.LandaTor.Export;
 using Xunit;
+using static Viewer.Tests.RecordingFixture;
 
 namespace Viewer.Tests
 {
@@ -39,9 +40,9 @@ namespace Viewer.Tests
             decoder.Release();
         }
 
-        static SvSampleTime Ms(long milliseconds)
+        static SvSampleTime SampleTime(long milliseconds)
         {
-            return new SvSampleTime(RecordingFixture.Start + milliseconds * TimeSpan.TicksPerMillisecond);
+            return new SvSampleTime(Ms(milliseconds));
         }
 
         static LandaTorController Controller()
@@ -53,18 +54,13 @@ namespace Viewer.Tests
         {
             ExportConfiguration config = ExportConfigurationCollection.GetNamedConfiguration(configuration);
             Assert.NotNull(config);
-            ExportTask task = Controller().ExportVideo(new ExportDefinition(Ms(400), Ms(1600), streams, config, destination));
+            ExportTask task = Controller().ExportVideo(new ExportDefinition(SampleTime(400), SampleTime(1600), streams, config, destination));
             double progress = 0;
             task.ProgressChanged += p => { progress = p; return false; };
             TaskResult result = task.Begin();
             Assert.True(result.TaskStatus == TaskStatus.Success, result.ToString());
             Assert.InRange(progress, 0.5, 1.0);
             return result;
-        }
-
-        static string Probe(string file, string arguments)
-        {
-            return System.Text.Encoding.UTF8.GetString(RecordingFixture.Run("ffprobe", "-v error " + arguments + " -of csv=p=0 \"" + file + "\"")).Trim();
         }
 
         [Fact]
@@ -94,10 +90,10 @@ namespace Viewer.Tests
             Assert.Equal("64,48", Probe(Path.Combine(folder, "000000.bmp"), "-show_entries stream=width,height"));
             string[] sheet = File.ReadAllLines(Path.Combine(folder, "Stream " + track.Streams[0].Number + ".csv"));
             Assert.Equal(7, sheet.Length);
-            Assert.StartsWith((RecordingFixture.Start + 400 * TimeSpan.TicksPerMillisecond) + ",", sheet[1]);
+            Assert.StartsWith(Ms(400) + ",", sheet[1]);
 
             // A second export into the same, now full, folder is refused.
-            ExportTask again = Controller().ExportVideo(new ExportDefinition(Ms(400), Ms(1600), new[] { track.Streams[0] },
+            ExportTask again = Controller().ExportVideo(new ExportDefinition(SampleTime(400), SampleTime(1600), new[] { track.Streams[0] },
                 ExportConfigurationCollection.GetNamedConfiguration("Still images (BMP)"),
                 new ExportDestination(null, output, "stills", ExportDestination.ExportDestinationType.Folder)));
             TaskResult refused = again.Begin();
@@ -125,8 +121,7 @@ namespace Viewer.Tests
             Export("DVD (PAL)", new ExportDestination(Path.Combine(output, "staging"), output, "disc.iso", ExportDestination.ExportDestinationType.File),
                 track.Streams[0], track.Streams[2]);
 
-            string title = Path.Combine(output, "title.vob");
-            File.WriteAllBytes(title, RecordingFixture.Run("isoinfo", "-i \"" + Path.Combine(output, "disc.iso") + "\" -x \"/VIDEO_TS/VTS_01_1.VOB;1\""));
+            string title = ExtractFirstTitle(Path.Combine(output, "disc.iso"), Path.Combine(output, "title.vob"));
             Assert.StartsWith("mpeg2video,video,720,576", Probe(title, "-select_streams v -show_entries stream=codec_name,codec_type,width,height"));
             Assert.Equal("audio", Probe(title, "-select_streams a -show_entries stream=codec_type"));
         }
@@ -134,7 +129,7 @@ namespace Viewer.Tests
         [Fact]
         public void CancellingFromTheProgressHandlerStopsTheExportAndRemovesThePartFile()
         {
-            ExportTask task = Controller().ExportVideo(new ExportDefinition(Ms(0), Ms(2000), new[] { track.Streams[1] },
+            ExportTask task = Controller().ExportVideo(new ExportDefinition(SampleTime(0), SampleTime(2000), new[] { track.Streams[1] },
                 ExportConfigurationCollection.GetNamedConfiguration("MP4 (MPEG-4)"),
                 new ExportDestination(null, output, "cancelled.mp4", ExportDestination.ExportDestinationType.File)));
             task.ProgressChanged += p => p > 0.3;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -15,6 +14,7 @@ using Welteria.LandaTor;
 using Welteria.LandaTor.Config;
 using Welteria.LandaTor.Export.UI;
 using Xunit;
+using static Viewer.Tests.RecordingFixture;
 using static Viewer.Tests.Ui;
 
 namespace Viewer.Tests
@@ -35,13 +35,6 @@ namespace Viewer.Tests
             Directory.CreateDirectory(output);
         }
 
-        ToolStripMenuItem MenuItem(string caption)
-        {
-            MenuStrip menu = All(window).OfType<MenuStrip>().First();
-            return menu.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
-                .First(i => i.Text.StartsWith(caption));
-        }
-
         /// <summary>
         /// Types the path into a file dialog and presses its Save button.
         /// </summary>
@@ -53,24 +46,6 @@ namespace Viewer.Tests
                 All(dialog).OfType<Button>().First(b => b.Text == "Save").PerformClick();
                 return true;
             };
-        }
-
-        void Load(string path, int cameras)
-        {
-            window.LoadFile(path, DecoderInfo.Unknown.Name);
-            WaitFor(() => Cameras.Length == cameras && Cameras.All(c => c.GetSample() != null));
-        }
-
-        void GoTo(long milliseconds)
-        {
-            WhenDialogsShow(dialog =>
-            {
-                All(dialog).OfType<DateTimePicker>().Single().Value = new DateTime(Ms(milliseconds));
-                dialog.AcceptButton.PerformClick();
-                return true;
-            });
-            PressKeys(Keys.Control | Keys.G);
-            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(milliseconds));
         }
 
         /// <summary>
@@ -152,7 +127,7 @@ namespace Viewer.Tests
         {
             Load(recording.Path2Cameras, 2);
             VideoSampleControl camera = Cameras[1];
-            RectangleF icon = (RectangleF)typeof(VideoSampleControl).GetField("infoIconRect", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(camera);
+            RectangleF icon = (RectangleF)Field(camera, "infoIconRect");
             Assert.False(icon.IsEmpty);
 
             string title = null;
@@ -165,8 +140,7 @@ namespace Viewer.Tests
                 dialog.AcceptButton.PerformClick();
                 return true;
             });
-            typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(camera,
-                new object[] { new MouseEventArgs(MouseButtons.Left, 1, (int)(icon.X + icon.Width / 2), (int)(icon.Y + icon.Height / 2), 0) });
+            Raise(camera, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, (int)(icon.X + icon.Width / 2), (int)(icon.Y + icon.Height / 2), 0));
 
             Assert.StartsWith("Time Information - ", title);
             Assert.Contains("Playback time=" + camera.GetSample().TimeStamp.ToString(TimeBasis.Playback), rows);

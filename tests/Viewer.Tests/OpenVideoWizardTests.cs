@@ -19,13 +19,14 @@ namespace Viewer.Tests
     /// matching the search rests on.
     /// </summary>
     [Collection("ViewerCoreGlobals")]
-    public class OpenVideoWizardTests : IClassFixture<RecordingFixture>, IDisposable
+    public class OpenVideoWizardTests : IDisposable
     {
         readonly string folder = Path.Combine(Path.GetTempPath(), "OpenVideoWizardTests-" + Guid.NewGuid());
         readonly DecoderInfo generic;
 
-        public OpenVideoWizardTests(RecordingFixture recording)
+        public OpenVideoWizardTests()
         {
+            RecordingFixture.StartDecoders();
             Directory.CreateDirectory(folder);
             generic = new DecoderCollection(null, null, null).Decoders.Single();
         }
@@ -40,12 +41,6 @@ namespace Viewer.Tests
             string path = Path.Combine(folder, relativePath.Replace('/', Path.DirectorySeparatorChar));
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, text);
-            return path;
-        }
-
-        static string MakeVideo(string path)
-        {
-            RecordingFixture.Run("ffmpeg", "-v error -y -f lavfi -i testsrc=size=64x48:rate=5 -t 1 -c:v mpeg4 \"" + path + "\"");
             return path;
         }
 
@@ -79,9 +74,9 @@ namespace Viewer.Tests
         [Fact]
         public void TheWizardListsTheVideosItsRulesFindAndLoadsTheOnePicked()
         {
-            MakeVideo(Path.Combine(folder, "clip.mkv"));
+            RecordingFixture.MakeOneCameraClip(Path.Combine(folder, "clip.mkv"));
             Directory.CreateDirectory(Path.Combine(folder, "sub"));
-            string camera = MakeVideo(Path.Combine(folder, "sub", "camera.avi"));
+            string camera = RecordingFixture.MakeOneCameraClip(Path.Combine(folder, "sub", "camera.avi"));
             MakeFile("sub/broken.avi", "an .avi name, but not a video");
             MakeFile("notes.txt", "not a video");
 
@@ -118,8 +113,7 @@ namespace Viewer.Tests
                 WaitFor(() => deviceForm.IsDisposed);
 
                 LandaTorConfig.Current.FileOpenWizardFolder = folder;
-                ToolStripMenuItem menuItem = All(window).OfType<MenuStrip>().Single().Items.OfType<ToolStripMenuItem>()
-                    .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).First(i => i.Text == "Open video &wizard");
+                ToolStripMenuItem menuItem = MenuItem(window, "Open video &wizard");
                 menuItem.PerformClick();
 
                 Form selectForm = null;

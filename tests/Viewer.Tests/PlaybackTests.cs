@@ -10,6 +10,7 @@ using Welteria.LandaTor.MVC.Controller;
 using Welteria.LandaTor.PlaybackAlgorithm;
 using Welteria.LandaTor.PlaybackController;
 using Xunit;
+using static Viewer.Tests.RecordingFixture;
 
 namespace Viewer.Tests
 {
@@ -74,11 +75,6 @@ namespace Viewer.Tests
         {
             controller.CloseVideo();
             controller.Dispose();
-        }
-
-        static long Ms(long milliseconds)
-        {
-            return RecordingFixture.Start + milliseconds * TimeSpan.TicksPerMillisecond;
         }
 
         static string Shown(IEnumerable<ISample> samples)

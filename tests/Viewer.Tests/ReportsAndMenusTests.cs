@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using EvmeMex;
@@ -15,6 +13,7 @@ using Welteria.CCTVModel;
 using Welteria.LandaTor;
 using Welteria.LandaTor.Config;
 using Xunit;
+using static Viewer.Tests.RecordingFixture;
 using static Viewer.Tests.Ui;
 
 namespace Viewer.Tests
@@ -49,27 +48,9 @@ namespace Viewer.Tests
             Directory.Delete(folder, true);
         }
 
-        ToolStripMenuItem MenuItem(string caption)
-        {
-            MenuStrip menu = All(window).OfType<MenuStrip>().First();
-            return menu.Items.OfType<ToolStripMenuItem>().SelectMany(m => new[] { m }.Concat(m.DropDownItems.OfType<ToolStripMenuItem>()))
-                .First(i => i.Text.StartsWith(caption));
-        }
-
         static Form OpenForm(string typeName)
         {
             return Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == typeName);
-        }
-
-        static void Raise(object target, string method, params object[] args)
-        {
-            MethodInfo m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            m.Invoke(target, args);
-        }
-
-        static object Field(object target, string name)
-        {
-            return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
 
         /// <summary>
@@ -92,12 +73,8 @@ namespace Viewer.Tests
         void UseSettings(string attributes)
         {
             string file = Path.Combine(folder, "settings.config");
-            File.WriteAllText(file,
-                "<?xml version=\"1.0\"?><configuration><configSections>" +
-                "<section name=\"LandaTor\" type=\"Welteria.LandaTor.Config.LandaTorConfig, LandaTor\" />" +
-                "</configSections><LandaTor " + attributes + " /></configuration>");
-            var map = new ExeConfigurationFileMap { ExeConfigFilename = file };
-            LandaTorConfig.Current = (LandaTorConfig)ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None).GetSection("LandaTor");
+            ConfigFiles.WriteLandaTorSection(file, attributes);
+            LandaTorConfig.Current = ConfigFiles.ReadSection(file, "LandaTor");
             LandaTorConfig.Current.LogFilePath = Path.Combine(recording.Folder, "events.csv");
         }
 
@@ -106,8 +83,7 @@ namespace Viewer.Tests
         /// </summary>
         void UseShippedSettings()
         {
-            var map = new ExeConfigurationFileMap { ExeConfigFilename = typeof(LandaTorConfig).Assembly.Location + ".config" };
-            LandaTorConfig.Current = (LandaTorConfig)ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None).GetSection(ProductIdentity.Current.Name);
+            LandaTorConfig.Current = ConfigFiles.ReadSection(typeof(LandaTorConfig).Assembly.Location + ".config", ProductIdentity.Current.Name);
             LandaTorConfig.Current.LogFilePath = Path.Combine(recording.Folder, "events.csv");
         }
 
@@ -188,8 +164,7 @@ namespace Viewer.Tests
                 MenuItem("Set log&ging level").PerformClick();
                 Form control = OpenForm("LoggerLevelControl");
                 TrackBar slider = All(control).OfType<TrackBar>().Single();
-                slider.Value = Array.IndexOf(Enum.GetValues(typeof(LogLevel)), LogLevel.Error);
-                Raise(slider, "OnScroll", EventArgs.Empty);
+                UserMovesTo(slider, Array.IndexOf(Enum.GetValues(typeof(LogLevel)), LogLevel.Error));
                 control.Close();
 
                 Assert.Equal(LogLevel.Error, Logger.MaximumLevel);
@@ -295,7 +270,7 @@ namespace Viewer.Tests
 
                 Raise(usb, "RaiseDataReceived", new byte[] { 0, 0x02 });
                 Assert.Equal(1.0, Model.PlaybackSpeed);
-                WaitFor(() => Model.CurrentClockTime.PlaybackTime >= RecordingFixture.Start + 12 * TimeSpan.TicksPerSecond / 10);
+                WaitFor(() => Model.CurrentClockTime.PlaybackTime >= Ms(1200));
                 long released = Model.CurrentClockTime.PlaybackTime;
                 Raise(usb, "RaiseDataReceived", new byte[] { 0, 0x00 });
 

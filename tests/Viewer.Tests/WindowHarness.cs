@@ -36,11 +36,40 @@ namespace Viewer.Tests
         }
 
         /// <summary>
-        /// The fixture recording's time this many milliseconds after its start.
+        /// Calls the target's method of that name, public or not, as the control would on a
+        /// user's action.
         /// </summary>
-        public static long Ms(long milliseconds)
+        public static void Raise(object target, string method, params object[] args)
         {
-            return RecordingFixture.Start + milliseconds * TimeSpan.TicksPerMillisecond;
+            MethodInfo m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            m.Invoke(target, args);
+        }
+
+        /// <summary>
+        /// The value of the target's non-public field of that name.
+        /// </summary>
+        public static object Field(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        /// <summary>
+        /// Lets the slider go at a track position, as a user drag or key press ends.
+        /// </summary>
+        public static void UserMovesTo(TrackBar slider, int value)
+        {
+            slider.Value = value;
+            Raise(slider, "OnScroll", EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The first item of the window's menu bar, a menu or an item on one, whose caption starts so.
+        /// </summary>
+        public static ToolStripMenuItem MenuItem(Control root, string caption)
+        {
+            MenuStrip menu = All(root).OfType<MenuStrip>().Single();
+            return menu.Items.OfType<ToolStripMenuItem>().SelectMany(m => new[] { m }.Concat(m.DropDownItems.OfType<ToolStripMenuItem>()))
+                .First(i => i.Text.StartsWith(caption));
         }
 
         /// <summary>
@@ -112,6 +141,39 @@ namespace Viewer.Tests
         protected VideoSampleControl[] Cameras
         {
             get { return Ui.All(window).OfType<VideoSampleControl>().OrderBy(c => c.Stream.Number).ToArray(); }
+        }
+
+        /// <summary>
+        /// The window's menu bar item, a menu or an item on one, whose caption starts so.
+        /// </summary>
+        protected ToolStripMenuItem MenuItem(string caption)
+        {
+            return Ui.MenuItem(window, caption);
+        }
+
+        /// <summary>
+        /// Opens the file in the window and waits until it shows this many cameras, each with a frame.
+        /// </summary>
+        protected void Load(string path, int cameras)
+        {
+            window.LoadFile(path, DecoderInfo.Unknown.Name);
+            Ui.WaitFor(() => Cameras.Length == cameras && Cameras.All(c => c.GetSample() != null));
+        }
+
+        /// <summary>
+        /// Goes to the fixture recording's time this many milliseconds after its start through the
+        /// Go to time dialog (Ctrl+G), and waits until the window's clock is there.
+        /// </summary>
+        protected void GoTo(long milliseconds)
+        {
+            Ui.WhenDialogsShow(dialog =>
+            {
+                Ui.All(dialog).OfType<DateTimePicker>().Single().Value = new DateTime(RecordingFixture.Ms(milliseconds));
+                dialog.AcceptButton.PerformClick();
+                return true;
+            });
+            PressKeys(Keys.Control | Keys.G);
+            Ui.WaitFor(() => Model.CurrentClockTime.PlaybackTime == RecordingFixture.Ms(milliseconds));
         }
 
         protected void PressKeys(Keys keys)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Welteria.CCTVModel;
@@ -11,6 +10,7 @@ using Welteria.LandaTor;
 using Welteria.LandaTor.Config;
 using Welteria.UI.Controls;
 using Xunit;
+using static Viewer.Tests.RecordingFixture;
 using static Viewer.Tests.Ui;
 
 namespace Viewer.Tests
@@ -33,13 +33,6 @@ namespace Viewer.Tests
             return All(window).OfType<T>().First();
         }
 
-        ToolStripMenuItem MenuItem(string caption)
-        {
-            MenuStrip menu = Find<MenuStrip>();
-            return menu.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
-                .First(i => i.Text.StartsWith(caption));
-        }
-
         ToolStripItem ToolButton(string toolTip)
         {
             ToolStrip toolStrip = All(window).OfType<ToolStrip>().First(t => !(t is MenuStrip));
@@ -48,19 +41,12 @@ namespace Viewer.Tests
 
         static void Click(Control control)
         {
-            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
+            Raise(control, "OnClick", EventArgs.Empty);
         }
 
         static void Mouse(Control control, string handler, int x)
         {
-            typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, control.Height / 2, 0) });
-        }
-
-        void LoadRecording()
-        {
-            window.LoadFile(recording.Path2Cameras, DecoderInfo.Unknown.Name);
-            WaitFor(() => Cameras.Length == 2 && Cameras.All(c => c.GetSample() != null));
+            Raise(control, handler, new MouseEventArgs(MouseButtons.Left, 1, x, control.Height / 2, 0));
         }
 
         [Fact]
@@ -68,7 +54,7 @@ namespace Viewer.Tests
         {
             Assert.Same(parent, window.ParentForm);
 
-            LoadRecording();
+            Load(recording.Path2Cameras, 2);
 
             Assert.Equal(LoadState.Loaded, Model.LoadState);
             Assert.All(Cameras, c => Assert.Equal(RecordingFixture.Start, c.GetSample().TimeStamp.PlaybackTime));
@@ -78,9 +64,8 @@ namespace Viewer.Tests
         [Fact]
         public void FileOpenAsksForTheFileAndOpeningAnotherReplacesTheFirst()
         {
-            string oneCamera = Path.Combine(recording.Folder, "one-camera.mkv");
-            RecordingFixture.Run("ffmpeg", "-v error -y -f lavfi -i testsrc=size=64x48:rate=5 -t 1 -c:v mpeg4 \"" + oneCamera + "\"");
-            LoadRecording();
+            string oneCamera = RecordingFixture.MakeOneCameraClip(Path.Combine(recording.Folder, "one-camera.mkv"));
+            Load(recording.Path2Cameras, 2);
 
             WhenDialogsShow(dialog =>
             {
@@ -105,13 +90,13 @@ namespace Viewer.Tests
             Assert.Contains(messages, m => m.StartsWith(SyreNoResources.FailedToLoadText));
             Assert.Equal(LoadState.NotLoaded, Model.LoadState);
             Assert.False(MenuItem("&Close video").Enabled);
-            LoadRecording();
+            Load(recording.Path2Cameras, 2);
         }
 
         [Fact]
         public void CloseFromTheToolbarEmptiesTheView()
         {
-            LoadRecording();
+            Load(recording.Path2Cameras, 2);
 
             ToolButton("Close file").PerformClick();
 
@@ -124,7 +109,7 @@ namespace Viewer.Tests
         [Fact]
         public void PlayAdvancesThePictureAndTheTimeAndPauseStopsThem()
         {
-            LoadRecording();
+            Load(recording.Path2Cameras, 2);
             Label timeDisplay = window.LandaTorView.Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<Label>()).Single();
             string shownAtStart = timeDisplay.Text;
 
@@ -139,11 +124,10 @@ namespace Viewer.Tests
         [Fact]
         public void TheSpeedSliderSetsThePlaybackSpeed()
         {
-            LoadRecording();
+            Load(recording.Path2Cameras, 2);
             SpeedControl slider = Find<SpeedControl>();
 
-            slider.Value = 1000;
-            typeof(TrackBar).GetMethod("OnScroll", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(slider, new object[] { EventArgs.Empty });
+            UserMovesTo(slider, 1000);
 
             Assert.Equal(8.0, Model.PlaybackSpeed);
             Click(Find<VtrPauseButton>());
@@ -152,7 +136,7 @@ namespace Viewer.Tests
         [Fact]
         public void StepButtonsMoveOneFrameForwardAndBack()
         {
-            LoadRecording();
+            Load(recording.Path2Cameras, 2);
 
             Click(Find<VtrStepForwardButton>());
             WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(100));
@@ -163,7 +147,7 @@ namespace Viewer.Tests
         [Fact]
         public void ClickingTheTimelineGoesToThatTime()
         {
-            LoadRecording();
+            Load(recording.Path2Cameras, 2);
             PositionControl timeline = Find<PositionControl>();
             int middle = 8 + (timeline.Width - 16) / 2;
 
@@ -176,24 +160,17 @@ namespace Viewer.Tests
         [Fact]
         public void CtrlGAsksForATimeAndGoesToIt()
         {
-            LoadRecording();
+            Load(recording.Path2Cameras, 2);
 
-            WhenDialogsShow(dialog =>
-            {
-                All(dialog).OfType<DateTimePicker>().Single().Value = new DateTime(Ms(1000));
-                dialog.AcceptButton.PerformClick();
-                return true;
-            });
-            PressKeys(Keys.Control | Keys.G);
+            GoTo(1000);
 
-            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(1000));
             Assert.Equal(Ms(1000), Cameras[0].GetSample().TimeStamp.PlaybackTime);
         }
 
         [Fact]
         public void CameraButtonsAndComboShowOneCameraOrAll()
         {
-            LoadRecording();
+            Load(recording.Path2Cameras, 2);
 
             ToolButton("Show selected camera full screen").PerformClick();
             WaitFor(() => Cameras.Length == 1);
@@ -211,7 +188,7 @@ namespace Viewer.Tests
         [Fact]
         public void TheSelectCamerasDialogHidesAnUncheckedCamera()
         {
-            LoadRecording();
+            Load(recording.Path2Cameras, 2);
 
             WhenDialogsShow(dialog =>
             {
@@ -227,7 +204,7 @@ namespace Viewer.Tests
         [Fact]
         public void TheLoudspeakerSaysTheAudioNeedsAnUpgrade()
         {
-            LoadRecording();
+            Load(recording.Path2Cameras, 2);
             ToolStripItem loudspeaker = ToolButton("Audio is present in this video. Click to find out more.");
             Assert.True(loudspeaker.Visible);
 
@@ -240,7 +217,7 @@ namespace Viewer.Tests
         public void SaveAndPrintNeedOnePausedCamera()
         {
             Assert.False(MenuItem("&Go to time").Enabled);
-            LoadRecording();
+            Load(recording.Path2Cameras, 2);
             Assert.True(MenuItem("&Go to time").Enabled);
             Assert.False(MenuItem("&Save frame").Enabled);
 
@@ -254,7 +231,7 @@ namespace Viewer.Tests
         [Fact]
         public void ExitClosesTheWindow()
         {
-            LoadRecording();
+            Load(recording.Path2Cameras, 2);
 
             MenuItem("E&xit").PerformClick();
 

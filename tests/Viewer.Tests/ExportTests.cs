@@ -78,25 +78,16 @@ namespace Viewer.Tests
         }
 
         [Fact]
-        public void FileSetEngineWritesOneBitmapPerFrameAndATimingSheet()
+        public void FileSetEngineRefusesAFolderThatIsNotEmpty()
         {
-            Export("Still images (BMP)", new ExportDestination(null, output, "stills", ExportDestination.ExportDestinationType.Folder),
-                track.Streams[0]);
-
-            string folder = Path.Combine(output, "stills");
-            // The end time is exclusive here: 0.4 .. 1.4 s.
-            Assert.Equal(new[] { "000000.bmp", "000001.bmp", "000002.bmp", "000003.bmp", "000004.bmp", "000005.bmp" },
-                Directory.GetFiles(folder, "*.bmp").Select(Path.GetFileName).OrderBy(n => n).ToArray());
-            Assert.Equal("64,48", Probe(Path.Combine(folder, "000000.bmp"), "-show_entries stream=width,height"));
-            string[] sheet = File.ReadAllLines(Path.Combine(folder, "Stream " + track.Streams[0].Number + ".csv"));
-            Assert.Equal(7, sheet.Length);
-            Assert.StartsWith(Ms(400) + ",", sheet[1]);
-
-            // A second export into the same, now full, folder is refused.
-            ExportTask again = Controller().ExportVideo(new ExportDefinition(SampleTime(400), SampleTime(1600), new[] { track.Streams[0] },
+            Directory.CreateDirectory(Path.Combine(output, "stills"));
+            File.WriteAllText(Path.Combine(output, "stills", "000000.bmp"), "");
+            ExportTask task = Controller().ExportVideo(new ExportDefinition(SampleTime(400), SampleTime(1600), new[] { track.Streams[0] },
                 ExportConfigurationCollection.GetNamedConfiguration("Still images (BMP)"),
                 new ExportDestination(null, output, "stills", ExportDestination.ExportDestinationType.Folder)));
-            TaskResult refused = again.Begin();
+
+            TaskResult refused = task.Begin();
+
             Assert.Equal(TaskStatus.Error, refused.TaskStatus);
             Assert.Equal("Output folder is not empty.", refused.Message);
         }
@@ -124,18 +115,6 @@ namespace Viewer.Tests
             string title = ExtractFirstTitle(Path.Combine(output, "disc.iso"), Path.Combine(output, "title.vob"));
             Assert.StartsWith("mpeg2video,video,720,576", Probe(title, "-select_streams v -show_entries stream=codec_name,codec_type,width,height"));
             Assert.Equal("audio", Probe(title, "-select_streams a -show_entries stream=codec_type"));
-        }
-    
-        [Fact]
-        public void CancellingFromTheProgressHandlerStopsTheExportAndRemovesThePartFile()
-        {
-            ExportTask task = Controller().ExportVideo(new ExportDefinition(SampleTime(0), SampleTime(2000), new[] { track.Streams[1] },
-                ExportConfigurationCollection.GetNamedConfiguration("MP4 (MPEG-4)"),
-                new ExportDestination(null, output, "cancelled.mp4", ExportDestination.ExportDestinationType.File)));
-            task.ProgressChanged += p => p > 0.3;
-
-            Assert.Equal(TaskStatus.Cancelled, task.Begin().TaskStatus);
-            Assert.False(File.Exists(Path.Combine(output, "cancelled.mp4")));
         }
     }
 }

@@ -49,6 +49,39 @@ namespace Viewer.Tests
         }
 
         /// <summary>
+        /// Picks the export configuration of that name in Save video's dialog and presses OK.
+        /// </summary>
+        static Func<Form, bool> Choose(string configuration, Action<SaveVideoDialog> seen = null)
+        {
+            return dialog =>
+            {
+                ComboBox configurations = All(dialog).OfType<ComboBox>().Single();
+                configurations.SelectedItem = configurations.Items.Cast<Welteria.LandaTor.Export.ExportConfiguration>()
+                    .Single(c => c.Name == configuration);
+                if (seen != null)
+                    seen((SaveVideoDialog)dialog);
+                dialog.AcceptButton.PerformClick();
+                return true;
+            };
+        }
+
+        /// <summary>
+        /// Waits until the export's progress dialog shows OK, and presses it.
+        /// </summary>
+        static Func<Form, bool> OkWhenFinished(Action finished)
+        {
+            return dialog =>
+            {
+                Button ok = All(dialog).OfType<Button>().Single(b => b.Text == "OK");
+                if (!ok.Visible)
+                    return false;
+                finished();
+                ok.PerformClick();
+                return true;
+            };
+        }
+
+        /// <summary>
         /// One red 320x240 camera, 1 s.
         /// </summary>
         string RedRecording()
@@ -163,52 +196,32 @@ namespace Viewer.Tests
             string stills = Path.Combine(output, "stills");
             bool finished = false;
             long startShown = 0;
-            WhenDialogsShow(
-                dialog =>
-                {
-                    ComboBox configurations = All(dialog).OfType<ComboBox>().Single();
-                    configurations.SelectedItem = configurations.Items.Cast<Welteria.LandaTor.Export.ExportConfiguration>()
-                        .Single(c => c.Name == "Still images (BMP)");
-                    startShown = ((SaveVideoDialog)dialog).StartTime.PlaybackTime;
-                    dialog.AcceptButton.PerformClick();
-                    return true;
-                },
-                SaveAs(stills),
-                dialog =>
-                {
-                    Button ok = All(dialog).OfType<Button>().Single(b => b.Text == "OK");
-                    if (!ok.Visible)
-                        return false;
-                    finished = true;
-                    ok.PerformClick();
-                    return true;
-                });
+            WhenDialogsShow(Choose("Still images (BMP)", dialog => startShown = dialog.StartTime.PlaybackTime), SaveAs(stills),
+                OkWhenFinished(() => finished = true));
             MenuItem("Save &video").PerformClick();
 
             Assert.Equal(Ms(400), startShown);
             Assert.True(finished);
             // Camera 1 (5 frames/s) from 0.4 s up to, not including, 1.6 s; camera 2 at 10 frames/s.
-            // Each camera's frames go in "Stream N" (in a folder of its name).
-            Assert.Equal(6, Directory.GetFiles(Path.Combine(stills, "Stream 1"), "*.bmp", SearchOption.AllDirectories).Length);
+            // Each camera's frames go in "Stream N" in a folder of its name, with a timing sheet.
+            string camera1 = Path.Combine(stills, "Stream 1", "Camera 1");
+            Assert.Equal(new[] { "000000.bmp", "000001.bmp", "000002.bmp", "000003.bmp", "000004.bmp", "000005.bmp" },
+                Directory.GetFiles(camera1, "*.bmp").Select(Path.GetFileName).OrderBy(n => n).ToArray());
+            Assert.Equal("64,48", Probe(Path.Combine(camera1, "000000.bmp"), "-show_entries stream=width,height"));
+            string[] sheet = File.ReadAllLines(Path.Combine(camera1, "Stream 1.csv"));
+            Assert.Equal(7, sheet.Length);
+            Assert.StartsWith(Ms(400) + ",", sheet[1]);
             Assert.Equal(12, Directory.GetFiles(Path.Combine(stills, "Stream 2"), "*.bmp", SearchOption.AllDirectories).Length);
             Assert.Equal(Ms(400), Model.CurrentClockTime.PlaybackTime);
 
-            // A second export, of the whole recording, cancelled as soon as it starts: the progress
-            // dialog closes by itself, without waiting for OK, and the export stops short.
+            // A second export, of the whole recording to MP4, cancelled with the progress dialog's
+            // Cancel button as soon as it starts: the dialog closes by itself, without waiting for
+            // OK, and the part files are removed.
             Model.ExportStartTime = SvSampleTime.Empty;
             Model.ExportEndTime = SvSampleTime.Empty;
             string cancelled = Path.Combine(output, "cancelled");
             bool cancelClicked = false, okShown = false;
-            WhenDialogsShow(
-                dialog =>
-                {
-                    ComboBox configurations = All(dialog).OfType<ComboBox>().Single();
-                    configurations.SelectedItem = configurations.Items.Cast<Welteria.LandaTor.Export.ExportConfiguration>()
-                        .Single(c => c.Name == "Still images (BMP)");
-                    dialog.AcceptButton.PerformClick();
-                    return true;
-                },
-                SaveAs(cancelled),
+            WhenDialogsShow(Choose("MP4 (MPEG-4)"), SaveAs(cancelled),
                 dialog =>
                 {
                     Button ok = All(dialog).OfType<Button>().Single(b => b.Text == "OK");
@@ -218,7 +231,10 @@ namespace Viewer.Tests
                         ok.PerformClick();
                         return true;
                     }
-                    All(dialog).OfType<Button>().Single(b => b.Text == "Cancel").PerformClick();
+                    Button cancel = All(dialog).OfType<Button>().Single(b => b.Text == "Cancel");
+                    Assert.True(cancel.Visible);
+                    Assert.True(dialog.ClientRectangle.Contains(dialog.RectangleToClient(cancel.RectangleToScreen(cancel.ClientRectangle))));
+                    cancel.PerformClick();
                     cancelClicked = true;
                     return true;
                 });
@@ -226,8 +242,29 @@ namespace Viewer.Tests
 
             Assert.True(cancelClicked);
             Assert.False(okShown);
-            // The whole recording is 10 + 20 frames.
-            Assert.InRange(Directory.GetFiles(cancelled, "*.bmp", SearchOption.AllDirectories).Length, 0, 29);
+            Assert.Empty(Directory.Exists(cancelled) ? Directory.GetFiles(cancelled, "*.mp4", SearchOption.AllDirectories) : new string[0]);
+        }
+
+        [Fact]
+        public void SaveVideoThroughTheEncoderServiceWritesOneFilePerCameraAndOneForTheSound()
+        {
+            Load(recording.Path2Cameras, 2);
+            Model.ExportStartTime = new SvSampleTime(Ms(400));
+            Model.ExportEndTime = new SvSampleTime(Ms(1600));
+
+            string served = Path.Combine(output, "served");
+            bool finished = false;
+            WhenDialogsShow(Choose("AVI (encoder service)"), SaveAs(served), OkWhenFinished(() => finished = true));
+            MenuItem("Save &video").PerformClick();
+
+            Assert.True(finished);
+            // Three streams that pair with none: a folder of one file each, named after the stream.
+            string[] files = Directory.GetFiles(served).OrderBy(f => f).ToArray();
+            Assert.Equal(new[] { "1 - Audio 1", "1 - Camera 1", "2 - Camera 2" }, files.Select(f => string.Join(" - ", Path.GetFileName(f).Split(new[] { " - " }, StringSplitOptions.None).Take(2))));
+            Assert.Equal("video,64,48", Probe(files[1], "-select_streams v -show_entries stream=codec_type,width,height"));
+            Assert.Equal("6", Probe(files[1], "-select_streams v -count_frames -show_entries stream=nb_read_frames"));
+            Assert.Equal("12", Probe(files[2], "-select_streams v -count_frames -show_entries stream=nb_read_frames"));
+            Assert.Equal("audio", Probe(files[0], "-show_entries stream=codec_type"));
         }
     }
 }

@@ -897,6 +897,8 @@ namespace Welteria.LandaTor
                     destinationType = ExportDestination.ExportDestinationType.Folder;
                 else if (configuration.Engine == ExportEngine.FFMPEG)
                     destinationType = Export.FFMpegExporter.FFMpegExporter.GetExportDestinationType(definition);
+                else if (configuration.Engine == ExportEngine.ENCODERSERVER && EncoderServerExporter.GetFileExportersCount(definition) > 1)
+                    destinationType = ExportDestination.ExportDestinationType.Folder;
                 if (configuration.FileFormat is Export.FileFormats.BURN)
                 {
                     // Burned to a disc: the burner is chosen instead of a file, and the disc image

@@ -40,25 +40,30 @@ namespace Welteria.LandaTor.Export
             exportedFilenames.Clear();
             VideoStream videoStream = ExportDefinition.Streams.OfType<VideoStream>().FirstOrDefault();
             AudioStream audioStream = ExportDefinition.Streams.OfType<AudioStream>().FirstOrDefault();
-            if (videoStream == null)
+            if (videoStream == null && audioStream == null)
             {
-                return TaskResult.Failed("The encoder service needs a video stream.");
+                return TaskResult.Failed("The encoder service needs a video or an audio stream.");
             }
 
             string folder = ExportDefinition.Destination.WelteriaPath.BasePath;
             string filename = ExportDefinition.Destination.WelteriaPath.Key;
             Directory.CreateDirectory(folder);
 
-            List<VideoSample> pending = new List<VideoSample>();
-            VideoSample sample = FirstSample(videoStream) as VideoSample;
-            if (sample == null)
+            // A sound-only file has no picture: no frames and a picture size of 0x0.
+            VideoSample sample = null;
+            int width = 0, height = 0, frameWidth, frameHeight;
+            byte[] frame = null;
+            if (videoStream != null)
             {
-                return TaskResult.Failed("Could not obtain starting sample from stream");
+                sample = FirstSample(videoStream) as VideoSample;
+                if (sample == null)
+                {
+                    return TaskResult.Failed("Could not obtain starting sample from stream");
+                }
+                frame = Picture(sample, out width, out height);
             }
             long start = ExportDefinition.StartTime.PlaybackTime;
             long end = ExportDefinition.EndTime.PlaybackTime;
-            int width, height, frameWidth, frameHeight;
-            byte[] frame = Picture(sample, out width, out height);
 
             AudioSampleDescription audioDescription = null;
             ISample firstAudio = null;
@@ -69,6 +74,10 @@ namespace Welteria.LandaTor.Export
                 {
                     audioDescription = ((AudioSample)firstAudio).Description;
                 }
+            }
+            if (sample == null && audioDescription == null)
+            {
+                return TaskResult.Failed("Could not obtain starting sample from stream");
             }
 
             OnMessage("Starting the encoder service...");
@@ -84,8 +93,8 @@ namespace Welteria.LandaTor.Export
                 }
 
                 OnMessage("Exporting " + filename);
-                long firstTime = sample.TimeStamp.PlaybackTime;
-                while (true)
+                long firstTime = (sample ?? firstAudio).TimeStamp.PlaybackTime;
+                while (sample != null)
                 {
                     if (!client.EncodeVideoMMF(sample.TimeStamp.PlaybackTime - firstTime, frame, width, height, FormatBgr24))
                     {

@@ -24,8 +24,10 @@ namespace Welteria.LandaTor.Export.UI
             cancelButton = new Button { Text = "Cancel", Location = new Point(437, 100), Size = new Size(75, 23), Anchor = AnchorStyles.Top | AnchorStyles.Right };
             okButton.Click += (s, e) => OnOkClicked();
             cancelButton.Click += (s, e) => OnCancelClicked();
-            Controls.AddRange(new Control[] { messageLabel, progressBar, okButton, cancelButton });
+            // Sized before the anchored controls are added, so they keep their places when the
+            // dialog resizes it.
             Size = new Size(528, 140);
+            Controls.AddRange(new Control[] { messageLabel, progressBar, okButton, cancelButton });
         }
 
         public event EventHandler OkClicked;

@@ -81,8 +81,6 @@ namespace LandaTor
             {
                 return;
             }
-            // The block lists above were read before Initialise loaded the configuration; read them again.
-            decoders = new DecoderCollection(null, LandaTorConfig.Current.BlocklistURL, LandaTorConfig.Current.ExportBlocklistURL);
 
             // Show Cabinet if we're in the appropriate build type
             if (ProductIdentity.Current.HostEnvironment == HostEnvironment.Cabinet)

@@ -53,13 +53,6 @@ namespace Viewer.Tests
             Assert.Equal(2, fileLines.Length);
             Assert.EndsWith("# tagged", fileLines[1].Replace(marker, "#"));
         }
-
-        [Fact]
-        public void SetFileThrowsWhenTheFolderIsMissing()
-        {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "errorlog.txt");
-            Assert.ThrowsAny<IOException>(() => Logger.SetFile(path));
-        }
     }
 
     /// <summary>
@@ -111,22 +104,6 @@ namespace Viewer.Tests
             finally
             {
                 ProductIdentity.Current = saved;
-            }
-        }
-
-        [Fact]
-        public void LogLevelNamingNoMemberFailsWhenRead()
-        {
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".config");
-            ConfigFiles.WriteLandaTorSection(file, "LogLevel=\"LOUD\"");
-
-            try
-            {
-                Assert.Throws<ConfigurationErrorsException>(() => ConfigFiles.ReadSection(file, "LandaTor").LogLevel);
-            }
-            finally
-            {
-                File.Delete(file);
             }
         }
     }

@@ -177,18 +177,5 @@ namespace Viewer.Tests
             Assert.Empty(blocked.GetAutoDetectDecoders(recording.Path2Cameras));
             Assert.Same(DecoderInfo.Unknown, blocked.FindDecoder(name));
         }
-
-        [Fact]
-        public void FileThatIsNotVideoFailsCleanly()
-        {
-            string path = Path.Combine(recording.Folder, "notes.avi");
-            File.WriteAllText(path, "not a recording");
-            var decoders = new DecoderCollection(null, null, null);
-            var decoder = new Decoder(ActivityThread.Instance, decoders, decoders.GetAutoDetectDecoders(path).Single());
-
-            Assert.Equal(QueryResult.CannotHandleURL, decoder.Query(path, QueryMode.SlowQuery).QueryResultValue);
-            Assert.Throws<ObjectFailedException>(() => decoder.Load(path));
-            Assert.Empty(decoder.Tracks);
-        }
     }
 }

@@ -91,20 +91,11 @@ namespace Viewer.Tests
         }
 
         [Fact]
-        public void LoadShowsFirstFrameOfBothCamerasThenStepsAndSeeksByFrame()
+        public void LoadShowsFirstFrameOfBothCamerasThenSeeksByFrameAndCloses()
         {
             Assert.Equal(TaskStatus.Success, Load(recording.Path2Cameras).TaskStatus);
             Assert.Equal(LoadState.Loaded, model.LoadState);
             Assert.Equal("1@0 2@0", Shown(handler.TakeShown()));
-
-            // Each step moves one frame in time order: camera 2 (10 frames/s) at 0.1 s, then at
-            // 0.2 s camera 1 and camera 2. A step back from there goes back to camera 1 at 0.2 s
-            // beside camera 2 at 0.1 s.
-            Assert.Equal("2@100", Shown(controller.StepForward(this)));
-            Assert.Equal("1@200", Shown(controller.StepForward(this)));
-            Assert.Equal("2@200", Shown(controller.StepForward(this)));
-            Assert.Equal("2@100 1@200", Shown(controller.StepBackward(this)));
-            Assert.Equal(Ms(200), model.CurrentClockTime.PlaybackTime);
 
             // At 1.35 s camera 1 shows its frame of 1.2 s and camera 2 its frame of 1.3 s.
             Assert.Equal("1@1200 2@1300", Shown(controller.GoToTime(Ms(1350), this)));
@@ -153,16 +144,6 @@ namespace Viewer.Tests
             ISample[] back = handler.TakeShown();
             Assert.True(back.First().TimeStamp.PlaybackTime > back.Last().TimeStamp.PlaybackTime);
             Assert.Equal(Ms(0), back.Last().TimeStamp.PlaybackTime);
-        }
-
-        [Fact]
-        public void TextFileRenamedAviFailsToLoad()
-        {
-            string path = Path.Combine(recording.Folder, "text.avi");
-            File.WriteAllText(path, "not a recording");
-            Assert.Equal(TaskStatus.Error, Load(path).TaskStatus);
-            Assert.Equal(LoadState.NotLoaded, model.LoadState);
-            Assert.Null(model.Decoder);
         }
 
         [Fact]

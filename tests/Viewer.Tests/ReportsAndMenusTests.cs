@@ -185,6 +185,8 @@ namespace Viewer.Tests
         {
             string reports = Path.Combine(folder, "reports");
             UseSettings("ErrorSubmitURL=\"" + StartReportServer(reports) + "\"");
+            // A crash before start-up has chosen the product is reported as the default product's.
+            ProductIdentity.Current = null;
             string answer = null;
             using (var dialog = new ErrorUploadDialog(new ExceptionReporter(new InvalidOperationException("decoder crashed")), Model))
             {
@@ -201,6 +203,7 @@ namespace Viewer.Tests
             Assert.NotNull(answer);
             string report = File.ReadAllText(Directory.GetFiles(reports).Single());
             Assert.Contains("Description: Message: decoder crashed", report);
+            Assert.Contains("Product: " + ProductIdentity.Default.Name + " " + ProductIdentity.Default.Version, report);
             Assert.Contains("Extra: I pressed play", report);
             Assert.Contains("Email: support@vendor.example", report);
         }

@@ -89,6 +89,8 @@ namespace Viewer.Tests
 
             Assert.Contains(messages, m => m.StartsWith(SyreNoResources.FailedToLoadText));
             Assert.Equal(LoadState.NotLoaded, Model.LoadState);
+            Assert.Null(Model.Decoder);
+            Assert.Empty(Model.KnownTracks);
             Assert.False(MenuItem("&Close video").Enabled);
             Load(recording.Path2Cameras, 2);
         }
@@ -122,15 +124,38 @@ namespace Viewer.Tests
         }
 
         [Fact]
-        public void TheSpeedSliderSetsThePlaybackSpeed()
+        public void TheSpeedSliderSnapsToItsStopsFromMinus8To8AndPausesAtZero()
         {
             Load(recording.Path2Cameras, 2);
             SpeedControl slider = Find<SpeedControl>();
+            VtrPauseButton pause = Find<VtrPauseButton>();
+            int changes = 0;
+            Find<LandaTorControls>().SpeedChanged += (s, e) => changes++;
 
+            // Near the 1x stop: snaps onto it and plays; between stops the speed follows the slider.
+            UserMovesTo(slider, 570);
+            Assert.Equal(1.0, Model.PlaybackSpeed);
+            Assert.False(pause.Checked);
+            UserMovesTo(slider, 600);
+            Assert.Equal(1.6, Model.PlaybackSpeed, 6);
+
+            // Near the middle: exactly 0, paused.
+            UserMovesTo(slider, 488);
+            Assert.Equal(0.0, Model.PlaybackSpeed);
+            Assert.Equal(500, slider.Value);
+            Assert.True(pause.Checked);
+
+            // The ends are -8x and 8x.
+            UserMovesTo(slider, 0);
+            Assert.Equal(-8.0, Model.PlaybackSpeed);
             UserMovesTo(slider, 1000);
-
             Assert.Equal(8.0, Model.PlaybackSpeed);
-            Click(Find<VtrPauseButton>());
+            Assert.Equal(5, changes);
+
+            // Set by the program, the speed is exact and the slider follows.
+            Model.PlaybackSpeed = 2;
+            WaitFor(() => slider.Value == 625);
+            Click(pause);
         }
 
         [Fact]
@@ -138,10 +163,22 @@ namespace Viewer.Tests
         {
             Load(recording.Path2Cameras, 2);
 
+            // Each step moves one frame in time order: camera 2 (10 frames/s) at 0.1 s, then at
+            // 0.2 s camera 1 and camera 2. A step back from there goes back to camera 2 at 0.1 s
+            // beside camera 1 at 0.2 s.
             Click(Find<VtrStepForwardButton>());
-            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(100));
+            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(100) && Shown(1) == Ms(100) && Shown(0) == Ms(0));
+            Click(Find<VtrStepForwardButton>());
+            WaitFor(() => Shown(0) == Ms(200) && Shown(1) == Ms(100));
+            Click(Find<VtrStepForwardButton>());
+            WaitFor(() => Shown(1) == Ms(200));
             Click(Find<VtrStepBackwardButton>());
-            WaitFor(() => Model.CurrentClockTime.PlaybackTime == Ms(0));
+            WaitFor(() => Shown(1) == Ms(100) && Shown(0) == Ms(200) && Model.CurrentClockTime.PlaybackTime == Ms(200));
+        }
+
+        long Shown(int camera)
+        {
+            return Cameras[camera].GetSample().TimeStamp.PlaybackTime;
         }
 
         [Fact]

@@ -56,7 +56,7 @@ namespace Welteria.LandaTor
             sb.AppendLine("Stack Trace: ");
             sb.AppendLine(exr.StackTrace);
             sb.AppendLine(Environment.NewLine);
-            sb.AppendLine("Product: " + ProductIdentity.Current.Name + " " + ProductIdentity.Current.Version);
+            sb.AppendLine("Product: " + (ProductIdentity.Current ?? ProductIdentity.Default).Name + " " + (ProductIdentity.Current ?? ProductIdentity.Default).Version);
             sb.AppendLine("Username: " + Environment.UserName);
             sb.AppendLine("Machine: " + Environment.MachineName);
             sb.AppendLine("OS: " + Environment.OSVersion.ToString());

@@ -55,7 +55,7 @@ namespace Welteria.LandaTor
             errorTextBuilder.AppendLine("Message: Failed to load " + message);
             errorTextBuilder.AppendLine(Environment.NewLine);
             errorTextBuilder.AppendLine(Environment.NewLine);
-            errorTextBuilder.AppendLine("Product: " + ProductIdentity.Current.Name + " " + ProductIdentity.Current.Version);
+            errorTextBuilder.AppendLine("Product: " + (ProductIdentity.Current ?? ProductIdentity.Default).Name + " " + (ProductIdentity.Current ?? ProductIdentity.Default).Version);
             errorTextBuilder.AppendLine("Username: " + Environment.UserName);
             errorTextBuilder.AppendLine("Machine: " + Environment.MachineName);
             errorTextBuilder.AppendLine("OS: " + Environment.OSVersion.ToString());

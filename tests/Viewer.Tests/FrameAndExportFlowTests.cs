@@ -145,13 +145,13 @@ namespace Viewer.Tests
             RecordingFixture.Run("gs", "-q -sDEVICE=png16m -r20 -o \"" + page + "\" \"" + job + "\"");
             using (Bitmap printed = new Bitmap(page))
             {
-                // A4 at 20 dots per inch, 1 inch margins: the 4:3 picture fills the width between
-                // them from the top margin. (The details below it are not checked: libgdiplus
-                // leaves text laid out in a rectangle out of its PostScript pages.)
+                // A4 at 20 dots per inch, 1 inch margins: the page as Save frame draws it, 4:3, fills
+                // the width between them from the top margin: the picture in its top part, the
+                // details below it on white.
                 Assert.Equal(new Size(165, 234), printed.Size);
                 Assert.True(IsRed(printed.GetPixel(82, 30)));
-                Assert.True(IsRed(printed.GetPixel(82, 105)));
                 Assert.True(IsWhite(printed.GetPixel(10, 30)));
+                Assert.Contains(Enumerable.Range(0, 125 * 40).Select(i => printed.GetPixel(20 + i % 125, 70 + i / 125)), IsDark);
             }
         }
 

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using EvmeMex;
@@ -206,6 +207,45 @@ namespace Viewer.Tests
             Assert.Contains("Product: " + ProductIdentity.Default.Name + " " + ProductIdentity.Default.Version, report);
             Assert.Contains("Extra: I pressed play", report);
             Assert.Contains("Email: support@vendor.example", report);
+        }
+
+        [Fact]
+        public void AUserGuideThatCannotBeOpenedIsNamedToTheUser()
+        {
+            UseSettings("HelpUrl=\"missing guide.chm\"");
+
+            MenuItem("&User guide").PerformClick();
+
+            Assert.Contains(messages, m => m.StartsWith("Could not open " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "missing guide.chm")));
+        }
+
+        [Fact]
+        public void ClearLogFilesKeepsTheOpenErrorAndAuditLogs()
+        {
+            // The audit log is opened, in the log folder, by its first entry.
+            FieldInfo instance = typeof(UserEventLogger).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+            instance.SetValue(null, null);
+            UseSettings("AppErrorLog=\"" + Path.Combine(folder, "errorlog.txt") + "\"");
+            LandaTorConfig.Current.LogFilePath = Path.Combine(folder, "events.csv");
+            File.WriteAllText(Path.Combine(folder, "errorlog.txt"), "");
+            File.WriteAllText(Path.Combine(folder, "old.log"), "");
+            UserEventLogger.LogMessage("before clearing");
+            UserMessageEventHandler yes = m => DialogResult.Yes;
+            UserMessage.ShowMessage += yes;
+            try
+            {
+                MenuItem("Clear Log Files").PerformClick();
+                UserEventLogger.LogMessage("after clearing");
+
+                Assert.False(File.Exists(Path.Combine(folder, "old.log")));
+                Assert.True(File.Exists(Path.Combine(folder, "errorlog.txt")));
+                Assert.Contains("after clearing", File.ReadAllText(Path.Combine(folder, "events.csv")));
+            }
+            finally
+            {
+                UserMessage.ShowMessage -= yes;
+                instance.SetValue(null, null);
+            }
         }
 
         [Fact]

@@ -28,7 +28,9 @@ namespace Viewer.Tests
             DateTime until = DateTime.Now.AddSeconds(seconds);
             while (!condition() && DateTime.Now < until)
             {
+                // The messages, then the Idle event that Application.Run raises when they are done.
                 Application.DoEvents();
+                Application.RaiseIdle(EventArgs.Empty);
                 Thread.Sleep(10);
             }
             Application.DoEvents();

@@ -77,6 +77,25 @@ namespace Viewer.Tests
 
             WaitFor(() => Model.LoadUrl == oneCamera && Cameras.Length == 1);
             Assert.Single(Model.KnownStreams);
+            // The keys reach the view's shortcuts again though the camera view that had the focus is gone.
+            WaitFor(() => window.LandaTorView.ContainsFocus);
+        }
+
+        [Fact]
+        public void ViewSummaryTellsTheOpenRecordingsFileDecoderTimesAndStreams()
+        {
+            MenuItem("View &summary").PerformClick();
+            Assert.Equal("No video is open.", messages.Single());
+
+            Load(recording.Path2Cameras, 2);
+            MenuItem("View &summary").PerformClick();
+
+            string[] lines = messages.Last().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal("File: " + recording.Path2Cameras, lines[0]);
+            Assert.Equal("Decoder: " + Model.DecoderInfo.Name, lines[1]);
+            Assert.Equal("First time: " + new SvSampleTime(Ms(0)).ToString(TimeBasis.DaysAndClockTime), lines[2]);
+            Assert.Equal("Last time: " + Model.TimeRange.LastTime.ToString(TimeBasis.DaysAndClockTime), lines[3]);
+            Assert.Equal(new[] { "1: Camera 1 (camera, 64x48)", "2: Camera 2 (camera, 64x48)", "1: Audio 1 (audio)" }, lines.Skip(4));
         }
 
         [Fact]
@@ -215,6 +234,8 @@ namespace Viewer.Tests
 
             ToolButton("Show all cameras").PerformClick();
             WaitFor(() => Cameras.Length == 2);
+            // The view made anew shows the window's time, as those made at load do.
+            Assert.All(Cameras, c => Assert.Equal(Model.CurrentClockTime, c.GetCurrentTime()));
 
             ToolStripComboBox cameras = (ToolStripComboBox)ToolButton("Selected camera");
             cameras.SelectedItem = cameras.Items.Cast<object>().First(i => i.ToString().StartsWith("02"));

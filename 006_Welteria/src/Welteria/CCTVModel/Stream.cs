@@ -193,6 +193,11 @@ namespace Welteria.CCTVModel
         public event EventHandler OperationStarted;
         public event EventHandler OperationEnded;
 
+        public VideoSampleDescription Description
+        {
+            get { return description; }
+        }
+
         protected override ISample MakeSample(int index, SvSampleTime time)
         {
             return new VideoSample(() => Decode(index), this, description, time, null);

@@ -18,14 +18,8 @@ namespace Welteria.Export
             try
             {
                 pageSource.Reset();
-                Size size = pageSource.NativeSize;
-                using (Bitmap bitmap = new Bitmap(size.Width, size.Height))
+                using (Bitmap bitmap = DrawPage(pageSource))
                 {
-                    using (Graphics graphics = Graphics.FromImage(bitmap))
-                    {
-                        graphics.Clear(Color.White);
-                        pageSource.DrawPage(graphics, new RectangleF(0, 0, size.Width, size.Height));
-                    }
                     string extension = Path.GetExtension(path);
                     bool jpeg = string.Equals(extension, ".jpg", StringComparison.OrdinalIgnoreCase) ||
                         string.Equals(extension, ".jpeg", StringComparison.OrdinalIgnoreCase);
@@ -36,6 +30,21 @@ namespace Welteria.Export
             {
                 pageSource.Close();
             }
+        }
+
+        /// <summary>
+        /// The page source's next page drawn on white at its native size.
+        /// </summary>
+        public static Bitmap DrawPage(IPageSource pageSource)
+        {
+            Size size = pageSource.NativeSize;
+            Bitmap bitmap = new Bitmap(size.Width, size.Height);
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.Clear(Color.White);
+                pageSource.DrawPage(graphics, new RectangleF(0, 0, size.Width, size.Height));
+            }
+            return bitmap;
         }
     }
 }

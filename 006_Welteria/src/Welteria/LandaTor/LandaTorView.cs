@@ -84,6 +84,9 @@ namespace Welteria.LandaTor
             menu.SendLogFiles += menu_SendLogFiles;
             menu.ShowLogFiles += menu_ShowLogFiles;
             menu.ClearLogFiles += menu_ClearLogFiles;
+            menu.Summary += menu_Summary;
+            menu.Help += menu_Help;
+            menu.QuickStart += menu_QuickStart;
             if ((uiFlags & UIFlags.DebugMenu) != 0)
                 menu.ShowDebugMenu();
             menu.WizardLoadFile += menu_WizardLoadFile;
@@ -100,6 +103,7 @@ namespace Welteria.LandaTor
             toolStrip.PrintFrame += menu_PrintFrame;
             toolStrip.Alert += toolStrip_Alert;
             Logger.Message += Logger_Message;
+            Application.Idle += Application_Idle;
 
             landaTorControls = new LandaTorControls(hostEnvironment);
             landaTorControls.Dock = DockStyle.Fill;
@@ -252,6 +256,19 @@ namespace Welteria.LandaTor
             return base.ProcessCmdKey(ref msg, keyData);
         }
 
+        /// <summary>
+        /// Under Mono on X11 no control keeps the keyboard focus when a modal dialog closes or the
+        /// focused camera view is disposed, and the shortcuts need it inside the view: while no
+        /// form of the program holds it or is modal, and no other form is active, the view takes it.
+        /// </summary>
+        private void Application_Idle(object sender, EventArgs e)
+        {
+            Form form = FindForm();
+            if (form != null && Environment.OSVersion.Platform == PlatformID.Unix && (Form.ActiveForm == null || Form.ActiveForm == form)
+                && !Application.OpenForms.Cast<Form>().Any(f => f.ContainsFocus || f.Modal))
+                Focus();
+        }
+
         private static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripItemCollection items)
         {
             foreach (ToolStripMenuItem item in items.OfType<ToolStripMenuItem>())
@@ -285,6 +302,8 @@ namespace Welteria.LandaTor
                     if (stream.StreamType == StreamType.Video)
                     {
                         var control = new VideoSampleControl(model.DecoderInfo.Name, (IVideoStream)stream);
+                        if (model.CurrentClockTime != SvSampleTime.Empty)
+                            control.SetCurrentTime(model.CurrentClockTime);
                         videoPanel.Controls.Add(control);
                         sampleControls.Add(stream, control);
                     }
@@ -446,6 +465,65 @@ namespace Welteria.LandaTor
                 wizard.ShutDownWizard();
             else
                 wizard.AllowUserRetry();
+        }
+
+        /// <summary>
+        /// File › View summary: the open recording's file, decoder, first and last time and streams.
+        /// </summary>
+        private void menu_Summary(object sender, EventArgs e)
+        {
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            if (model.LoadState != LoadState.Loaded)
+            {
+                text.Append("No video is open.");
+            }
+            else
+            {
+                text.AppendLine("File: " + model.LoadUrl);
+                text.AppendLine("Decoder: " + model.DecoderInfo.Name);
+                text.AppendLine("First time: " + model.TimeRange.FirstTime.ToString(TimeBasis.DaysAndClockTime));
+                text.AppendLine("Last time: " + model.TimeRange.LastTime.ToString(TimeBasis.DaysAndClockTime));
+                foreach (IStream stream in model.KnownStreams)
+                {
+                    VideoStream video = stream as VideoStream;
+                    text.AppendLine(stream.Number + ": " + stream.Name + (video != null
+                        ? " (camera, " + video.Description.Width + "x" + video.Description.Height + ")" : " (audio)"));
+                }
+            }
+            UserMessage.Show(this, text.ToString(), "Summary", MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+
+        private void menu_Help(object sender, EventArgs e)
+        {
+            ShowDocument(LandaTorConfig.Current.HelpUrl);
+        }
+
+        private void menu_QuickStart(object sender, EventArgs e)
+        {
+            ShowDocument(LandaTorConfig.Current.QuickStartUrl);
+        }
+
+        /// <summary>
+        /// Opens a guide with the system's handler for it; a relative name is taken from the
+        /// program's folder.
+        /// </summary>
+        private void ShowDocument(string document)
+        {
+            string path = document;
+            if (!document.Contains("://") && !System.IO.Path.IsPathRooted(document))
+                path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, document);
+            try
+            {
+                if (!document.Contains("://") && !System.IO.File.Exists(path))
+                    throw new System.IO.FileNotFoundException("The file does not exist.", path);
+                System.Diagnostics.Process.Start(path);
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteLine(LogLevel.Warning, "LandaTorView > could not open {0}: {1}", path, ex.Message);
+                UserMessage.Show(this, "Could not open " + path + ": " + ex.Message, ApplicationResources.ApplicationTitle,
+                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
         }
 
         private void menu_CloseFile(object sender, EventArgs e)
@@ -681,7 +759,8 @@ namespace Welteria.LandaTor
         }
 
         /// <summary>
-        /// Deletes the files in the log folder, all but the error log being written.
+        /// Deletes the files in the log folder, all but the error log and the user event log being
+        /// written.
         /// </summary>
         private void menu_ClearLogFiles(object sender, EventArgs e)
         {
@@ -693,7 +772,8 @@ namespace Welteria.LandaTor
             {
                 foreach (string file in System.IO.Directory.GetFiles(LogFolder))
                 {
-                    if (System.IO.Path.GetFullPath(file) == System.IO.Path.GetFullPath(LandaTorConfig.Current.AppErrorLog))
+                    if (System.IO.Path.GetFullPath(file) == System.IO.Path.GetFullPath(LandaTorConfig.Current.AppErrorLog) ||
+                        System.IO.Path.GetFullPath(file) == System.IO.Path.GetFullPath(LandaTorConfig.Current.LogFilePath))
                         continue;
                     try
                     {
@@ -978,6 +1058,7 @@ namespace Welteria.LandaTor
                     openVideoWizard.Dispose();
                 toolStrip.Dispose();
                 Logger.Message -= Logger_Message;
+                Application.Idle -= Application_Idle;
             }
             base.Dispose(disposing);
         }

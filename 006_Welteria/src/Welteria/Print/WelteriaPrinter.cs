@@ -1,10 +1,14 @@
+using System.Drawing;
 using System.Drawing.Printing;
 using Welteria.Export;
+using Welteria.Export.Rendering;
 
 namespace Welteria.Print
 {
     /// <summary>
-    /// Prints every page of a page source on the default printer.
+    /// Prints every page of a page source on the default printer, each as the picture that
+    /// WelteriaImageWriter saves, fitted into the margins: under Mono, text drawn straight into a
+    /// printer's Graphics is lost or misplaced.
     /// </summary>
     public class WelteriaPrinter
     {
@@ -20,7 +24,10 @@ namespace Welteria.Print
                     document.DocumentName = pageSource.ReportType;
                     document.PrintPage += (sender, e) =>
                     {
-                        pageSource.DrawPage(e.Graphics, e.MarginBounds);
+                        using (Bitmap page = WelteriaImageWriter.DrawPage(pageSource))
+                        {
+                            new Renderer().RenderImage(e.Graphics, e.MarginBounds, page, Size.Empty, Renderer.RenderImageCentering.Centered);
+                        }
                         e.HasMorePages = pageSource.HasMorePages;
                     };
                     document.Print();

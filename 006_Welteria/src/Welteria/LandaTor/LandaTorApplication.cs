@@ -67,7 +67,8 @@ namespace Welteria.LandaTor
         {
             //Start with logging very verbose
             Logger.MaximumLevel = (LogLevel)Int32.MaxValue;
-            // The user specified path is the configuration file's; Initialise loads the rest of it later.
+            // The configuration file's settings are in force from here on, so the log and a crash
+            // report before Initialise use them; Initialise loads the chosen product's section.
             LandaTorConfig config = LandaTorConfig.Default;
             try
             {
@@ -77,6 +78,7 @@ namespace Welteria.LandaTor
             {
                 // Initialise reports the broken configuration file.
             }
+            LandaTorConfig.Current = config;
 
             //Check the log folder exists
             try

@@ -514,8 +514,6 @@ namespace Welteria.LandaTor
                 path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, document);
             try
             {
-                if (!document.Contains("://") && !System.IO.File.Exists(path))
-                    throw new System.IO.FileNotFoundException("The file does not exist.", path);
                 System.Diagnostics.Process.Start(path);
             }
             catch (Exception ex)
@@ -770,10 +768,10 @@ namespace Welteria.LandaTor
             int deleted = 0;
             if (System.IO.Directory.Exists(LogFolder))
             {
+                string[] openLogs = { System.IO.Path.GetFullPath(LandaTorConfig.Current.AppErrorLog), System.IO.Path.GetFullPath(LandaTorConfig.Current.LogFilePath) };
                 foreach (string file in System.IO.Directory.GetFiles(LogFolder))
                 {
-                    if (System.IO.Path.GetFullPath(file) == System.IO.Path.GetFullPath(LandaTorConfig.Current.AppErrorLog) ||
-                        System.IO.Path.GetFullPath(file) == System.IO.Path.GetFullPath(LandaTorConfig.Current.LogFilePath))
+                    if (openLogs.Contains(System.IO.Path.GetFullPath(file)))
                         continue;
                     try
                     {

@@ -210,6 +210,37 @@ namespace Viewer.Tests
         }
 
         [Fact]
+        public void ACrashInsideADialogClosesItAndEndsTheProgramFromTheMainLoop()
+        {
+            UseSettings("ReportErrors=\"False\"");
+            LandaTorApplication.LandaTorForm = window;
+            var crashed = new Form();
+            bool crashedOnce = false, dialogEnded = false, endedAfterTheDialog = false;
+            CloseReason reason = CloseReason.None;
+            parent.FormClosing += (s, e) => { reason = e.CloseReason; endedAfterTheDialog = dialogEnded; };
+            // The handler runs from the dialog's own message loop, as for an error in its painting.
+            crashed.Paint += (s, e) =>
+            {
+                if (crashedOnce)
+                    return;
+                crashedOnce = true;
+                typeof(LandaTorApplication).GetMethod("Application_ThreadException", BindingFlags.Static | BindingFlags.NonPublic)
+                    .Invoke(null, new object[] { null, new ThreadExceptionEventArgs(new InvalidOperationException("tile painted")) });
+            };
+            try
+            {
+                crashed.ShowDialog(parent);
+                dialogEnded = true;
+                WaitFor(() => reason == CloseReason.ApplicationExitCall);
+            }
+            finally
+            {
+                LandaTorApplication.LandaTorForm = null;
+            }
+            Assert.True(endedAfterTheDialog);
+        }
+
+        [Fact]
         public void AUserGuideThatCannotBeOpenedIsNamedToTheUser()
         {
             UseSettings("HelpUrl=\"missing guide.chm\"");

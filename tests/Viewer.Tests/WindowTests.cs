@@ -248,15 +248,19 @@ namespace Viewer.Tests
         {
             Load(recording.Path2Cameras, 2);
 
+            int tileWidth = 0;
             WhenDialogsShow(dialog =>
             {
                 All(dialog).OfType<FlowLayoutPanel>().SelectMany(p => All(p)).OfType<CheckBox>().First().Checked = false;
                 All(dialog).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                // The ticked camera's tile kept its picture after the views had changed.
+                tileWidth = All(dialog).OfType<FlowLayoutPanel>().SelectMany(p => All(p)).OfType<PictureBox>().Last().Image.Width;
                 return true;
             });
             ToolButton("Select which cameras to show").PerformClick();
 
             WaitFor(() => Cameras.Length == 1 && Cameras[0].Stream.Number == 2);
+            Assert.Equal(64, tileWidth);
         }
 
         [Fact]

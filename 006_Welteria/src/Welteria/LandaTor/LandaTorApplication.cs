@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Security;
@@ -692,7 +693,18 @@ namespace Welteria.LandaTor
                 }
             }
             UserEventLogger.Closed();
-            Application.Exit();
+            // Under Mono, Application.Exit inside a modal dialog's message loop ends only that loop
+            // and leaves the main loop running with no window. So the dialogs are closed here, and
+            // the exit runs from the main loop once their loops have ended.
+            Form[] dialogs = Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray();
+            if (dialogs.Length == 0 || LandaTorForm == null)
+            {
+                Application.Exit();
+                return;
+            }
+            LandaTorForm.BeginInvoke(new MethodInvoker(Application.Exit));
+            foreach (Form dialog in dialogs)
+                dialog.Close();
         }
 
         #region Properties

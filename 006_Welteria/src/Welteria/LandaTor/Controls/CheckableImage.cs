@@ -39,7 +39,9 @@ namespace Welteria.LandaTor.Controls
     public void ShowImage(Bitmap image, string caption)
     {
       checkBox.Text = caption;
-      pictureBox.Image = image;
+      // The tile keeps its own copy: the camera view releases the sample that the image came from
+      // when it shows the next one.
+      pictureBox.Image = image != null ? new Bitmap(image) : null;
     }
 
     /// <summary>

@@ -142,7 +142,7 @@ namespace Viewer.Tests
 
         protected VideoSampleControl[] Cameras
         {
-            get { return Ui.All(window).OfType<VideoSampleControl>().OrderBy(c => c.Stream.Number).ToArray(); }
+            get { return Ui.All(window).OfType<VideoSampleControl>().Where(c => c.Visible).OrderBy(c => c.Stream.Number).ToArray(); }
         }
 
         /// <summary>

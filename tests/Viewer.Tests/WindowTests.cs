@@ -261,6 +261,21 @@ namespace Viewer.Tests
 
             WaitFor(() => Cameras.Length == 1 && Cameras[0].Stream.Number == 2);
             Assert.Equal(64, tileWidth);
+
+            // The hidden camera is still listed, unticked, and ticking it shows it again.
+            bool[] ticks = null;
+            WhenDialogsShow(dialog =>
+            {
+                CheckBox[] boxes = All(dialog).OfType<FlowLayoutPanel>().SelectMany(p => All(p)).OfType<CheckBox>().ToArray();
+                ticks = boxes.Select(b => b.Checked).ToArray();
+                boxes.First().Checked = true;
+                All(dialog).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                return true;
+            });
+            ToolButton("Select which cameras to show").PerformClick();
+
+            Assert.Equal(new[] { false, true }, ticks);
+            WaitFor(() => Cameras.Length == 2);
         }
 
         [Fact]

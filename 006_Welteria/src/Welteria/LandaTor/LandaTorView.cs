@@ -39,8 +39,9 @@ namespace Welteria.LandaTor
         private Panel controlsPanel;
         private bool supportAudio;
         /// <summary>
-        /// The control of each selected stream. Read by the playback thread, so kept under its own
-        /// lock.
+        /// The control of each selected stream, and the hidden video control of each deselected
+        /// stream of the recording, which Select Cameras still lists. Read by the playback thread,
+        /// so kept under its own lock.
         /// </summary>
         private Dictionary<IStream, ISampleControl> sampleControls = new Dictionary<IStream, ISampleControl>();
 
@@ -145,7 +146,8 @@ namespace Welteria.LandaTor
         }
 
         /// <summary>
-        /// The control that shows the given stream, or null when the stream is not selected.
+        /// The control that shows the given stream, hidden for a deselected camera of the
+        /// recording, or null when the stream is neither selected nor such a camera.
         /// </summary>
         public ISampleControl GetSampleControl(IStream stream)
         {
@@ -292,14 +294,25 @@ namespace Welteria.LandaTor
             List<ISampleControl> removed = new List<ISampleControl>();
             lock (sampleControls)
             {
+                IStream[] known = model.KnownStreams ?? new IStream[0];
                 foreach (IStream stream in sampleControls.Keys.Where(s => !e.Value.Contains(s)).ToArray())
                 {
+                    if (sampleControls[stream] is VideoSampleControl && known.Contains(stream))
+                    {
+                        ((Control)sampleControls[stream]).Visible = false;
+                        continue;
+                    }
                     removed.Add(sampleControls[stream]);
                     sampleControls.Remove(stream);
                 }
-                foreach (IStream stream in e.Value.Where(s => !sampleControls.ContainsKey(s)))
+                foreach (IStream stream in e.Value)
                 {
-                    if (stream.StreamType == StreamType.Video)
+                    if (sampleControls.ContainsKey(stream))
+                    {
+                        if (sampleControls[stream] is VideoSampleControl)
+                            ((Control)sampleControls[stream]).Visible = true;
+                    }
+                    else if (stream.StreamType == StreamType.Video)
                     {
                         var control = new VideoSampleControl(model.DecoderInfo.Name, (IVideoStream)stream);
                         if (model.CurrentClockTime != SvSampleTime.Empty)
@@ -341,6 +354,8 @@ namespace Welteria.LandaTor
             // Loaded is announced before the tracks are added: LoadFile sets the view up for them.
             if (e.Value == LoadState.NotLoaded)
             {
+                // The hidden cameras of the closed recording go, even when none was selected.
+                model_SelectedStreamsChanged(this, new EventArgs<IStream[]>(model.SelectedStreams));
                 landaTorControls.EnableControls(false);
                 landaTorControls.SetStreamTypeFlags(false, false);
                 landaTorControls.SetPosition(0);
@@ -1029,9 +1044,10 @@ namespace Welteria.LandaTor
         private void LayoutSampleControls()
         {
             List<VideoSampleControl> controls;
+            IStream[] selected = model.SelectedStreams;
             lock (sampleControls)
             {
-                controls = sampleControls.Values.OfType<VideoSampleControl>().ToList();
+                controls = sampleControls.Where(p => selected.Contains(p.Key)).Select(p => p.Value).OfType<VideoSampleControl>().ToList();
             }
             controls.Sort();
             int columns = (int)Math.Ceiling(Math.Sqrt(controls.Count));

@@ -298,21 +298,15 @@ namespace Welteria.LandaTor
                 foreach (IStream stream in sampleControls.Keys.Where(s => !e.Value.Contains(s)).ToArray())
                 {
                     if (sampleControls[stream] is VideoSampleControl && known.Contains(stream))
-                    {
-                        ((Control)sampleControls[stream]).Visible = false;
                         continue;
-                    }
                     removed.Add(sampleControls[stream]);
                     sampleControls.Remove(stream);
                 }
-                foreach (IStream stream in e.Value)
+                foreach (KeyValuePair<IStream, ISampleControl> pair in sampleControls.Where(p => p.Value is VideoSampleControl))
+                    ((Control)pair.Value).Visible = e.Value.Contains(pair.Key);
+                foreach (IStream stream in e.Value.Where(s => !sampleControls.ContainsKey(s)))
                 {
-                    if (sampleControls.ContainsKey(stream))
-                    {
-                        if (sampleControls[stream] is VideoSampleControl)
-                            ((Control)sampleControls[stream]).Visible = true;
-                    }
-                    else if (stream.StreamType == StreamType.Video)
+                    if (stream.StreamType == StreamType.Video)
                     {
                         var control = new VideoSampleControl(model.DecoderInfo.Name, (IVideoStream)stream);
                         if (model.CurrentClockTime != SvSampleTime.Empty)

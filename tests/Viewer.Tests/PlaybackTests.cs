@@ -171,6 +171,7 @@ namespace Viewer.Tests
             // frame.
             navigator.SetActiveStreams(new[] { 0 });
             Assert.Equal("2@1900", Shown(navigator.StepBackward().Select(s => s.Sample)));
+
         }
     }
 }
@@ -193,6 +194,32 @@ namespace Viewer.Tests
             Assert.False(fn.Failed);
             Thread.Sleep(20);
             Assert.Equal(0, failures);
+
+            // Operations run in the order their slots were registered, also in places that earlier
+            // slots left, and an operation replaced while an earlier one runs is the one that runs.
+            // Each records its number; those given true wait for the gate while the next queue up.
+            List<int> order = new List<int>();
+            AutoResetEvent running = new AutoResetEvent(false), gate = new AutoResetEvent(false);
+            Func<int, bool, SlottedFunction> op = (n, wait) => new SlottedFunction(new Action(() =>
+            {
+                order.Add(n);
+                if (wait) { running.Set(); gate.WaitOne(); }
+            }), this, null);
+            thread.Enslot(op(1, true), 1);
+            Assert.True(running.WaitOne(5000));
+            thread.Enslot(op(2, true), 2);
+            thread.Enslot(op(3, false), 3);
+            gate.Set();
+            Assert.True(running.WaitOne(5000));
+            thread.Enslot(op(30, true), 3);
+            gate.Set();
+            Assert.True(running.WaitOne(5000));
+            thread.Enslot(op(4, false), 4);
+            SlottedFunction last = op(5, false);
+            thread.Enslot(last, 5);
+            gate.Set();
+            Assert.True(last.Complete.WaitOne(5000));
+            Assert.Equal(new[] { 1, 2, 30, 4, 5 }, order);
             thread.Dispose();
             // The refused second instance did not count, so a new one can start once the first has gone.
             new OperationThread().Dispose();

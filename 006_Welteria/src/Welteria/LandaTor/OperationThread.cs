@@ -75,6 +75,8 @@ namespace Welteria.LandaTor
             {
                 // Replacing slot 0 drops any operation still waiting there, so only the most
                 // recent request made through this overload runs.
+                if (!this.slots.ContainsKey(0))
+                    this.registered[0] = this.registrations++;
                 this.slots[0] = fn;
             }
         }
@@ -94,11 +96,14 @@ namespace Welteria.LandaTor
             lock (this.slots)
             {
                 // Re-using an existing slot ID replaces the waiting operation instead of queueing
-                // a second one.
+                // a second one, and keeps its place in the order.
                 if (this.slots.ContainsKey(slotID))
                     this.slots[slotID] = fn;
                 else
+                {
                     this.slots.Add(slotID, fn);
+                    this.registered[slotID] = this.registrations++;
+                }
             }
         }
 
@@ -132,26 +137,30 @@ namespace Welteria.LandaTor
                     lock (this.slots)
                     {
                         // Works from a snapshot so that operations can run without holding the
-                        // lock, which lets other threads enslot or clear slots in the meantime.
-                        items = this.slots.ToList();
+                        // lock, which lets other threads enslot or clear slots in the meantime. It
+                        // is in the order the slots were registered, which the dictionary's own
+                        // order is not once removed entries have been re-used.
+                        items = this.slots.OrderBy(slot => this.registered[slot.Key]).ToList();
                     }
 
                     foreach (KeyValuePair<int, SlottedFunction> item in items)
                     {
                         // Skips entries that were cleared or already removed after the snapshot
-                        // was taken.
-                        if (this.slots.ContainsKey(item.Key))
+                        // was taken; an entry replaced since then runs its newest operation.
+                        SlottedFunction fn;
+                        bool enslotted;
+                        lock (this.slots)
                         {
                             // remove operation operation to play/run
-                            SlottedFunction fn = item.Value;
-                            lock (this.slots)
-                            {
-                                // The entry is removed before it is invoked, so an operation runs
-                                // once per enslotting. An operation that enslots its own slot ID
-                                // again is queued for the next pass.
+                            // The entry is removed before it is invoked, so an operation runs
+                            // once per enslotting. An operation that enslots its own slot ID
+                            // again is queued for the next pass.
+                            enslotted = this.slots.TryGetValue(item.Key, out fn);
+                            if (enslotted)
                                 this.slots.Remove(item.Key);
-                            }
-                            
+                        }
+                        if (enslotted)
+                        {
                             try
                             {
                                 //call operation function specified by delegate
@@ -214,6 +223,9 @@ namespace Welteria.LandaTor
         private AutoResetEvent  threadKilledEvent;
         private Thread          internalThread;
         private Dictionary<int, SlottedFunction> slots = new Dictionary<int, SlottedFunction>();
+        // The registration number of each slot ID, which orders the operations.
+        private Dictionary<int, long> registered = new Dictionary<int, long>();
+        private long registrations;
 
         private static int      dbgCount;
         #endregion

@@ -172,6 +172,13 @@ namespace Viewer.Tests
             navigator.SetActiveStreams(new[] { 0 });
             Assert.Equal("2@1900", Shown(navigator.StepBackward().Select(s => s.Sample)));
 
+            // Asked for a sample before its current one but no earlier than the current time, a
+            // stream answers that it has searched back to that time.
+            SuperStream camera = new SuperStream(0, model.KnownStreams[0]);
+            SuperSample found;
+            Assert.True(camera.GoToTime(new NavigationTime(Ms(1000)), out found));
+            Assert.False(camera.GetPrevious(found.Time, out found));
+            Assert.Equal(Ms(1000), found.Time.Ticks);
         }
     }
 }

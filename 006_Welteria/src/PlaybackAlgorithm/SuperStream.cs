@@ -189,12 +189,12 @@ namespace Welteria.LandaTor.PlaybackAlgorithm {
                 sample = failedStreamSample;
                 return false;
             }
-            // A failed read that is not a stream failure leaves nextSample unknown with time
-            // MaxValue, which is reported as AfterEnd; a real sample past endTime is reported as
-            // TooLate at its own time.
+            // A failed read that is not a stream failure (a timeout) is reported as TooLate at
+            // nextTimeLimit, how far the search got; a real sample past endTime is reported as
+            // TooLate at its own time, and the AfterEnd marker as AfterEnd.
             if (ok == false || nextSample.Time > endTime) {
-                if (nextSample.Time < NavigationTime.MaxValue) {
-                    sample = SuperSample.TooLate(nextSample.Time, trackStreamIndex);
+                if (ok == false || nextSample.Time < NavigationTime.MaxValue) {
+                    sample = SuperSample.TooLate(ok ? nextSample.Time : nextTimeLimit, trackStreamIndex);
                     return false;
                 }
                 sample = SuperSample.AfterEnd(trackStreamIndex);
@@ -224,7 +224,7 @@ namespace Welteria.LandaTor.PlaybackAlgorithm {
                 return true;
             }
             if (endTime >= previousTimeLimit) {
-                sample = SuperSample.TooEarly(previousSample.Time, trackStreamIndex);
+                sample = SuperSample.TooEarly(previousTimeLimit, trackStreamIndex);
                 return false;
             }
             SuperSample adjustSample;
@@ -245,7 +245,7 @@ namespace Welteria.LandaTor.PlaybackAlgorithm {
                 return false;
             }
             if (ok == false || previousSample.Time < endTime) {
-                sample = SuperSample.TooEarly(previousSample.Time, trackStreamIndex);
+                sample = SuperSample.TooEarly(previousIsAvailable ? previousSample.Time : previousTimeLimit, trackStreamIndex);
                 return false;
             }
             sample = previousSample;

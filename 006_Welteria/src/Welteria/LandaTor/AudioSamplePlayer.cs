@@ -107,14 +107,17 @@ namespace Welteria.LandaTor
 
         public SvSampleTime GetCurrentTime()
         {
-            if (wavePlayer == null)
-                return SvSampleTime.Empty;
+            lock (wavePlayerLock)
+            {
+                if (wavePlayer == null)
+                    return SvSampleTime.Empty;
 
-            audioStreamTime = wavePlayer.GetStreamTime();
+                audioStreamTime = wavePlayer.GetStreamTime();
 
-            // Stream time is in the same tick units as PlaybackTime. For example, a zero point of
-            // T plus a stream time of 10,000,000 ticks gives T + 1 s.
-            return new SvSampleTime(zeroPointTime.PlaybackTime + audioStreamTime);
+                // Stream time is in the same tick units as PlaybackTime. For example, a zero point
+                // of T plus a stream time of 10,000,000 ticks gives T + 1 s.
+                return new SvSampleTime(zeroPointTime.PlaybackTime + audioStreamTime);
+            }
         }
 
         public void SetCurrentTime(SvSampleTime currentTime)

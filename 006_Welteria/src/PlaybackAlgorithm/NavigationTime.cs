@@ -115,8 +115,8 @@ namespace Welteria.LandaTor.PlaybackAlgorithm
                     return "NavigationTime.BadValue";
                 }
             }
-            // "hh" is the 12-hour clock, so 13:05 prints as 01:05.
-            return (new DateTime(time)).ToString("dd/MM/yyyy hh:mm:ss.fff");
+            // "HH" is the 24-hour clock, so 13:05 prints as 13:05.
+            return (new DateTime(time)).ToString("dd/MM/yyyy HH:mm:ss.fff");
         }
     }
 }

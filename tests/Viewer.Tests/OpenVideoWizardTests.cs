@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Welteria.CCTVModel;
@@ -186,6 +187,10 @@ namespace Viewer.Tests
             // Folder parts match sub-folder names, fixed ones walk straight down.
             Assert.Equal(new[] { "cam1/front.avi", "cam2/rear.avi" }, Find("cam<n:d>/<name:c>.avi", Base));
             Assert.Equal(new[] { "cam2/rear.avi" }, Find("CAM2/<name:c>.avi", Base));
+            // A base folder named without the trailing separator is that folder, not its parent.
+            Assert.Equal(new[] { "cam2/rear.avi" }, Find("CAM2/<name:c>.avi", CachedFolder.Create(folder)));
+            // An empty name after the last separator matches no file.
+            Assert.Empty(Find("cam<n:d>/", Base));
 
             // Rules that do not parse are refused, the absolute path in any of the rule's parts too.
             foreach (string bad in new[] { "<name:x>.avi", "<name:c.avi", "name>.avi", "<1st:c>.avi", "<n:d3,2>.avi",
@@ -222,6 +227,54 @@ namespace Viewer.Tests
                 form.Add(genericRule.FindFilesInFolder(where)[1]);
                 Assert.Equal(new[] { "b.avi: Unknown", "a.avi: Generic video file (FFmpeg), Unknown" },
                     list.Items.Cast<ListViewItem>().Select(i => i.Text + ": " + i.SubItems[2].Text).ToArray());
+            }
+
+            // A decoder that claims a file again with more confidence than the others goes first.
+            CachedVideoFile video = new CachedVideoFile(where.GetFile("a.avi"));
+            video.Add(generic, 0, 50);
+            video.Add(DecoderInfo.Unknown, 3, 40);
+            video.Add(DecoderInfo.Unknown, 3, 60);
+            Assert.Equal(new[] { DecoderInfo.Unknown, generic }, new[] { video.Decoder(0), video.Decoder(1) });
+        }
+
+        [Fact]
+        public void AVideoPickedDuringAQueryOpensOnceAndThenTheWizardEnds()
+        {
+            List<string> messages = new List<string>();
+            // Were the wizard to wait for ever, the third message ends the test.
+            UserMessageEventHandler onMessage = m => { messages.Add(m.Message); Assert.True(messages.Count < 3, m.Message); return DialogResult.OK; };
+            UserMessage.ShowMessage += onMessage;
+            try
+            {
+                using (OpenVideoWizard wizard = new OpenVideoWizard(null, new DecoderCollection(null, null, null)))
+                {
+                    // As the view does: a video loaded ends the wizard.
+                    List<string> opened = new List<string>();
+                    wizard.wizardCompleteEvent += (s, e) =>
+                    {
+                        if (e.LoadCandidate == null)
+                            return;
+                        opened.Add(e.LoadCandidate.Path);
+                        wizard.ShutDownWizard();
+                    };
+
+                    // The user picks while a candidate's query runs: the pick waits for it.
+                    FieldInfo query = typeof(OpenVideoWizard).GetField("currentVideoCandidate", BindingFlags.Instance | BindingFlags.NonPublic);
+                    query.SetValue(wizard, new VideoCandidateWithProgress(null, 10, false));
+                    wizard.VideoSelected(new LoadCandidate("camera.avi", generic));
+                    Assert.Empty(opened);
+                    query.SetValue(wizard, null);
+
+                    // The next progress reports open it once; with no search running the wizard ends.
+                    Raise(wizard, "QueryNextFromQueue");
+                    Raise(wizard, "QueryNextFromQueue");
+                    Assert.Equal(new[] { "camera.avi" }, opened);
+                    Assert.Empty(messages);
+                }
+            }
+            finally
+            {
+                UserMessage.ShowMessage -= onMessage;
             }
         }
     }

@@ -59,6 +59,10 @@ namespace Welteria.FileOpenWizard
         {
             // if path is not an absolite path, an exception is thrown.
             System.IO.Path.GetFullPath(path); // dirty trick
+
+            // the last folder counts only when the path ends with \, so add one if it is missing.
+            if (!path.EndsWith(backSlash.ToString()))
+                path += backSlash;
             
             // Directory.Exists runs before the rooted check, so a relative path to an existing
             // folder is tested against the process's current directory. Either failure gives null,
@@ -79,7 +83,7 @@ namespace Welteria.FileOpenWizard
             string[] parts = path.Split(System.IO.Path.DirectorySeparatorChar);
             
             //0 = "c:", "Program Files", "Welteria", "Video Client", "image.bmp" i.e."".
-            // last is removed, as the path should end with \
+            // last is removed, as the path ends with \
 
             CachedFolder top = new CachedFolder(parts[0]);  // e.g. "C:"
             // Create builds a fresh chain each time, so two calls on the same path give two
@@ -91,7 +95,7 @@ namespace Welteria.FileOpenWizard
             {
                 // Only the parts between the drive and the last separator become folders. For
                 // "C:\a\b\" the parts are "C:", "a", "b" and "", so the chain is C: > a > b;
-                // without the trailing separator, "b" would be dropped.
+                // "C:\a\b" got its trailing separator above, so it gives the same chain.
                 CachedFolder cf = new CachedFolder(parts[i]);
                 // AddSubFolder sets the depth from the parent, so the folder at parts[i] gets
                 // depth i.

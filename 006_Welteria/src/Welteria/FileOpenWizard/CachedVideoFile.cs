@@ -115,7 +115,7 @@ namespace Welteria.FileOpenWizard
                     // update to that one if this one has a better score.
                     if (candidate[i].Update(ruleNumber, loadConfidence))
                     {
-                        candidate.Sort();
+                        candidate.Sort((a, b) => b.CompareTo(a));
                     }
                     return false;
                 }

@@ -151,6 +151,12 @@ namespace Welteria.FileOpenWizard
             // only clone 'preceedingContext' first time this list is changed.
             PatternPartValueList context = preceedingContext;
 
+            // an empty pattern matches no name, as it resolves to none.
+            if (patternPart.Length == 0)
+            {
+                return null;
+            }
+
             // parts that have a value at the end.
             bool[] valueAtEnd = new bool[patternPart.Length];
 

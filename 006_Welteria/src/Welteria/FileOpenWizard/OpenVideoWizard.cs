@@ -472,6 +472,7 @@ namespace Welteria.FileOpenWizard
                 // raised here, once that query has cleared.
                 if (pendingVideoSelection != null)
                 {
+                    attemptingOpen = true;
                     OnRaiseWizardCompleteEvent(new VideoSearchWorkerEventArgs(pendingVideoSelection));
                 }
                 else
@@ -502,7 +503,7 @@ namespace Welteria.FileOpenWizard
 
                             // The end of the search is reached on the last-batch entry. If nothing
                             // was listed, the wizard ends with a message.
-                            if (currentVideoCandidate.Last)
+                            if (currentVideoCandidate.Last && videoForm != null)
                             {
                                 videoForm.Searching = false;
                                 if (!videoForm.FilesFound)
@@ -587,16 +588,16 @@ namespace Welteria.FileOpenWizard
 
         public bool CancelOperation()
         {
-            // Once the search has finished there is nothing left to cancel, so the wizard simply
-            // ends.
-            if (searchComplete)
+            // Once the search has finished, or none is running, there is nothing left to cancel,
+            // so the wizard simply ends.
+            if (searchComplete || !videoSearchWorker.IsBusy)
             {
                 TerminateWizard(null);
                 return true;
             }
 
-            // Returns false if the search is already cancelling or the worker is idle but the
-            // search is not complete. ShutDownWizard then asks the user and loops.
+            // Returns false if the search is already cancelling. ShutDownWizard then asks the user
+            // and loops until the worker has stopped.
             if (!operationCancelled && videoSearchWorker.IsBusy)
             {
                 operationCancelled = true;

@@ -430,8 +430,8 @@ namespace Welteria.FileOpenWizard
 			foreach (ManagementObject mo in osCollection)
 			{
 				string id = (string)mo["Id"];
-				// Unlike disk drives, a missing MediaLoaded value here throws and is not caught.
-				bool mediaLoaded = (bool)mo["MediaLoaded"];
+				// As for disk drives, a missing MediaLoaded value counts as loaded.
+				bool mediaLoaded = (mo["MediaLoaded"] as bool?) ?? true;
 				string caption = (string)mo["Name"];
 				string volumeName = (string)mo["VolumeName"];
 

@@ -153,9 +153,9 @@ namespace Welteria.FileOpenWizard
 
 		public static PatternPart Make(string source, int startIndex, int length, List<PatternPart>parts)
 		{
-			// Everything past this guard indexes source[startIndex], so a zero length on an
-			// otherwise valid range still reaches the indexing below.
-			if (source == null || startIndex < 0 || length < 0 ||
+			// Everything past this guard indexes source[startIndex], so a zero length is refused
+			// too.
+			if (source == null || startIndex < 0 || length < 1 ||
 				startIndex + length > source.Length)
 			{
 				return null;

@@ -72,7 +72,7 @@ namespace Welteria.FileOpenWizard
 
 			// No overlap if the minimal common path does not overlap
 
-			if (!this.MinimalCommonFolder.SharesPath(vc.MinimalCommonFolder))
+			if (this.MinimalCommonFolder != null && !this.MinimalCommonFolder.SharesPath(vc.MinimalCommonFolder))
 			{
 				return false;
 			}

@@ -279,6 +279,53 @@ namespace Viewer.Tests
         }
 
         [Fact]
+        public void TheSelectCamerasDialogFollowsTheSelectionAndSelectAllTakesOneAudioChannel()
+        {
+            string twoAudio = Path.Combine(recording.Folder, "two-audio.mkv");
+            Run("ffmpeg", "-v error -y -f lavfi -i testsrc=size=64x48:rate=5 -f lavfi -i testsrc2=size=64x48:rate=5 " +
+                "-f lavfi -i sine=sample_rate=8000 -f lavfi -i sine=frequency=880:sample_rate=8000 -t 1 " +
+                "-map 0 -map 1 -map 2 -map 3 -c:v mpeg4 -c:a pcm_s16le \"" + twoAudio + "\"");
+            Load(twoAudio, 2);
+            IStream[] streams = Model.KnownStreams;
+            Func<Form, CheckBox[]> tiles = d => All(d).OfType<FlowLayoutPanel>().SelectMany(p => All(p)).OfType<CheckBox>().ToArray();
+
+            bool[] afterNewCameras = null, afterTile = null;
+            WhenDialogsShow(dialog =>
+            {
+                // After the user's own changes, a change of the selection made elsewhere still shows.
+                All(dialog).OfType<CheckBox>().Single(b => b.Text == "Also show new cameras").Checked ^= true;
+                Model.DeselectStream(streams[0]);
+                afterNewCameras = tiles(dialog).Select(b => b.Checked).ToArray();
+                tiles(dialog).Last().Checked = false;
+                Model.SelectStream(streams[0]);
+                afterTile = tiles(dialog).Select(b => b.Checked).ToArray();
+                All(dialog).OfType<Button>().First(b => b.Text == "Clear All").PerformClick();
+                All(dialog).OfType<Button>().First(b => b.Text == "Select All").PerformClick();
+                All(dialog).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                return true;
+            });
+            // The dialog as the view makes it for a product that plays audio.
+            using (CameraSelectionForm form = new CameraSelectionForm(window.LandaTorView, true))
+                form.ShowDialog(window);
+
+            Assert.Equal(new[] { false, true }, afterNewCameras);
+            Assert.Equal(new[] { true, false }, afterTile);
+            // Select All takes every camera and the first audio channel only.
+            Assert.Equal(new[] { streams[0], streams[1], streams[2] }, Model.SelectedStreams);
+        }
+
+        [Fact]
+        public void TheToolbarTakesTheBeforeStartClockBeforeAnyTimeIsShown()
+        {
+            // The playback clock starts at the before-start marker.
+            Model.SetCurrentClockTime(this, SvSampleTime.MinValue);
+
+            Load(recording.Path2Cameras, 2);
+            Assert.Equal(new SvSampleTime(RecordingFixture.Start).ToString(TimeBasis.Clock), window.LandaTorView.Controls.OfType<Panel>()
+                .SelectMany(p => p.Controls.OfType<Label>()).Single().Text);
+        }
+
+        [Fact]
         public void TheLoudspeakerSaysTheAudioNeedsAnUpgrade()
         {
             Load(recording.Path2Cameras, 2);

@@ -250,15 +250,15 @@ namespace Welteria.LandaTor
                 CheckableImage si = sender as CheckableImage;
                 if (si.Checked)
                 {
-                    handleModelEvents = true;
-                    model.SelectStream(si.Tag as IStream);
                     handleModelEvents = false;
+                    model.SelectStream(si.Tag as IStream);
+                    handleModelEvents = true;
                 }
                 else
                 {
-                    handleModelEvents = true;
-                    model.DeselectStream(si.Tag as IStream);
                     handleModelEvents = false;
+                    model.DeselectStream(si.Tag as IStream);
+                    handleModelEvents = true;
                 }
                 model.ResumeEvents();
                 handleSelectedStreamsChanged = true;
@@ -271,15 +271,15 @@ namespace Welteria.LandaTor
             {
                 if (checkBoxShowNewCameras.Checked)
                 {
-                    handleModelEvents = true;
-                    model.DisplayMode = DisplayMode.SelectedStreamsAndNewStreams;
                     handleModelEvents = false;
+                    model.DisplayMode = DisplayMode.SelectedStreamsAndNewStreams;
+                    handleModelEvents = true;
                 }
                 else
                 {
-                    handleModelEvents = true;
-                    model.DisplayMode = DisplayMode.SelectedStreams;
                     handleModelEvents = false;
+                    model.DisplayMode = DisplayMode.SelectedStreams;
+                    handleModelEvents = true;
                 }
             }
         }
@@ -295,7 +295,7 @@ namespace Welteria.LandaTor
                 }
             }
             // Only the first audio stream is chosen; through the combo handler, any other selected
-            // audio streams are deselected.
+            // audio streams are deselected, and so are those that SelectAllStreams selects again.
             if (audioStreams != null && audioStreams.Count > 0 && supportAudio)
             {
                 comboBoxAudioChannel.SelectedItem = audioStreams[0];
@@ -303,6 +303,8 @@ namespace Welteria.LandaTor
             handleSelectedStreamsChanged = false;
             model.SuspendEvents();
             model.SelectAllStreams();
+            foreach (IStream audioStream in audioStreams.Skip(1))
+                model.DeselectStream(audioStream);
             model.ResumeEvents();
             handleSelectedStreamsChanged = true;
         }

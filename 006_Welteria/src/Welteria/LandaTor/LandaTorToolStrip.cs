@@ -431,7 +431,7 @@ namespace Welteria.LandaTor
             // paused model (speed 0), updates the label; small steps while playing are dropped
             // before any marshalling, so most clock ticks never reach the UI thread. The
             // comparison reads SampleTime off the UI thread, so it may see a slightly stale value.
-            if (Math.Abs(SampleTime.PlaybackTime - t.PlaybackTime) > 1000000 || model.PlaybackSpeed == 0)
+            if (Math.Abs((decimal)SampleTime.PlaybackTime - t.PlaybackTime) > 1000000 || model.PlaybackSpeed == 0)
             {
                 // The check above runs on the calling thread; when marshalled, this handler runs
                 // again on the UI thread and repeats the check against the then-current
@@ -1037,9 +1037,11 @@ namespace Welteria.LandaTor
             if (tracksComboBox.Items.Contains(sender))
             {
                 int index = tracksComboBox.Items.IndexOf(sender);
-                // SelectedIndexChanged may fire on this reassignment with propagateTrackSelection
-                // still true, so it can raise SelectedTrackChanged again.
+                // SelectedIndexChanged may fire on this reassignment; with propagateTrackSelection
+                // off it does not raise SelectedTrackChanged, as no track was chosen.
+                this.propagateTrackSelection = false;
                 tracksComboBox.Items[index] = sender;
+                this.propagateTrackSelection = true;
             }
         }
 

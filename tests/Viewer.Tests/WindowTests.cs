@@ -119,9 +119,13 @@ namespace Viewer.Tests
         {
             Load(recording.Path2Cameras, 2);
 
+            VideoSample shown = (VideoSample)Cameras[0].GetSample();
+
             ToolButton("Close file").PerformClick();
 
             WaitFor(() => Cameras.Length == 0);
+            // The pictures that were on show are given back.
+            Assert.Null(shown.RawImage);
             Assert.Equal(LoadState.NotLoaded, Model.LoadState);
             Assert.False(Find<VtrPlayButton>().Enabled);
             Assert.False(MenuItem("&Go to time").Enabled);

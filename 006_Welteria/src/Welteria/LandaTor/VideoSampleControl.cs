@@ -261,8 +261,8 @@ namespace Welteria.LandaTor
                 throw new ArgumentNullException("sample");
             }
 
-            // The control owns each sample it shows and releases the previous one when replaced.
-            // The current sample is not released in Dispose.
+            // The control owns each sample it shows and releases the previous one when replaced,
+            // and the current one in Dispose.
             if (this.localSample != null)
             {
                 // release the previous sample
@@ -289,17 +289,18 @@ namespace Welteria.LandaTor
                 }
             }
             // This paints synchronously on the caller's thread through CreateGraphics, not through
-            // Invalidate. That Graphics object is never disposed here.
+            // Invalidate.
             try
             {
                 BufferedGraphicsContext context = BufferedGraphicsManager.Current;
 
-                BufferedGraphics buffer = context.Allocate(this.CreateGraphics(), this.DisplayRectangle);
+                using (Graphics graphics = this.CreateGraphics())
+                using (BufferedGraphics buffer = context.Allocate(graphics, this.DisplayRectangle))
+                {
+                    this.PaintFunc(buffer.Graphics);
 
-                this.PaintFunc(buffer.Graphics);
-
-                buffer.Render();
-                buffer.Dispose();
+                    buffer.Render();
+                }
             }
             catch (System.InvalidOperationException)
             {
@@ -911,6 +912,11 @@ namespace Welteria.LandaTor
                 if (components != null)
                 {
                     components.Dispose();
+                }
+                if (this.localSample != null)
+                {
+                    localSample.Release();
+                    localSample = null;
                 }
             }
 

@@ -314,6 +314,9 @@ namespace Welteria.LandaTor.MVC.Controller
                             && !(ex is OperationNotDoneException)
                             && !(ex is ObjectFailedException))
                         {
+                            Model.Decoder.LoadingProgress -= decoder_LoadingProgress;
+                            Model.Decoder.Release();
+                            Model.Decoder = null;
                             Logger.Message -= Logger_Message;
                             throw;
                         }

@@ -360,9 +360,10 @@ namespace Welteria.LandaTor
                 seekTimer.Tick+= new EventHandler(seekTimer_Tick);
             }
             // Pedal input is ignored until a video is fully loaded, and lastKey is not updated for
-            // ignored presses.
+            // ignored presses; a seek still running from a held pedal stops.
             if (model.LoadState != LoadState.Loaded)
             {
+                seekTimer.Stop();
                 return;
             }
             var navigation = KeyMapper.Map(args.Value);

@@ -326,8 +326,7 @@ namespace Welteria.LandaTor
 		public void SetCurrentTime(SvSampleTime time)
 		{
 			// Computed as a double so the division below yields a fraction instead of truncating
-			// to 0 or 1. If start equals end this is zero, and the quotient becomes NaN or
-			// infinity rather than throwing.
+			// to 0 or 1. If start equals end this is zero, and the position is then 0.
 			double delta = endTime.PlaybackTime - startTime.PlaybackTime;
 
 			// long.MinValue and long.MaxValue are treated as "before the start" and "after the
@@ -339,7 +338,7 @@ namespace Welteria.LandaTor
 				time = endTime;
 			// Inverse of Time: 25000 ms in a 10000..70000 range gives (25000 - 10000) / 60000 =
 			// 0.25.
-			SetPosition((time.PlaybackTime - startTime.PlaybackTime) / delta);
+			SetPosition(delta != 0 ? (time.PlaybackTime - startTime.PlaybackTime) / delta : 0);
 
 			timelineControl.AnnounceTimestamp(time);
 		}

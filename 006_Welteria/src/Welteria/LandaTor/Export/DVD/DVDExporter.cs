@@ -56,6 +56,7 @@ namespace Welteria.LandaTor.Export.DVD
         {
             exportedFilenames.Clear();
             aborted = false;
+            abortFlag = false;
             errorMessage = "";
             // Stage indices used for progress: 0 = authoring/encode, 1 = mkisofs, 2 = burn.
             totalStages = 3; //Encode, mkisofs, burn
@@ -195,8 +196,17 @@ namespace Welteria.LandaTor.Export.DVD
                     aborted = true;
                     // A partial image is deleted on abort so that no incomplete .iso is left
                     // behind.
+                    mk.Kill();
                     if (File.Exists(exportDefinition.Destination.WelteriaPath.FullPath))
                         File.Delete(exportDefinition.Destination.WelteriaPath.FullPath);
+                    succeeded = false;
+                    return;
+                }
+                if (mk.ExitCode != 0)
+                {
+                    errorMessage = "Creating the ISO9660 disk image failed";
+                    succeeded = false;
+                    return;
                 }
                 #endregion  MkisofsProcess.Start
 
@@ -258,6 +268,7 @@ namespace Welteria.LandaTor.Export.DVD
                         // and the staging path is ignored.
                         if (!DVDService.BurnISO(exportDefinition.Destination.DeviceID, Path.Combine(exportDefinition.Destination.StagingPath, exportDefinition.Destination.WelteriaPath.FullPath)))
                         {
+                            DVDService.BurnProgress -= new EventHandler<EventArgs<double>>(DVDService_BurnProgress);
                             errorMessage = "Burn failed";
                             succeeded = false;
                             return;

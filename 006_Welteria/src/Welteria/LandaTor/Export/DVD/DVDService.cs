@@ -90,6 +90,7 @@ namespace Welteria.LandaTor.Export.DVD
                         burnCompleted = false;
                         aborted = false;
 
+                        mcdbControl.OnWriteDone -= new BinaryMagic.DoneEvent(mcdbControl_OnWriteDone);
                         mcdbControl.OnWriteDone += new BinaryMagic.DoneEvent(mcdbControl_OnWriteDone);
                         mcdbControl.FinalizeDisc = true;
                         mcdbControl.EnableConsoleEvents();
@@ -135,7 +136,7 @@ namespace Welteria.LandaTor.Export.DVD
         {
             burnResult = !Failed;   // set default result
 
-            if (DeviceId != (int)burnPendingDeviceID)
+            if (burnPendingDeviceID == null || DeviceId != (int)burnPendingDeviceID)
             {
                 // only take account of changes we requested ourselves
                 burnResult = false;

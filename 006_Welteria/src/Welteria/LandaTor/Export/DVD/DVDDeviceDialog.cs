@@ -33,9 +33,11 @@ namespace Welteria.LandaTor.Export.DVD
             foreach (object device in DVDService.RecordingDevices)
             {
                 string deviceName = DVDService.DeviceName(device);
+                // Names are used as keys, so a second burner of the same name is listed with its id.
+                if (this.devices.ContainsKey(deviceName))
+                    deviceName += " (" + device + ")";
 
                 this.comboBoxDevices.Items.Add(deviceName);
-                // Names are used as keys, so two burners with the same name make Add throw.
                 this.devices.Add(deviceName, device);
             }
 

@@ -483,7 +483,7 @@ namespace Welteria.LandaTor.Export.DVD.IMAPI2
             /// <summary>
             /// The specified LBA offset is already in the list of track indexes.
             /// </summary>
-            E_IMAPI_RAW_IMAGE_TRACK_INDEX_ALREADY_EXISTS = 0xAA0A08,
+            E_IMAPI_RAW_IMAGE_TRACK_INDEX_ALREADY_EXISTS = 0x80AA0A08,
 
             /// <summary>
             /// Index 1 (LBA offset zero) cannot be cleared.

@@ -54,7 +54,15 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
             this.operationMode = OperationMode.Scanbus;
             this.devices.Clear();
             this.Reset();
-            process.Start();
+            try
+            {
+                process.Start();
+            }
+            catch
+            {
+                this.operationMode = OperationMode.Idle;
+                throw;
+            }
             process.BeginErrorReadLine();
             process.BeginOutputReadLine();
 
@@ -225,9 +233,11 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                 this.process.Start();
                 process.BeginErrorReadLine();
                 process.BeginOutputReadLine();
+                this.writeStarted = true;
             }
             catch
             {
+                operationMode = OperationMode.Idle;
                 device.Unlock(this);
             }
             
@@ -360,7 +370,7 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                 // The columns are fixed, so a line containing "MB written" that is shorter than 22
                 // characters throws before the try block.
                 string strWritten = line.Substring(9, 5);
-                string strTotal = line.Substring(20, 2);
+                string strTotal = line.Substring(17, 5);
                 
                 // If parsing fails the defaults stay, which gives progress 0. If only the total
                 // fails, the total stays 1 and the ratio is capped at 0.95.
@@ -395,12 +405,12 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
         }
 
         /// <summary>
-        /// An empty or null line means the stream has ended. It still passes through the switch,
-        /// where every parser ignores empty lines.
+        /// A null line means the stream has ended. It still passes through the switch, where every
+        /// parser ignores empty lines.
         /// </summary>
         protected override void OnOutputDataReceived(Object sender, DataReceivedEventArgs e)
         {
-            if (string.IsNullOrEmpty(e.Data))
+            if (e.Data == null)
             {               
                 this.outputStreamFinished.Set();
             }
@@ -450,7 +460,7 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
         /// </summary>
         protected override void OnErrorDataReceived(Object sender, DataReceivedEventArgs e)
         {
-            if (string.IsNullOrEmpty(e.Data))
+            if (e.Data == null)
             {
                 this.errorStreamFinished.Set();
             }

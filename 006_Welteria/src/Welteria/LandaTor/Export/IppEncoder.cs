@@ -63,12 +63,19 @@ namespace Welteria.LandaTor.Export {
             BitmapData data = image.LockBits(new Rectangle(0, 0, image.Width, image.Height),
                 ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
 
-            // For example, 640x480 gives 640*480*3 = 921600 bytes.
-            bool retVal = Encode(data.Scan0, image.Width * image.Height * 3,
+            // The encoder takes packed rows, so rows padded to the stride are copied out without
+            // their padding. For example, 640x480 gives 640*480*3 = 921600 bytes.
+            int rowLength = image.Width * 3;
+            byte[] packed = new byte[rowLength * image.Height];
+            for (int y = 0; y < image.Height; y++)
+                Marshal.Copy(new IntPtr(data.Scan0.ToInt64() + (long)y * data.Stride), packed, y * rowLength, rowLength);
+            GCHandle pinned = GCHandle.Alloc(packed, GCHandleType.Pinned);
+            bool retVal = Encode(pinned.AddrOfPinnedObject(), packed.Length,
                 out compressedDataLength);
+            pinned.Free();
 
-            // Unlocked only after the native call, because Scan0 is valid only while the bits are
-            // locked.
+            // Unlocked only after the rows are copied, because Scan0 is valid only while the bits
+            // are locked.
             image.UnlockBits(data);
             return retVal;
         }

@@ -236,12 +236,18 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
             try
             {
                 // Seeks to the start time and skips non-video samples to get a still for the menu.
-                // This loop keeps reading until a VideoSample arrives and has no end-of-stream
-                // exit.
+                // This loop keeps reading until a VideoSample arrives; the end of the stream fails
+                // the export.
                 ISample sample = exportVideoStream.GoToTime(new SvSeekParams(exportDefinition.StartTime));
                 while (sample == null || !(sample is VideoSample))
                 {
                     sample = exportVideoStream.GetNextSample(SvGetSampleParams.Default);
+                    if (sample == null)
+                    {
+                        menuStream.Close();
+                        OnMessageAvailable("No video to export after the start time");
+                        return UserOperationResult.Failed;
+                    }
                 }
                 var sourceVideoFrame = sample as VideoSample;
 
@@ -373,6 +379,8 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                     }
                     else
                     {
+                        if (currFrame != null)
+                            currFrame.Release();
                         currFrame = exportVideoStream.GetNextSample(SvGetSampleParams.Default) as VideoSample;
 
                         if (currFrame == null)
@@ -409,8 +417,11 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                             ProductIdentity.Current.HostEnvironment, true, "");
                         Bitmap newLoadedImage = new Bitmap((int) (metadataBoxSize.X + .5), (int) (metadataBoxSize.Y + .5),
                             PixelFormat.Format24bppRgb);
+                        renderGfx.Dispose();
                         renderGfx = Graphics.FromImage(newLoadedImage);
                         renderGfx.DrawImageUnscaled(loadedImage, new Point(0, 0));
+                        renderGfx.Dispose();
+                        loadedImage.Dispose();
                         loadedImage = newLoadedImage;
                         // With metadata the target box is 613x460 instead of 768 by the frame
                         // height, so the combined image is scaled down to leave a margin.
@@ -445,6 +456,7 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                         fitImage =
                             new Bitmap(loadedImage,
                                 new Size((int) Math.Round(proposedAdjWidth*15/16.0), mustFitPxHeight));
+                    loadedImage.Dispose();
 
                     var videoFrame = new Bitmap(720, imageHeight);
 
@@ -478,6 +490,12 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                         // imageGrabFrame and becomes currFrame on the next pass, so no sample is
                         // read twice or lost.
                         imageGrabFrame = exportVideoStream.GetNextSample(SvGetSampleParams.Default) as VideoSample;
+                        // Samples with no image are released and skipped here too.
+                        while (imageGrabFrame != null && imageGrabFrame.RawImage == null)
+                        {
+                            imageGrabFrame.Release();
+                            imageGrabFrame = exportVideoStream.GetNextSample(SvGetSampleParams.Default) as VideoSample;
+                        }
                         if (imageGrabFrame != null)
                         {
                             gap = imageGrabFrame.TimeStamp.PlaybackTime - currFrame.TimeStamp.PlaybackTime;
@@ -529,6 +547,9 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                         if (maxSize)
                             break;
                     }
+                    gfx.Dispose();
+                    videoFrame.Dispose();
+                    fitImage.Dispose();
 
                     // Progress is the share of the export time span already passed by the current
                     // frame. An equal start and end time makes diff zero, and the division then

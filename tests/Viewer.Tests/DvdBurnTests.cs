@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.Configuration;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -8,6 +10,8 @@ using Welteria.Controls;
 using Welteria.LandaTor;
 using Welteria.LandaTor.Config;
 using Welteria.LandaTor.Export;
+using Welteria.LandaTor.Export.DVD;
+using Welteria.LandaTor.Export.DVD.DVDAuthoring;
 using Xunit;
 using static Viewer.Tests.RecordingFixture;
 using static Viewer.Tests.Ui;
@@ -17,7 +21,8 @@ namespace Viewer.Tests
     /// <summary>
     /// Save video with the DVD burn configuration, driven through the window under Xvfb: the burner
     /// is chosen in DVDDeviceDialog and the authored disc image is burned to the burner stand-in's
-    /// disc file (appSetting BurnerDiscFile).
+    /// disc file (appSetting BurnerDiscFile); and the DVD exporter, its MPEG-2 encoder and the
+    /// cdrecord wrapper driven directly.
     /// </summary>
     [Collection("ViewerCoreGlobals")]
     public class DvdBurnTests : WindowHarness, IClassFixture<RecordingFixture>
@@ -70,6 +75,81 @@ namespace Viewer.Tests
 
             string title = ExtractFirstTitle(disc, Path.Combine(recording.Folder, "burned.vob"));
             Assert.StartsWith("mpeg2video,video,720,576", Probe(title, "-select_streams v -show_entries stream=codec_name,codec_type,width,height"));
+        }
+
+        [Fact]
+        public void AnExporterBurnsTheDiscWhenBegunAgainAfterItsExportWasCancelled()
+        {
+            string disc = ConfigurationManager.AppSettings["BurnerDiscFile"];
+            Load(recording.Path2Cameras, 2);
+            Assert.True(DVDService.Initialise());
+            var exporter = new DVDExporter();
+            exporter.Init(new ExportDefinition(new SvSampleTime(Ms(400)), new SvSampleTime(Ms(1600)), Model.SelectedStreams,
+                ExportConfigurationCollection.GetNamedConfiguration("DVD burn (PAL)"),
+                new ExportDestination(DVDService.RecordingDevices[0], LandaTorConfig.Current.ExportTempPath, "LandaTor Disc.iso")));
+            // The first export is cancelled at its first progress report.
+            bool cancel = true;
+            exporter.ExportProgress += (sender, e) => { if (cancel) exporter.Abort(); };
+            exporter.Begin();
+            Assert.False(exporter.Succeeded);
+
+            cancel = false;
+            File.Delete(disc);
+            exporter.Begin();
+            Assert.True(exporter.Succeeded, exporter.ErrorMessage);
+            Assert.True(File.Exists(disc));
+        }
+
+        [Fact]
+        public void AnExportWhoseDiscImageCannotBeWrittenFails()
+        {
+            Load(recording.Path2Cameras, 2);
+            var exporter = new DVDExporter();
+            exporter.Init(new ExportDefinition(new SvSampleTime(Ms(400)), new SvSampleTime(Ms(1600)), Model.SelectedStreams,
+                ExportConfigurationCollection.GetNamedConfiguration("DVD (PAL)"),
+                new ExportDestination(LandaTorConfig.Current.ExportTempPath, Path.Combine(recording.Folder, "no such folder"), "disc.iso",
+                    ExportDestination.ExportDestinationType.File)));
+            exporter.Begin();
+            Assert.False(exporter.Succeeded);
+            Assert.Equal("Creating the ISO9660 disk image failed", exporter.ErrorMessage);
+        }
+
+        [Fact]
+        public void CdRecordStartsEachLaterOperationAfterTheToolFailedToStart()
+        {
+            // No cdrecord tool is installed here, so each start fails.
+            string iso = Path.Combine(recording.Folder, "blank.iso");
+            File.WriteAllBytes(iso, new byte[2048]);
+            var cdrecord = new CDRecordProcess();
+            Assert.False(cdrecord.BeginWrite(new CDRecordProcess.RecordingDevice("burner", 1, 0, 0), iso));
+            Assert.ThrowsAny<Win32Exception>(() => cdrecord.EnumerateDevices());
+            Assert.ThrowsAny<Win32Exception>(() => cdrecord.EnumerateDevices());
+        }
+
+        [Fact]
+        public void DvdEncoderTakesAPictureWhoseRowsArePaddedUnsheared()
+        {
+            // 718 pixels of 3 bytes are 2154 bytes a row, padded to 2156 in the bitmap.
+            string m2v = Path.Combine(recording.Folder, "halves.m2v");
+            var encoder = new IppEncoder(IppEncoders.MPEG2Encoder);
+            Assert.True(encoder.Init(718, 576, 3));
+            byte[] picture, rest;
+            using (var halves = new Bitmap(718, 576))
+            {
+                using (Graphics g = Graphics.FromImage(halves))
+                {
+                    g.Clear(Color.White);
+                    g.FillRectangle(Brushes.Black, 359, 0, 359, 576);
+                }
+                Assert.True(encoder.Encode(halves, out picture));
+            }
+            encoder.Encode(out rest);
+            encoder.Close();
+            File.WriteAllBytes(m2v, picture.Concat(rest).ToArray());
+
+            byte[] gray = Run("ffmpeg", "-v error -i \"" + m2v + "\" -frames:v 1 -f rawvideo -pix_fmt gray -");
+            Assert.InRange(gray[450 * 718 + 100], 200, 255);
+            Assert.InRange(gray[450 * 718 + 600], 0, 50);
         }
 
         /// <summary>

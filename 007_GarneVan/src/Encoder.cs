@@ -7,7 +7,7 @@ namespace GarneVan
 
 	/// <summary>
 	/// Pulls one frame from its source per MoveNext and encodes it; Packet is null once the source
-	/// runs dry.
+	/// has run dry and the encoder holds no more packets.
 	/// </summary>
 	public class Encoder : IPacketSource
 	{
@@ -40,8 +40,12 @@ namespace GarneVan
 
             if(frameSource.Frame == null)
             {
-                if(outputPacket != null)
+                // Once the source runs dry the encoder hands out the frames it still holds, one
+                // packet per call, until it has none left.
+                if(codecContext.Encode(outputPacket, null) < 0)
                     outputPacket = null;
+                else
+                    outputPacket.StreamIndex = frameSource.StreamIndex;
                 return;
             }
 
@@ -55,7 +59,10 @@ namespace GarneVan
             int ret = codecContext.Encode(outputPacket, frameSource.Frame);
             frameSource.Frame.Pts = oldPts;
             if(ret < 0)
+            {
+                frameSource.Frame.Release();
                 throw new InvalidOperationException("Encoder failed to compress frame");
+            }
             // Stream index comes from the frame source so the muxer routes the packet to the
             // matching stream.
             outputPacket.StreamIndex = frameSource.StreamIndex;

@@ -80,6 +80,12 @@ namespace GarneVan
                     {
                         this.currentFrame.AddRef();
                     }
+                    else
+                    {
+                        // A source of one frame hands that frame out once, with no duplicates.
+                        this.finalDuplicatesRequired = 0;
+                        return;
+                    }
                 }
 
                 // Pts step per output frame in milliseconds: at 25 fps this is 1/(25/1000) = 40.

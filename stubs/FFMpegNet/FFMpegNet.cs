@@ -247,11 +247,12 @@ namespace FFMpegNet.AVCodec
 
         /// <summary>
         /// Encodes one frame into packet; 0 leaves the packet empty when the encoder holds the
-        /// frame back, a negative value is FFmpeg's error.
+        /// frame back, a negative value is FFmpeg's error. A null frame takes out one packet the
+        /// encoder still holds, and gives FFmpeg's end of file when there is none.
         /// </summary>
         public int Encode(AVPacket packet, AVFrame frame)
         {
-            return Native.fn_encode(Handle, packet.Handle, frame.Handle);
+            return Native.fn_encode(Handle, packet.Handle, frame == null ? IntPtr.Zero : frame.Handle);
         }
     }
 

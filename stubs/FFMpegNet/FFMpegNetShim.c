@@ -82,11 +82,12 @@ void fn_ctx_set(AVCodecContext *c, int f, int64_t v)
 
 int fn_ctx_open(AVCodecContext *c, const AVCodec *codec) { return avcodec_open2(c, codec, NULL); }
 
-/* One frame in, at most one packet out: 0 with an empty packet when the encoder holds the frame back. */
+/* One frame in, at most one packet out: 0 with an empty packet when the encoder holds the frame back.
+ * No frame drains the encoder: one held packet per call, then AVERROR_EOF. */
 int fn_encode(AVCodecContext *c, AVPacket *pkt, AVFrame *frame)
 {
     int ret = avcodec_send_frame(c, frame);
-    if (ret < 0)
+    if (ret < 0 && !(frame == NULL && ret == AVERROR_EOF))
         return ret;
     ret = avcodec_receive_packet(c, pkt);
     if (ret == AVERROR(EAGAIN))

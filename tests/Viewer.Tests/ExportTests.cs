@@ -78,6 +78,24 @@ namespace Viewer.Tests
         }
 
         [Fact]
+        public void FFMpegEngineKeepsTheOnlyFrameAtAFixedRateAndTheAudioItsEncoderHoldsBack()
+        {
+            // 0.4 .. 0.5 s holds camera 1's frame of 0.4 s alone, and the audio blocks of 0 .. 1 s,
+            // the end of which AAC holds back until it is drained.
+            ExportConfiguration mp4 = ExportConfigurationCollection.GetNamedConfiguration("MP4 (MPEG-4)");
+            ExportConfiguration fixedRate = new ExportConfiguration(mp4.Name, mp4.Engine, mp4.Layout,
+                new ExportTimingOptions(ExportTimingOptions.ExportFramerate.Fixed25Fps, ExportTimingOptions.ExportGapHandling.MaintainGaps),
+                mp4.FileFormat, mp4.VideoCompression, mp4.AudioCompression);
+            TaskResult result = Controller().ExportVideo(new ExportDefinition(SampleTime(400), SampleTime(500), new[] { track.Streams[0], track.Streams[2] },
+                fixedRate, new ExportDestination(null, output, "one frame", ExportDestination.ExportDestinationType.File))).Begin();
+            Assert.True(result.TaskStatus == TaskStatus.Success, result.ToString());
+
+            string file = Path.Combine(output, "one frame.mp4");
+            Assert.Equal("1", Probe(file, "-select_streams v -count_packets -show_entries stream=nb_read_packets").Split(',').Last());
+            Assert.InRange(double.Parse(Probe(file, "-select_streams a -show_entries stream=duration"), System.Globalization.CultureInfo.InvariantCulture), 1.0, 1.1);
+        }
+
+        [Fact]
         public void FileSetEngineRefusesAFolderThatIsNotEmpty()
         {
             Directory.CreateDirectory(Path.Combine(output, "stills"));

@@ -75,14 +75,15 @@ namespace GarneVan
                     {
                         try
                         {
-                            // A source that throws is reported and skipped for this pass; it stays
-                            // in the list and is asked again on the next pass.
+                            // A source that throws is reported and the run stops with its error,
+                            // so the caller does not take a file without that stream's data for a
+                            // finished export.
                             ps.MoveNext();
                         }
                         catch(Exception e)
                         {
                             OnMessage("Problem during export " + e.Message);
-                            continue;
+                            throw;
                         }
                     }
                     if(ps.Packet == null)

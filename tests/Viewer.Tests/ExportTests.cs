@@ -95,6 +95,24 @@ namespace Viewer.Tests
             Assert.InRange(double.Parse(Probe(file, "-select_streams a -show_entries stream=duration"), System.Globalization.CultureInfo.InvariantCulture), 1.0, 1.1);
         }
 
+        /// <summary>
+        /// A packet source whose every step fails, as an encoder does that refuses its frames.
+        /// </summary>
+        class FailingPacketSource : GarneVan.IPacketSource
+        {
+            public void MoveNext() { throw new InvalidOperationException("Encoder failed to compress frame"); }
+            public FFMpegNet.AVCodec.AVPacket Packet { get { return null; } }
+            public FFMpegNet.AVUtil.AVRational TimeBase { get { return new FFMpegNet.AVUtil.AVRational(1, 1000); } }
+        }
+
+        [Fact]
+        public void MultiplexerStopsWithTheErrorOfAStreamThatFails()
+        {
+            var multiplexer = new GarneVan.Multiplexer(new FFMpegNet.AVFormat.AVFormatContext());
+            multiplexer.AddPacketSource(new FailingPacketSource());
+            Assert.Throws<InvalidOperationException>(() => multiplexer.Run());
+        }
+
         [Fact]
         public void FileSetEngineRefusesAFolderThatIsNotEmpty()
         {

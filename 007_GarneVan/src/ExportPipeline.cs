@@ -65,10 +65,10 @@ namespace GarneVan
                 if(codecId == AVCodecID.AV_CODEC_ID_MJPEG)
                     videoCodecContext.BitRate = 999999999;
 
-                videoCodecContext.Open(videoCodec);
                 // I don't know if this is actually needed, since it is the output rather than codec context that we should be querying. but it seems to work
                 if((outputFormat.Flags & OutputFormatFlag.AVFMT_GLOBALHEADER) != 0)
                     videoCodecContext.Flags |= CodecFlag.GLOBAL_HEADER;
+                videoCodecContext.Open(videoCodec);
 
                 // Video order is rescale to 640x480, fill gaps, retime, then encode; the gap stage
                 // expects frames already at the output size.
@@ -88,17 +88,19 @@ namespace GarneVan
                 audioCodecContext.TimeBase = new AVRational(1, 1000);
                 audioCodecContext.SampleFormat = AVSampleFormat.AV_SAMPLE_FMT_S16;
                 audioCodecContext.SampleRate = 44100;
-                audioCodecContext.Channels = 2;
+                // The codec keeps the source's channels, which the resampler does not change; the
+                // source's current frame, made when it is opened, gives them and its rate.
+                AVAudioFrame sourceFrame = audioSource.Frame as AVAudioFrame;
+                audioCodecContext.Channels = sourceFrame.Channels;
                 audioCodecContext.MediaType = AVMediaType.AVMEDIA_TYPE_AUDIO;
-                audioCodecContext.Open(audioCodec);
 
                 // I don't know if this is actually needed, since it is the output rather than codec context that we should be querying. but it seems to work
                 if((outputFormat.Flags & OutputFormatFlag.AVFMT_GLOBALHEADER) != 0)
                     audioCodecContext.Flags |= CodecFlag.GLOBAL_HEADER;
+                audioCodecContext.Open(audioCodec);
 
-                // The source rate is fixed at 44100, equal to the codec rate, so no resampling
-                // happens as this stands.
-                audioResampler = new Resampler(audioSource, audioCodecContext, 44100); // hack - need to get sample rate from source
+                // The source's rate is changed to the codec's 44100 unless they are equal.
+                audioResampler = new Resampler(audioSource, audioCodecContext, sourceFrame.SampleRate);
                 // The chunk size in bytes is one encoder frame: samples per frame times bytes per
                 // sample times channels. For example 1152 samples, 2 bytes and 2 channels give
                 // 4608 bytes.

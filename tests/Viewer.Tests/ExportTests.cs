@@ -151,6 +151,10 @@ namespace Viewer.Tests
             string title = ExtractFirstTitle(Path.Combine(output, "disc.iso"), Path.Combine(output, "title.vob"));
             Assert.StartsWith("mpeg2video,video,720,576", Probe(title, "-select_streams v -show_entries stream=codec_name,codec_type,width,height"));
             Assert.Equal("audio", Probe(title, "-select_streams a -show_entries stream=codec_type"));
+            // The recording's audio blocks of 0 .. 2 s at 8 kHz mono, changed to the MP2 track's 44.1 kHz.
+            string[] audio = Probe(title, "-select_streams a -show_entries stream=codec_name,sample_rate,duration").Split(',');
+            Assert.Equal("mp2,44100", audio[0] + "," + audio[1]);
+            Assert.InRange(double.Parse(audio[2], System.Globalization.CultureInfo.InvariantCulture), 1.9, 2.1);
         }
     }
 }

@@ -71,7 +71,7 @@ namespace GarneVan
             resampledFrame = new AVAudioFrame(
                 codecContext.SampleFormat,
                 (int)(inputSeconds * (double)codecContext.SampleRate),
-                input.Channels,
+                codecContext.Channels,
                 codecContext.SampleRate);
             resampledFrame.AddRef();
 

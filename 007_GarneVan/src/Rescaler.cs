@@ -130,6 +130,10 @@ namespace GarneVan
 			}
 			else
 			{
+                if(this.scaledFrame != null)
+                {
+                    this.scaledFrame.Release();
+                }
                 this.scaledFrame = outputFrame;
 			}
 		}

@@ -322,6 +322,71 @@ namespace Viewer.Tests
         }
 
         [Fact]
+        public void TheLoadFailureScanOutlastsAVerboseProbeAndTheClosedFormIgnoresItsTask()
+        {
+            // A probe tool that writes more diagnostics than a pipe holds before its answer.
+            string tool = Path.Combine(folder, "probe.sh");
+            File.WriteAllText(tool, "#!/bin/sh\nhead -c 70000 /dev/zero | tr '\\0' x >&2\necho probed \"$2\"\n");
+            Process.Start("chmod", "+x \"" + tool + "\"").WaitForExit();
+            string failed = Path.Combine(folder, "failed");
+            Directory.CreateDirectory(failed);
+            string notVideo = Path.Combine(failed, "notes.txt");
+            File.WriteAllText(notVideo, "not a recording");
+            UseSettings("FileScanProbeTool=\"" + tool + "\"");
+
+            window.LoadFile(notVideo, DecoderInfo.Unknown.Name);
+
+            Form form = Application.OpenForms.OfType<LoadFailureReportForm>().Single(f => f.Owner == parent);
+            TextBox report = All(form).OfType<TextBox>().Single(t => t.Name == "textBoxError");
+            WaitFor(() => report.Text.Contains("probed " + notVideo));
+            object task = Field(form, "loadFailureReportTask");
+            form.Close();
+            Raise(task, "OnPartialResultAvailable");
+        }
+
+        class Pedal : UsbLibrary.HIDDevice
+        {
+            public Pedal(int outputReportLength) { OutputReportLength = outputReportLength; }
+        }
+
+        [Fact]
+        public void TheFootPedalOutputReportTakesDataShorterThanTheReport()
+        {
+            var report = new UsbLibrary.SpecifiedOutputReport(new Pedal(5));
+
+            Assert.True(report.SendData(new byte[] { 0, 1, 2 }));
+            Assert.Equal(new byte[] { 0, 1, 2, 0, 0 }, report.Buffer);
+        }
+
+        class SendingTask : Welteria.LandaTor.MVC.Controller.IBackgroundTask
+        {
+            public event EventHandler<EventArgs<TaskResult>> Completed;
+            public event EventHandler<EventArgs<string>> Message;
+            public event EventHandler<EventArgs<double>> ProgressChanged { add { } remove { } }
+            public TaskResult Result { get { return null; } }
+            public void BeginAsync() { }
+            public void CancelAsync() { }
+            public void Tell(string text) { Message(this, new EventArgs<string>(text)); }
+            public void Complete() { Completed(this, new EventArgs<TaskResult>(TaskResult.Succeeded("sent"))); }
+        }
+
+        [Fact]
+        public void TheTrayNotificationOfABackgroundTaskTakesALongMessageAndARepeatedShow()
+        {
+            var task = new SendingTask();
+            var notification = new Welteria.LandaTor.WelteriaDebug.BackgroundTaskNotificationUI(task);
+            notification.Show("Sending log files");
+            notification.Show("Sending log files");
+
+            string progress = "Sending log files to the report server: 3 of 4 files are sent so far";
+            task.Tell(progress);
+            Assert.Equal(progress.Substring(0, 63), ((NotifyIcon)Field(notification, "taskIcon")).Text);
+            task.Complete();
+
+            Assert.Null(Field(notification, "taskIcon"));
+        }
+
+        [Fact]
         public void FootPedalPlayDrivesPlaybackAndReleaseGoesBackTheConfiguredSeconds()
         {
             UseShippedSettings();

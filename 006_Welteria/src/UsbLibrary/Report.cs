@@ -162,10 +162,11 @@ namespace UsbLibrary
             // Writes into the buffer that OutputReport allocates once, sized to the device's
             // output report length.
             byte[] report = Buffer;
-            // Copying starts at index 1, so byte 0 of the buffer is left unchanged.
+            // Copying starts at index 1, so byte 0 of the buffer is left unchanged. Bytes past the
+            // end of a shorter data array are sent as zero.
             for( int i = 1; i < report.Length; ++i )
             {
-                report[i] = data[i];
+                report[i] = i < data.Length ? data[i] : (byte)0;
             }
             if (report.Length < data.Length)
             {

@@ -76,7 +76,15 @@ namespace Welteria.LandaTor
                 results.Add(folder);
                 // A null from a nested call means abort; it is skipped here and the abort check
                 // below returns null for this level too.
-                var s = ScanFolder(folder);
+                String[] s = null;
+                try
+                {
+                    s = ScanFolder(folder);
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    // A subfolder that cannot be read is listed without its contents.
+                }
                 if (s != null)
                 {
                     results.AddRange(s);
@@ -172,11 +180,11 @@ namespace Welteria.LandaTor
                                     processInfo.CreateNoWindow = true;
                                     processInfo.UseShellExecute = false;
                                     var proc = System.Diagnostics.Process.Start(processInfo);
-                                    // Stdout is read fully before stderr; both are redirected, so
-                                    // the child can stall if it fills the stderr pipe while stdout
-                                    // is still being drained.
+                                    // Stderr is drained alongside stdout, so a tool that writes more
+                                    // than a pipe's worth of diagnostics cannot stall on it.
+                                    var procErrRead = proc.StandardError.ReadToEndAsync();
                                     String procOut = proc.StandardOutput.ReadToEnd();
-                                    String procErr = proc.StandardError.ReadToEnd();
+                                    String procErr = procErrRead.Result;
 
                                     sb.AppendLine("Probe " + item);
                                     sb.AppendLine(procOut);

@@ -116,7 +116,8 @@ namespace Welteria.LandaTor
                 Owner.BeginInvoke(new Action(HandlePartialResult));
                 return;
             }
-            textBoxError.Text = loadFailureReportTask.FailureReport;
+            if (loadFailureReportTask != null)
+                textBoxError.Text = loadFailureReportTask.FailureReport;
         }
 
         /// <summary>
@@ -185,6 +186,9 @@ namespace Welteria.LandaTor
                     // SendWhenComplete is cleared before the cancel so that a scan which completes
                     // during the abort does not submit a report the user declined.
                     loadFailureReportTask.SendWhenComplete = false;
+                    loadFailureReportTask.StatusChanged -= loadFailureReportTask_StatusChanged;
+                    loadFailureReportTask.PartialResultAvailable -= loadFailureReportTask_PartialResultAvailable;
+                    loadFailureReportTask.Completed -= loadFailureReportTask_Completed;
                     loadFailureReportTask.CancelAsync();
                     loadFailureReportTask = null;
                 }

@@ -27,6 +27,9 @@ namespace Welteria.LandaTor.WelteriaDebug {
                 taskIcon.Icon = ApplicationResources.CCTVIcon;
             }
 
+            // A repeated Show keeps one subscription of each handler.
+            task.Completed -= task_Completed;
+            task.Message -= task_Message;
             task.Completed += task_Completed;
             task.Message += task_Message;
 
@@ -39,9 +42,9 @@ namespace Welteria.LandaTor.WelteriaDebug {
 
         void task_Message(object sender, EventArgs<string> e) {
             if (taskIcon != null) {
-                // NotifyIcon.Text accepts at most 63 characters in this framework; the balloon
-                // text copies it so both show the same message.
-                taskIcon.Text = e.Value;
+                // NotifyIcon.Text accepts at most 63 characters in this framework, so a longer
+                // message is cut to that; the balloon text copies it so both show the same message.
+                taskIcon.Text = e.Value.Length > 63 ? e.Value.Substring(0, 63) : e.Value;
                 taskIcon.BalloonTipText = taskIcon.Text;
             }
         }

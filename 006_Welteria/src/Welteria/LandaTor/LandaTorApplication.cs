@@ -129,7 +129,7 @@ namespace Welteria.LandaTor
             AttachConsole(ATTACH_PARENT_PROCESS);
 
             //Configure exception hook
-            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException);
+            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
             Application.ThreadException += Application_ThreadException;
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
 

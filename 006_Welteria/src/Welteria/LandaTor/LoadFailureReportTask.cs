@@ -203,13 +203,12 @@ namespace Welteria.LandaTor
             // the scan includes it.
             errorTextBuilder.AppendLine(fileScan.ProbeResult);
 
+            // A report sent from here leaves the status at Submitting; the submit task's
+            // completion sets Finished or Failed.
             if (SendWhenComplete)
                 SubmitReport();
-
-            // Status becomes Finished after SubmitReport has set Submitting. If the submit task
-            // finishes synchronously, its Finished or Failed status can be overwritten by this
-            // line.
-            TaskStatus = Status.Finished;
+            else
+                TaskStatus = Status.Finished;
             OnCompleted(TaskResult.Succeeded("Done!"));
         }
 

@@ -66,19 +66,21 @@ namespace Welteria.LandaTor {
                 // The e-mail path uses SenderAddress and RecipientAddress; the user's own address
                 // goes into the body as given.
                 if (param.SendViaEmail) {
-                    var message = new System.Net.Mail.MailMessage();
-                    message.From = new MailAddress(param.SenderAddress);
-                    message.To.Add(new MailAddress(param.RecipientAddress));
-                    message.Subject = "LandaTor Error Report from";
-                    message.Body = param.ReportText + Environment.NewLine + param.UserEmailAddress;
-                    // With no arguments SmtpClient takes host and port from the mailSettings
-                    // section of the application configuration.
-                    var smtp = new SmtpClient();
-                    if (!string.IsNullOrEmpty(param.PickupFolder)) {
-                        smtp.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
-                        smtp.PickupDirectoryLocation = param.PickupFolder;
+                    using (var message = new System.Net.Mail.MailMessage()) {
+                        message.From = new MailAddress(param.SenderAddress);
+                        message.To.Add(new MailAddress(param.RecipientAddress));
+                        message.Subject = "LandaTor Error Report from";
+                        message.Body = param.ReportText + Environment.NewLine + param.UserEmailAddress;
+                        // With no arguments SmtpClient takes host and port from the mailSettings
+                        // section of the application configuration.
+                        using (var smtp = new SmtpClient()) {
+                            if (!string.IsNullOrEmpty(param.PickupFolder)) {
+                                smtp.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
+                                smtp.PickupDirectoryLocation = param.PickupFolder;
+                            }
+                            smtp.Send(message);
+                        }
                     }
-                    smtp.Send(message);
                     e.Result = TaskResult.Succeeded("Email message sent");
                 } else {
                     //submit http post

@@ -282,9 +282,7 @@ namespace Welteria.LandaTor
                 // sessions as well as this one.
                 bytesLogged = logStream.Length;
 
-                // The size check runs once, when the logger is created. Nothing in the shown code
-                // calls it again during a session, so a file can grow past maximumSize until the
-                // next start.
+                // The size check runs when the logger is created and again before each entry.
                 if (!CheckFileSize() && logStream != null)
                 {
                     logStream.Close();
@@ -393,6 +391,7 @@ namespace Welteria.LandaTor
             DateTime now = DateTime.Now;
             string time = now.ToString("yyyyMMddHHmmssfff");
             string logText = time + "," + userName + "," + machineName + "," + ipAddress + "," + message + Environment.NewLine;
+            CheckFileSize();
             WriteToLog(logText);
             return logText;
         }

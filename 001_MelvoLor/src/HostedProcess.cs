@@ -82,11 +82,10 @@ namespace MelvoLor
 
         void process_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
-            // Standard output lines are appended with no separator, while error lines below use
-            // AppendLine. Output therefore reads as one run-on string.
+            // Standard output lines are kept one per line, as error lines are below.
             if (storeAllOutput && e != null && e.Data != null && storeAllOutput)
             {
-                outputStringBuilder.Append(e.Data);
+                outputStringBuilder.AppendLine(e.Data);
             }
 
             OnOutputDataReceived(sender, e);
@@ -132,6 +131,9 @@ namespace MelvoLor
                 }
             }
 
+            // The process has exited; this waits until its redirected output has been read to the
+            // end, so Output and Error are complete.
+            process.WaitForExit();
             return true;
         }
 

@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Xunit;
 
 namespace JalleVo.Tests
@@ -53,6 +55,22 @@ namespace JalleVo.Tests
       Assert.Equal("6", Probe("-v error -select_streams v:0 -count_frames -show_entries stream=nb_read_frames -of csv=p=0 \"" + file + "\""));
       Assert.Equal("320,240", Probe("-v error -select_streams v:0 -show_entries stream=width,height -of csv=p=0 \"" + file + "\""));
       Assert.Equal("audio", Probe("-v error -select_streams a:0 -show_entries stream=codec_type -of csv=p=0 \"" + file + "\""));
+    }
+
+    [Fact]
+    public void HostedProcessKeepsEveryOutputLineOnceWaitReturns()
+    {
+      Type type = typeof(global::MelvoLor.MelvoLor).Assembly.GetType("MelvoLor.HostedProcess");
+      object hosted = Activator.CreateInstance(type);
+      var info = (ProcessStartInfo)type.GetField("processStartInfo", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hosted);
+      info.FileName = "seq";
+      info.Arguments = "1 20000";
+      type.GetProperty("StoreAllOutput").SetValue(hosted, true);
+      type.GetMethod("Start").Invoke(hosted, null);
+
+      Assert.True((bool)type.GetMethod("Wait").Invoke(hosted, new object[] { 10000 }));
+      string expected = string.Join(Environment.NewLine, Enumerable.Range(1, 20000)) + Environment.NewLine;
+      Assert.Equal(expected, (string)type.GetProperty("Output").GetValue(hosted));
     }
   }
 }

@@ -222,8 +222,8 @@ namespace MelvoLor
             // its an assumption that it only needs to be allocated once 
             if (memoryMappedFile == null)
             {
-                // The section is sized by the first frame's length. A later, larger length would
-                // make CopyMemory write past the view, because nothing checks the size.
+                // The section is sized by the first frame's length. A later, larger length is
+                // refused below rather than copied past the view.
                 // Backed by a file of that name in the temporary folder, so that the service can
                 // open the same map from its own process.
                 memoryMappedFile = MemoryMappedFile.CreateFromFile(Path.Combine(Path.GetTempPath(), mmfName), FileMode.Create, null, length, MemoryMappedFileAccess.ReadWrite);
@@ -233,6 +233,11 @@ namespace MelvoLor
             // A fresh view is opened and disposed for every frame, while the mapping itself lives
             // until Close.
             MemoryMappedViewAccessor accessor = memoryMappedFile.CreateViewAccessor();
+            if (length > accessor.Capacity)
+            {
+                accessor.Dispose();
+                throw new ArgumentException("Passed in length is larger than the shared memory made for the first frame. It would appear the image size has changed: that's not supported by this client implementation.");
+            }
 
             // Ideally we can write directly with pointers: SafeMemoryMappedViewHandle is sealed so we can't inherit to implement the unsafeway
             // we have to use the safe pointer
@@ -322,17 +327,28 @@ namespace MelvoLor
             return EncodeVideoMMF(timestamp, imageBytes, frameWidth, frameHeight, frameFormat);
         }
 
-        public bool EncodeVideo(long timestamp, Bitmap image, int frameWidth, int frameHeight, int frameFormat, out long bytesSent)
+        public unsafe bool EncodeVideo(long timestamp, Bitmap image, int frameWidth, int frameHeight, int frameFormat, out long bytesSent)
         {
             // Put it into byte array so we can send it over the network
-            BitmapData data = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, image.PixelFormat);
-            // The length assumes 3 bytes per pixel with no row padding. For example, 640x480 gives
-            // 921600 bytes; a 32-bit or padded bitmap is sent truncated or misaligned.
-            int imageLength = data.Width * data.Height * 3;
+            BitmapData data = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+            // The service takes packed 24-bit BGR, 3 bytes per pixel: the lock converts other pixel
+            // formats, and the rows are copied without their padding. For example, 640x480 gives
+            // 921600 bytes.
+            int rowLength = data.Width * 3;
+            int imageLength = rowLength * data.Height;
+            byte[] packed = new byte[imageLength];
+            for (int row = 0; row < data.Height; row++)
+            {
+                Marshal.Copy(data.Scan0 + row * data.Stride, packed, row * rowLength, rowLength);
+            }
 
             // Bits stay locked while the frame is uploaded, and an exception here would leave them
             // locked.
-            bool result = EncodeVideo(timestamp, data.Scan0, imageLength, frameWidth, frameHeight, frameFormat, out bytesSent);
+            bool result;
+            fixed (byte* packedPtr = packed)
+            {
+                result = EncodeVideo(timestamp, (IntPtr)packedPtr, imageLength, frameWidth, frameHeight, frameFormat, out bytesSent);
+            }
 
             image.UnlockBits(data);
             return result;

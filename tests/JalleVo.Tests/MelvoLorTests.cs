@@ -72,5 +72,42 @@ namespace JalleVo.Tests
       string expected = string.Join(Environment.NewLine, Enumerable.Range(1, 20000)) + Environment.NewLine;
       Assert.Equal(expected, (string)type.GetProperty("Output").GetValue(hosted));
     }
+
+    [Fact]
+    public void BitmapsOfAnyLayoutArriveAsTheirPictureAndALargerFrameIsRefused()
+    {
+      string folder = Path.Combine(Path.GetTempPath(), "melvolor-" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(folder);
+      const int width = 322, height = 240; // 966 bytes a row, padded to 968 in a 24-bit bitmap
+      Color colour = Color.FromArgb(200, 40, 90);
+
+      var client = global::MelvoLor.MelvoLor.CreateServer(folder);
+      Assert.True(client.Create("bitmaps.avi", width, height, 0, 0));
+      int frame = 0;
+      foreach (PixelFormat format in new[] { PixelFormat.Format32bppArgb, PixelFormat.Format24bppRgb })
+      {
+        using (var bitmap = new Bitmap(width, height, format))
+        {
+          using (Graphics graphics = Graphics.FromImage(bitmap)) graphics.Clear(colour);
+          long bytesSent;
+          Assert.True(client.EncodeVideo(frame++ * 400000, bitmap, width, height, 2, out bytesSent));
+          Assert.Equal(width * height * 3, bytesSent);
+        }
+      }
+      Assert.Throws<ArgumentException>(() => client.EncodeVideoMMF(frame * 400000, new byte[width * height * 3 * 4], width * 2, height * 2, 2));
+      Assert.True(client.Close());
+
+      string raw = Path.Combine(folder, "bitmaps.rgb");
+      using (Process decode = Process.Start(new ProcessStartInfo("ffmpeg", "-v error -i \"" + Path.Combine(folder, "bitmaps.avi") + "\" -f rawvideo -pix_fmt rgb24 \"" + raw + "\"") { UseShellExecute = false }))
+        decode.WaitForExit();
+      byte[] pixels = File.ReadAllBytes(raw);
+      Assert.Equal(2 * width * height * 3, pixels.Length);
+      for (int p = 0; p < pixels.Length; p += 3)
+      {
+        Assert.InRange(pixels[p], colour.R - 12, colour.R + 12);
+        Assert.InRange(pixels[p + 1], colour.G - 12, colour.G + 12);
+        Assert.InRange(pixels[p + 2], colour.B - 12, colour.B + 12);
+      }
+    }
   }
 }

@@ -172,9 +172,10 @@ namespace MelvoLor
 
         public bool Close()
         {
-            // The Close response is overwritten and ignored when a shutdown is requested. Without
-            // a shutdown request the method always returns false.
+            // True only when the file was finished and, for a service started by CreateServer, the
+            // shutdown was accepted.
             HttpResponseMessage response = httpClient.GetAsync(encoderPrefix + "Close/").Result;
+            bool closed = response.IsSuccessStatusCode;
             if (imageBytes != null)
             {
                 imageBytes = null;
@@ -189,10 +190,14 @@ namespace MelvoLor
             if (clientCreatedThisSession)
             {
                 response = httpClient.GetAsync(servicePrefix + "RequestShutdown/").Result;
-                if (response.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode && closed)
                 {
                     return true;
                 }
+            }
+            else if (closed)
+            {
+                return true;
             }
 
             logger.Debug(String.Format("httpClient got error code. Response was:"));

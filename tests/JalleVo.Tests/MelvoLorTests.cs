@@ -58,6 +58,19 @@ namespace JalleVo.Tests
     }
 
     [Fact]
+    public void CreateAndCloseReportAFileTheEncoderCouldNotWrite()
+    {
+      string folder = Path.Combine(Path.GetTempPath(), "melvolor-" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(folder);
+
+      var client = global::MelvoLor.MelvoLor.CreateServer(folder);
+      Assert.False(client.Create(Path.Combine("missing", "clip.avi"), 320, 240, 0, 0));
+      Assert.True(client.Create("empty.avi", 320, 240, 0, 0));
+      Assert.False(client.Close());
+      Assert.False(File.Exists(Path.Combine(folder, "empty.avi")));
+    }
+
+    [Fact]
     public void HostedProcessKeepsEveryOutputLineOnceWaitReturns()
     {
       Type type = typeof(global::MelvoLor.MelvoLor).Assembly.GetType("MelvoLor.HostedProcess");

@@ -108,7 +108,14 @@ namespace JalleVo.Controllers
 
       logger.Debug("/Encoder/Create Initialise EncoderWrapper");
 
-      encoderWrapper.Create(Path.Combine(JalleVo_Main.DestinationPath, path), width, height, samplerate, channels);
+      // A failed native Create (such as an output file that cannot be opened) opens no session.
+      int result = encoderWrapper.Create(Path.Combine(JalleVo_Main.DestinationPath, path), width, height, samplerate, channels);
+      if (result != 0)
+      {
+        logger.Debug("/Encoder/Create InternalServerError: EncoderWrapper.Create returned {0}", result);
+
+        return Request.CreateResponse(HttpStatusCode.InternalServerError, result);
+      }
       _path = path;
 
       logger.Debug("/Encoder/Create Send OK response");

@@ -84,7 +84,8 @@ namespace JalleVo
                 videoDataBuffer = new byte[stream.Length];
             }
 
-            stream.Read(videoDataBuffer, 0, videoDataBuffer.Length);
+            // A single Read may return fewer bytes than asked for, so the stream is copied to its end.
+            stream.CopyTo(new MemoryStream(videoDataBuffer));
 
             // Pinning keeps the garbage collector from moving the buffer while the native encoder
             // reads through the pointer; the pointer is valid only inside this block.
@@ -112,7 +113,8 @@ namespace JalleVo
                 audioDataBuffer = new byte[stream.Length];
             }
 
-            stream.Read(audioDataBuffer, 0, audioDataBuffer.Length);
+            // A single Read may return fewer bytes than asked for, so the stream is copied to its end.
+            stream.CopyTo(new MemoryStream(audioDataBuffer));
 
             // Pinned for the duration of the native call only.
             fixed (byte* ptr = audioDataBuffer)

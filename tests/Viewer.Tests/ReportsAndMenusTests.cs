@@ -289,7 +289,9 @@ namespace Viewer.Tests
 
             MenuItem("Send Log Files").PerformClick();
 
-            WaitFor(() => Directory.Exists(reports) && Directory.GetFiles(reports).Length == 1);
+            // The server fills the file after creating it, so the wait is for the log text too.
+            WaitFor(() => Directory.Exists(reports) && Directory.GetFiles(reports).Length == 1 &&
+                          File.ReadAllText(Directory.GetFiles(reports)[0]).Contains("Error decoder stalled"));
             string report = File.ReadAllText(Directory.GetFiles(reports).Single());
             Assert.Contains("**** " + errorLog + " ****", report);
             Assert.Contains("Error decoder stalled", report);

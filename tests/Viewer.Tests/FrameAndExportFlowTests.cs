@@ -82,6 +82,17 @@ namespace Viewer.Tests
         }
 
         /// <summary>
+        /// Drags with the left button along the middle of the export timeline's bar.
+        /// </summary>
+        static void Drag(Control timeline, int fromX, int toX)
+        {
+            Raise(timeline, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, fromX, 30, 0));
+            foreach (int x in new[] { fromX, toX })
+                Raise(timeline, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 1, x, 30, 0));
+            Raise(timeline, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, toX, 30, 0));
+        }
+
+        /// <summary>
         /// One red 320x240 camera, 1 s.
         /// </summary>
         string RedRecording()
@@ -243,6 +254,88 @@ namespace Viewer.Tests
             Assert.True(cancelClicked);
             Assert.False(okShown);
             Assert.Empty(Directory.Exists(cancelled) ? Directory.GetFiles(cancelled, "*.mp4", SearchOption.AllDirectories) : new string[0]);
+        }
+
+        [Fact]
+        public void SaveVideoShowsTheCamerasFramesAndEachLinkedSoundAndPreviewsTheFirstFrameInEveryConfiguration()
+        {
+            // One red camera with two sound tracks, 1 s.
+            string twoSounds = Path.Combine(recording.Folder, "red-two-sounds.mkv");
+            RecordingFixture.Run("ffmpeg", "-v error -y -f lavfi -i color=c=red:size=320x240:rate=5 -f lavfi -i sine=sample_rate=8000 " +
+                "-f lavfi -i sine=frequency=880:sample_rate=8000 -t 1 -map 0 -map 1 -map 2 -c:v mpeg4 -q:v 2 -c:a pcm_s16le \"" + twoSounds + "\"");
+            Load(twoSounds, 1);
+
+            // The start marker is dragged to 0.2 s, and once that frame shows, the end marker to
+            // 0.4 s; once that frame shows, what the dialog shows is read, and checked once it is
+            // closed.
+            Bitmap shown = null, preview = null;
+            long first = 0, startTime = 0, previewTime = 0;
+            int step = 0;
+            WhenDialogsShow(dialog =>
+            {
+                var timeline = All(dialog).OfType<Welteria.LandaTor.Export.ExportTimeline>().Single();
+                var camera = ((Welteria.LandaTor.Export.VideoRangeView[])Field(dialog, "rangeViews")).Single();
+                var configuration = All(dialog).OfType<Welteria.LandaTor.Export.ExportConfigurationView>().Single();
+                // The thumbnails are there and the timeline has been drawn.
+                if (Field(camera, "startSample") == null || Field(camera, "endSample") == null || ((Rectangle)Field(timeline, "timelineRect")).IsEmpty)
+                    return false;
+                startTime = ((VideoSample)Field(camera, "startSample")).TimeStamp.PlaybackTime;
+                long end = ((VideoSample)Field(camera, "endSample")).TimeStamp.PlaybackTime;
+                if (step == 0)
+                {
+                    first = startTime;
+                    Drag(timeline, 12, 200);
+                    step = 1;
+                }
+                else if (step == 1 && startTime == first + 200 * TimeSpan.TicksPerMillisecond)
+                {
+                    Drag(timeline, timeline.Width - 12, 450);
+                    step = 2;
+                }
+                if (step < 2 || end != first + 400 * TimeSpan.TicksPerMillisecond)
+                    return false;
+                previewTime = configuration.Preview.TimeStamp.PlaybackTime;
+                shown = new Bitmap(camera.Width, 122 + 2 * 20);
+                using (Graphics g = Graphics.FromImage(shown))
+                    Raise(camera, "OnPaint", new PaintEventArgs(g, new Rectangle(Point.Empty, shown.Size)));
+                ComboBox configurations = All(dialog).OfType<ComboBox>().Single();
+                configurations.SelectedIndex = configurations.SelectedIndex == 0 ? 1 : 0;
+                ExportLayoutPreview layout = All(configuration).OfType<ExportLayoutPreview>().Single();
+                preview = new Bitmap(layout.Width, layout.Height);
+                layout.DrawToBitmap(preview, new Rectangle(Point.Empty, preview.Size));
+                dialog.CancelButton.PerformClick();
+                return true;
+            });
+            MenuItem("Save &video").PerformClick();
+
+            // The first and last frame beside each other, and under them a bar for each sound.
+            Assert.True(IsRed(shown.GetPixel(107, 61)));
+            Assert.True(IsRed(shown.GetPixel(shown.Width - 107, 61)));
+            Assert.Equal(Color.LightBlue.ToArgb(), shown.GetPixel(300, 132).ToArgb());
+            Assert.Equal(Color.LightBlue.ToArgb(), shown.GetPixel(300, 152).ToArgb());
+            // The configuration's layout previews the first frame, also after another is chosen.
+            Assert.Equal(startTime, previewTime);
+            Assert.True(IsRed(preview.GetPixel(preview.Width / 2, preview.Height / 2)));
+            Assert.Empty(messages);
+        }
+
+        [Fact]
+        public void TheExportTimelinesEndMarkerCanBeDraggedWhereverTheTimelineIsPlaced()
+        {
+            using (Form form = new Form { ClientSize = new Size(400, 200) })
+            {
+                var timeline = new Welteria.LandaTor.Export.ExportTimeline { Location = new Point(0, 100), Size = new Size(400, 60) };
+                form.Controls.Add(timeline);
+                form.Show();
+                timeline.SetStartAndEndTime(new SvSampleTime(Ms(0)), new SvSampleTime(Ms(2000)));
+                Application.DoEvents();
+
+                // The bar runs from x 10 to 390, 20 pixels above the timeline's bottom edge; the
+                // end marker at its right end is dragged to the middle.
+                Drag(timeline, 388, 200);
+
+                Assert.InRange(timeline.SelectionEndTime.PlaybackTime, Ms(900), Ms(1100));
+            }
         }
 
         [Fact]

@@ -71,6 +71,9 @@ namespace Welteria.LandaTor.Export
             richTextBoxDecription.Text = "";
             layoutView = new Welteria.LandaTor.Export.UI.ExportLayoutPreview(exportConfiguration.Layout);
             layoutView.Dock = DockStyle.Fill;
+            // A new layout view is shown the sample already previewed, if any.
+            if (previewSample != null)
+                layoutView.Preview(previewSample, 0);
 
             // Clearing removes the preview built by any earlier Init, so only one layout view is
             // ever docked in the panel.

@@ -90,7 +90,7 @@ namespace Welteria.LandaTor.Export
             base.OnPaint(e);
 
             // Layout is rebuilt on each paint: the bar is 20 high with 10 pixel side margins.
-            timelineTop = this.Bottom - 40;
+            timelineTop = this.ClientSize.Height - 40;
             timelineHeight = 20;
             timelineRect = new System.Drawing.Rectangle(10, timelineTop, (ClientSize.Width - 20), timelineHeight);
 

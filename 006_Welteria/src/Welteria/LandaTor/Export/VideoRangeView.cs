@@ -49,7 +49,7 @@ namespace Welteria.LandaTor.Export
             get
             {
                 // Keeps only the linked streams that are also in selectedStreams, in the order
-                // LinkedStreams returns them; null when there is no stream or parent.
+                // LinkedStreams returns them; none when there is no stream or parent.
                 if ((stream != null) && (stream.Parent != null))
                 {
                     List<Welteria.CCTVModel.IStream> selected = new List<CCTVModel.IStream>();
@@ -64,7 +64,7 @@ namespace Welteria.LandaTor.Export
                     return selected.ToArray();
                 }
 
-                return null;
+                return new CCTVModel.IStream[0];
             }
         }
 
@@ -138,6 +138,25 @@ namespace Welteria.LandaTor.Export
             if (StartThumbnailUpdated != null)
             {
                 StartThumbnailUpdated(this, new EventArgs<Welteria.CCTVModel.VideoSample>(sample));
+            }
+
+            return;
+        }
+
+        /// <summary>
+        /// Occurs when the ending thumbnail is updated
+        /// </summary>
+        public event EventHandler<EventArgs<Welteria.CCTVModel.VideoSample>> EndThumbnailUpdated;
+
+        /// <summary>
+        /// Called when the ending thumbnail is updated
+        /// </summary>
+        /// <param name="sample">The new thumbnail sample</param>
+        protected virtual void OnEndThumbnailUpdated(CCTVModel.VideoSample sample)
+        {
+            if (EndThumbnailUpdated != null)
+            {
+                EndThumbnailUpdated(this, new EventArgs<Welteria.CCTVModel.VideoSample>(sample));
             }
 
             return;
@@ -334,9 +353,7 @@ namespace Welteria.LandaTor.Export
 
                 Refresh();
 
-                // Ending samples also raise StartThumbnailUpdated, so subscribers see both start
-                // and end changes through that event.
-                OnStartThumbnailUpdated(sample);
+                OnEndThumbnailUpdated(sample);
             }
 
             return;
@@ -408,7 +425,7 @@ namespace Welteria.LandaTor.Export
                 // Each linked bar starts 120 pixels in from the left edge, under the start
                 // thumbnail.
                 lastPoint = new Point(rectLeft.Left + 120, lastPoint.Y);
-                DrawAudioLink(e.Graphics, lastPoint, new Point(rectRight.Right, lastPoint.Y));
+                lastPoint = DrawAudioLink(e.Graphics, lastPoint, new Point(rectRight.Right, lastPoint.Y));
             }
 
             if (selectedStreams.Contains(stream))

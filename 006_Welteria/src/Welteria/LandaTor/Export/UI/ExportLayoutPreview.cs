@@ -26,13 +26,14 @@ namespace Welteria.LandaTor.Export.UI
 
         /// <summary>
         /// With no layout, or no sample, the sample is shown as given (possibly null) without
-        /// passing through the layout.
+        /// passing through the layout. The layout transforms a copy, as it releases the sample it
+        /// is given and the caller still shows this one.
         /// </summary>
         public void Preview(Welteria.CCTVModel.VideoSample sample, int hourCorrection)
         {
             if (sample != null && layout != null)
             {
-                previewSample = layout.Transform(sample, hourCorrection);
+                previewSample = layout.Transform(new VideoSample(null, sample.Parent, sample.Description, sample.TimeStamp, (Bitmap)sample.RawImage.Clone()), hourCorrection);
             }
             else
             {
@@ -240,6 +241,9 @@ namespace Welteria.LandaTor.Export.UI
                 {
                     e.Graphics.DrawImage(previewSample.Image, containerBounds);
                 }
+                textFont.Dispose();
+                leftCenter.Dispose();
+                rotated.Dispose();
             }
             catch (Exception)
             {

@@ -1,10 +1,14 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Welteria;
 using Welteria.CCTVModel;
 using Welteria.LandaTor;
 using Welteria.LandaTor.Export;
+using Welteria.LandaTor.Export.FFMpegExporter;
+using Welteria.LandaTor.Export.Layouts;
 using Xunit;
 using static Viewer.Tests.RecordingFixture;
 
@@ -111,6 +115,59 @@ namespace Viewer.Tests
             var multiplexer = new GarneVan.Multiplexer(new FFMpegNet.AVFormat.AVFormatContext());
             multiplexer.AddPacketSource(new FailingPacketSource());
             Assert.Throws<InvalidOperationException>(() => multiplexer.Run());
+        }
+
+        [Fact]
+        public void FFMpegEngineFramesKeepEachRowOfAPictureWhoseRowsArePadded()
+        {
+            // 50 pixels of 3 bytes make rows of 150 bytes, which the bitmap pads to 152.
+            string narrow = Path.Combine(output, "narrow.mkv");
+            Run("ffmpeg", "-v error -f lavfi -i testsrc=size=50x40:rate=5 -t 1 -c:v ffv1 \"" + narrow + "\"");
+            var decoders = new DecoderCollection(null, null, null);
+            var narrowDecoder = new Decoder(ActivityThread.Instance, decoders, decoders.GetAutoDetectDecoders(narrow).Single());
+            narrowDecoder.Load(narrow);
+            IStream camera = narrowDecoder.Tracks.Single().Streams[0];
+            VideoSample first = (VideoSample)camera.GetNextSample(SvGetSampleParams.Default);
+            var source = new VideoStreamExportAdapter((VideoStream)camera, 0, new ExportDefinition(first.TimeStamp, first.TimeStamp, new[] { camera },
+                ExportConfigurationCollection.GetNamedConfiguration("MP4 (MPEG-4)"), new ExportDestination(null, output, "narrow.mp4", ExportDestination.ExportDestinationType.File)), false);
+
+            source.MoveNext();
+
+            byte[] lastRow = new byte[150];
+            Marshal.Copy(source.Frame.GetData(0) + 39 * source.Frame.GetLineSize(0), lastRow, 0, 150);
+            Assert.Equal(Enumerable.Range(0, 50).Select(x => first.RawImage.GetPixel(x, 39)).SelectMany(c => new[] { c.B, c.G, c.R }), lastRow);
+            narrowDecoder.Close();
+            narrowDecoder.Release();
+        }
+
+        [Fact]
+        public void FileSetEngineEndsAStreamThatAnswersNullPastItsEnd()
+        {
+            // The export wrapper of a stream answers null past either end of it: the frames up to
+            // the end of camera 1 (0.4 .. 1.8 s), and a step back from its first frame.
+            var camera = new ExportStreamWrapper(track.Streams[0]);
+            ExportTask task = Controller().ExportVideo(new ExportDefinition(SampleTime(400), SampleTime(3000), new IStream[] { camera },
+                ExportConfigurationCollection.GetNamedConfiguration("Still images (BMP)"),
+                new ExportDestination(null, output, "stills", ExportDestination.ExportDestinationType.Folder)));
+
+            Assert.Equal(TaskStatus.Succeeded, task.Begin().TaskStatus);
+            Assert.Equal(8, Directory.GetFiles(Path.Combine(output, "stills"), "*.bmp").Length);
+            camera.GoToTime(new SvSeekParams(SampleTime(0)));
+            System.Threading.Tasks.Task<ISample> back = System.Threading.Tasks.Task.Run(() => camera.GetPreviousSample(SvGetSampleParams.Default));
+            Assert.True(back.Wait(10000));
+            Assert.Null(back.Result);
+        }
+
+        [Fact]
+        public void AFixedSizeLayoutWritesTheCamerasDetailsInsideThePictureItFills()
+        {
+            // With no active region the frame fills the 64x48 picture, so the white strip of
+            // details (29 rows) covers the bottom of it.
+            VideoSample frame = (VideoSample)track.Streams[0].GoToTime(new SvSeekParams(SampleTime(400)));
+            VideoSample laidOut = SubRegionHelper.Transform(frame, frame.TimeStamp, new SizeF(64, 48), RectangleF.Empty);
+
+            Assert.True(Enumerable.Range(0, 64 * 29).Count(i => laidOut.Image.GetPixel(i % 64, 19 + i / 64).ToArgb() == Color.White.ToArgb()) > 64 * 29 / 2);
+            laidOut.Release();
         }
 
         [Fact]

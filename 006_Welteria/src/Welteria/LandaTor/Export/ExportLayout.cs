@@ -81,6 +81,7 @@ namespace Welteria.LandaTor.Export
         g.DrawImage(sample.Image, new Point(0, 0));
       else
         g.DrawImageUnscaled(sample.RawImage, 0, 0);
+      g.Dispose();
 
       // Create a new transformed variant
       VideoSampleDescription newDesc = new VideoSampleDescription(

@@ -74,11 +74,12 @@ namespace Welteria.LandaTor.Export
 
         /// <summary>
         /// Returns null at end of stream, on ObjectFailedException, or on any other error.
-        /// CCTVModelException is retried immediately with no limit or delay, so a stream that keeps
-        /// throwing it keeps this call looping. Catch order decides which handler a derived
+        /// CCTVModelException is retried immediately, at most 5 times in all, so a stream that
+        /// keeps throwing it gives null too. Catch order decides which handler a derived
         /// exception type hits.
         /// </summary>
         public ISample GetNextSample(SvGetSampleParams getSampleParams) {
+            int tries = 0;
             while (true) {
                 try {
                     return stream.GetNextSample(getSampleParams);
@@ -87,6 +88,8 @@ namespace Welteria.LandaTor.Export
                 } catch (ObjectFailedException) {
                     return null;
                 }  catch (CCTVModelException) {
+                    if (++tries >= 5)
+                        return null;
                     continue;
                 } catch (Exception) {
                     return null;
@@ -95,10 +98,11 @@ namespace Welteria.LandaTor.Export
         }
 
         /// <summary>
-        /// Mirrors GetNextSample: null on end, failure or unknown errors, and unbounded retry on
+        /// Mirrors GetNextSample: null on end, failure or unknown errors, and at most 5 tries on
         /// CCTVModelException.
         /// </summary>
         public ISample GetPreviousSample(SvGetSampleParams getSampleParams) {
+            int tries = 0;
             while (true) {
                 try {
                     return stream.GetPreviousSample(getSampleParams);
@@ -107,6 +111,8 @@ namespace Welteria.LandaTor.Export
                 } catch (ObjectFailedException) {
                     return null;
                 }  catch (CCTVModelException) {
+                    if (++tries >= 5)
+                        return null;
                     continue;
                 } catch (Exception) {
                     return null;

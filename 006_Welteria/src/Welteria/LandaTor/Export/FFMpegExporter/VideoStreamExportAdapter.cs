@@ -96,8 +96,8 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
 
         private AVVideoFrame MakeFrameFromSample(VideoSample sample)
         {
-            // Assumes 3 bytes per pixel with no row padding. At 640x480 that is 921,600 bytes
-            // copied in one block.
+            // Assumes 3 bytes per pixel. At 640x480 that is 921,600 bytes, copied row by row as
+            // the bitmap's rows are padded to its stride.
             int bufferSize = sample.RawImage.Width * sample.RawImage.Height * 3;
             AVVideoFrame ret = new AVVideoFrame(AVPixelFormat.AV_PIX_FMT_BGR24, sample.RawImage.Width, sample.RawImage.Height);
 
@@ -106,7 +106,9 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
 
             BitmapData data = sample.RawImage.LockBits(new Rectangle(0, 0, sample.RawImage.Width, sample.RawImage.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, sample.RawImage.PixelFormat);
 
-            CopyMemory(ret.GetData(0), data.Scan0, (uint)bufferSize);
+            int rowSize = sample.RawImage.Width * 3;
+            for (int row = 0; row < sample.RawImage.Height; row++)
+                CopyMemory(ret.GetData(0) + row * ret.GetLineSize(0), data.Scan0 + row * data.Stride, (uint)rowSize);
 
             sample.RawImage.UnlockBits(data);
             // PlaybackTime ticks are 100 ns, so dividing by 10,000 gives milliseconds. For
@@ -169,6 +171,7 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
                             var bmp = new Bitmap(width, height, transformedSample.Image.PixelFormat);
                             var graph = Graphics.FromImage(bmp);
                             graph.DrawImageUnscaled(transformedSample.Image, xom4 / 2, yom4 / 2);
+                            graph.Dispose();
                             var newSample = new VideoSample(null, transformedSample.Parent, desc, transformedSample.TimeStamp, bmp);
                             transformedSample.Dispose();
                             currentSample = newSample;

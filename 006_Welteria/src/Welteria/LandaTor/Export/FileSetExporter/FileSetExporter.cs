@@ -264,6 +264,7 @@ namespace Welteria.LandaTor.Export.FileSetExporter
                 if (dataFile != null)
                     dataFile.Flush();
 
+                readNextSample:
                 try
                 {
                   startingSample = stream.GetNextSample(SvGetSampleParams.Default);
@@ -274,13 +275,18 @@ namespace Welteria.LandaTor.Export.FileSetExporter
                 }
                 catch (OperationNotDoneException)
                 {
-                    // The counter is never reset, so five not-ready results across the whole
-                    // stream end it early. Ending this way still counts as success.
+                    // The read is tried again. The counter is never reset, so five not-ready
+                    // results across the whole stream end it early. Ending this way still counts
+                    // as success.
                     onOperationNotDoneCounter++;
                     if (onOperationNotDoneCounter >= 5)
                         break;
-                    continue;
+                    goto readNextSample;
                 }
+
+                // A stream may also answer null at its end.
+                if (startingSample == null)
+                    break;
 
                 // Test for cancelled.
                 currentPercent = (startingSample.TimeStamp.PlaybackTime - this.ExportDefinition.StartTime.PlaybackTime) / totalSeconds;

@@ -40,8 +40,9 @@ namespace Welteria.LandaTor.Export.Layouts
             float hm = (masterRegion.Width - subRegion.Width) / 2;
             float vm = (masterRegion.Height - subRegion.Height) / 2;
             // The title strip is 29 pixels high and sits just below the sub-region, inside the
-            // master region's vertical margin.
-            Rectangle titleRectangle = new Rectangle((int)Math.Round(hm), (int)Math.Round(subRegion.Height + vm), (int)(Math.Round(subRegion.Width)), 29);
+            // master region's vertical margin; where the margin is too small for it, it covers
+            // the bottom of the canvas.
+            Rectangle titleRectangle = new Rectangle((int)Math.Round(hm), (int)Math.Round(Math.Min(subRegion.Height + vm, masterRegion.Height - 29)), (int)(Math.Round(subRegion.Width)), 29);
 
             RectangleF drawArea = new RectangleF(rect.X, rect.Y, scaledSampleSize.Width, scaledSampleSize.Height);
             try
@@ -50,6 +51,7 @@ namespace Welteria.LandaTor.Export.Layouts
                 Graphics gr = Graphics.FromImage(scaled);
                 gr.Clear(Color.Black);
                 gr.DrawImage(sample.Image, drawArea);
+                gr.Dispose();
                 VideoSample vidsample = new VideoSample(null, sample.Parent, new VideoSampleDescription(scaled.Width, scaled.Height, 2, scaled.Width, scaled.Height, VideoFormat.Jpeg), sample.TimeStamp, scaled);
                 // The input sample is released only when drawing succeeds. If it fails, the
                 // untransformed input is returned.
@@ -86,6 +88,7 @@ namespace Welteria.LandaTor.Export.Layouts
                 var bmp = new Bitmap(img.Width, img.Height + SubRegionHelper.TitlesHeight);
                 var graph = Graphics.FromImage(bmp);
                 graph.DrawImageUnscaled(img, new Point(0, 0));
+                graph.Dispose();
                 newSample = new VideoSample(null, sample.Parent, new VideoSampleDescription(bmp.Width, bmp.Height, 2, bmp.Width, bmp.Height, sample.Description.Format), timeStamp, bmp);
             }
 
@@ -102,6 +105,7 @@ namespace Welteria.LandaTor.Export.Layouts
             if (titleFont == null)
                 titleFont = new Font(FontFamily.GenericSansSerif, 20.0f);
             graphx.DrawString(title, titleFont, Brushes.Black, titleRectangle.X, titleRectangle.Y);
+            graphx.Dispose();
             return newSample;
         }
     }

@@ -45,9 +45,11 @@ namespace Welteria.LandaTor.Export
             string filename = exportDefinition.Destination.WelteriaPath.Key;
             if (exportDefinition.Destination.DestinationType == ExportDestination.ExportDestinationType.Folder)
             {
-                filename = streams[0].Number + " - " + StringExtensionMethods.SanitisePath(streams[0].Name);
+                filename = StringExtensionMethods.SanitisePath(streams[0].Name);
                 if (string.IsNullOrEmpty(filename))
                     filename = "stream " + streams[0].Number;
+                else
+                    filename = streams[0].Number + " - " + filename;
                 filename = filename + " - " + StringExtensionMethods.SanitisePath(exportDefinition.StartTime.ToString(TimeBasis.Elapsed))
                     + " - " + StringExtensionMethods.SanitisePath(exportDefinition.EndTime.ToString(TimeBasis.Elapsed));
                 filename = filename + "." + exportDefinition.Configuration.FileFormat.PermittedExtension;

@@ -124,8 +124,7 @@ namespace Welteria.LandaTor.Export
             FileStream fs = null;
             try
             {
-                // The stream is only closed on success; if reading throws, it is left for the
-                // garbage collector.
+                // The stream is closed on success here, and in the catch below if reading throws.
                 fs = File.Open(name, FileMode.Open, FileAccess.Read);
                 StreamReader sr = new StreamReader(fs);
                 string json = sr.ReadToEnd();
@@ -135,6 +134,8 @@ namespace Welteria.LandaTor.Export
             }
             catch (Exception e)
             {
+                if (fs != null)
+                    fs.Close();
                 Logger.WriteLine(LogLevel.ERROR, "Error deserialising export configuration {0}", name);
                 Logger.WriteLine(LogLevel.ERROR, e.ToString());
                 return null;

@@ -158,6 +158,7 @@ namespace Welteria.LandaTor.Export.UI
         /// </summary>
         protected override void OnLoad(EventArgs e)
         {
+            base.OnLoad(e);
             if (exportTask != null)
             {
                 SetMessageText("Starting export...");

@@ -1,4 +1,4 @@
-// Stand-in for FFMpegNet, the managed wrapper of FFmpeg's C API that 007_GarneVan and the viewer's
+// Stand-in for FFMpegNet, the managed wrapper of FFmpeg's C API that GarneVan and the viewer's
 // FFMPEG exporter use (not served; FFmpeg.AutoGen does not match Debian's FFmpeg). Only the members
 // they call, over Debian's libavcodec, libavformat, libswscale and libswresample through the small
 // native shim FFMpegNetShim.c (libFFMpegNetShim.so, built with this project).

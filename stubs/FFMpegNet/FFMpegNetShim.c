@@ -1,5 +1,5 @@
 /* Stand-in for the native side of FFMpegNet (the managed wrapper of FFmpeg's C API used by
- * 007_GarneVan and the viewer's FFMPEG exporter): a few flat functions over Debian's libavcodec,
+ * GarneVan and the viewer's FFMPEG exporter): a few flat functions over Debian's libavcodec,
  * libavformat, libswscale and libswresample, so that FFMpegNet.cs needs no struct layouts. */
 #include <string.h>
 #include <libavcodec/avcodec.h>

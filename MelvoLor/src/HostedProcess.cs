@@ -83,7 +83,7 @@ namespace MelvoLor
         void process_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
             // Standard output lines are kept one per line, as error lines are below.
-            if (storeAllOutput && e != null && e.Data != null && storeAllOutput)
+            if (storeAllOutput && e != null && e.Data != null)
             {
                 outputStringBuilder.AppendLine(e.Data);
             }
@@ -93,7 +93,7 @@ namespace MelvoLor
 
         void process_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
-            if (storeAllOutput && e != null && e.Data != null && storeAllOutput)
+            if (storeAllOutput && e != null && e.Data != null)
             {
                 errorStringBuilder.AppendLine(e.Data);
             }

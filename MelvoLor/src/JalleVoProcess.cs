@@ -15,10 +15,9 @@ namespace MelvoLor
         private Logger logger = LogManager.GetCurrentClassLogger();
         public JalleVoProcess(string serverOutputPath, int port, string serverExecutablePath = null)
         {
-            String actualServerLocation = null;
             // This relative path is resolved against the working directory, and that directory is
             // changed below only when no explicit path is given.
-            actualServerLocation = Path.Combine("JalleVo", "JalleVo.exe");
+            String actualServerLocation = Path.Combine("JalleVo", "JalleVo.exe");
 
             if (serverExecutablePath != null)
             {
@@ -33,7 +32,7 @@ namespace MelvoLor
                 {
                     // Changing Environment.CurrentDirectory affects the whole host application,
                     // not just this child process.
-                    Environment.CurrentDirectory = System.IO.Path.GetDirectoryName(assembly.Location);
+                    Environment.CurrentDirectory = Path.GetDirectoryName(assembly.Location);
                 }
             }
 

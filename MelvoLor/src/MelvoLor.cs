@@ -107,7 +107,7 @@ namespace MelvoLor
                     logger.Trace("Handshake attempt {0}", attempts);
                     succeeded = client.ServiceOK();
                 }
-                while (!succeeded && !succeeded && attempts < maxAttempts);
+                while (!succeeded && attempts < maxAttempts);
 
                 if (succeeded)
                 {
@@ -200,7 +200,7 @@ namespace MelvoLor
                 return true;
             }
 
-            logger.Debug(String.Format("httpClient got error code. Response was:"));
+            logger.Debug("httpClient got error code. Response was:");
             logger.Debug(response.Content.ReadAsStringAsync().Result);
             return false;
         }

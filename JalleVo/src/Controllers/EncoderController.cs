@@ -269,7 +269,7 @@ namespace JalleVo.Controllers
         {
           // The raw pointer is only valid while the view is held, so encoding must finish before
           // release.
-          if (!encoderWrapper.EncodeVideoFrame(timestamp, (IntPtr)bptr, size, width, height, format))
+          if (!encoderWrapper.EncodeVideoFrame(timestamp, newMmfPtr, size, width, height, format))
           {
             if (mmva != null)
             {

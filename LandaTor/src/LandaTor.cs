@@ -134,7 +134,7 @@ namespace LandaTor
             {
                 // Log error view errors to disk
                 // Tries again with a default path in the event of an IO error
-                for (int id = 1; id <= 2; id++)
+                for (int attempt = 1; attempt <= 2; attempt++)
                 {
                     try
                     {
@@ -158,7 +158,7 @@ namespace LandaTor
             }
 
             // Load from command line if specified
-            if (LandaTorApplication.CommandLine != null && LandaTorApplication.CommandLine.hasLoadPath == true)
+            if (LandaTorApplication.CommandLine != null && LandaTorApplication.CommandLine.hasLoadPath)
             {
                 // The file is only loaded when a load path was given, using the decoder chosen on
                 // the command line.

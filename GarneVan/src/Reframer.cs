@@ -60,7 +60,7 @@ namespace GarneVan
                         {
                             for(int i = 0; i < AVFrame.AV_NUM_DATA_POINTERS; ++i)
                             {
-                                System.IntPtr p = (System.IntPtr)inputFrame.GetData(i);
+                                System.IntPtr p = inputFrame.GetData(i);
                                 if(p != System.IntPtr.Zero)
                                     ++numberOfPlanes;
 
@@ -83,7 +83,7 @@ namespace GarneVan
 
                     for(int i = 0; i < numberOfPlanes; ++i)
                     {
-                        IntPtr p = (System.IntPtr)inputFrame.GetData(i);
+                        IntPtr p = inputFrame.GetData(i);
                         // The read offset per plane is the bytes already taken from this input
                         // frame, divided by the plane count.
                         System.IntPtr srcPtr = new System.IntPtr(
@@ -194,7 +194,7 @@ namespace GarneVan
                         {
                             Marshal.Copy(
                                 stagingBuffers[i], 0,
-                                (System.IntPtr)outputFrame.GetData(i), outputFrame.GetLineSize(i)
+                                outputFrame.GetData(i), outputFrame.GetLineSize(i)
                             );
                         }
                     }
@@ -202,7 +202,7 @@ namespace GarneVan
                     {
                         Marshal.Copy(
                             stagingBuffers[0], 0,
-                            (System.IntPtr)outputFrame.GetData(0), outputFrame.GetLineSize(0)
+                            outputFrame.GetData(0), outputFrame.GetLineSize(0)
                         );
                     }
 

@@ -51,11 +51,11 @@ namespace GarneVan
                 if(input == null)
                     return null;
 
-                double inputSeconds = (double)input.NumberOfSamples / (double)input.SampleRate;
+                double inputSeconds = (double)input.NumberOfSamples / input.SampleRate;
                 AVAudioFrame
                     resampledFrame = new AVAudioFrame(
                         codecContext.SampleFormat,
-                        (int)(inputSeconds * (double)codecContext.SampleRate),
+                        (int)(inputSeconds * codecContext.SampleRate),
                         input.Channels,
                         codecContext.SampleRate);
 

@@ -64,13 +64,13 @@ namespace GarneVan
                 incomingPts = input.Pts;
             }
 
-            double inputSeconds = (double)input.NumberOfSamples / (double)input.SampleRate;
+            double inputSeconds = (double)input.NumberOfSamples / input.SampleRate;
 
             if(resampledFrame != null)
                 resampledFrame.Release();
             resampledFrame = new AVAudioFrame(
                 codecContext.SampleFormat,
-                (int)(inputSeconds * (double)codecContext.SampleRate),
+                (int)(inputSeconds * codecContext.SampleRate),
                 codecContext.Channels,
                 codecContext.SampleRate);
             resampledFrame.AddRef();

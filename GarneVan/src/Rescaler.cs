@@ -30,8 +30,8 @@ namespace GarneVan
 		public void MoveNext()
 		{
 			this.frameSource.MoveNext();
-			AVVideoFrame outputFrame = this.frameSource.Frame as AVVideoFrame;
-			if (outputFrame == null)
+			AVVideoFrame sourceFrame = this.frameSource.Frame as AVVideoFrame;
+			if (sourceFrame == null)
 			{
                 if(this.scaledFrame != null)
                 {
@@ -43,18 +43,18 @@ namespace GarneVan
 
 			// The source frame is held while it is scaled and released once its pixels and Pts are
 			// copied; when passed through, this reference moves to scaledFrame.
-			outputFrame.AddRef();
+			sourceFrame.AddRef();
 
 			bool scalerInvalid = false;
-			if (this.outputContext.AVPixelFormat != outputFrame.AVPixelFormat)
+			if (this.outputContext.AVPixelFormat != sourceFrame.AVPixelFormat)
 			{
 				scalerInvalid = true;
 			}
-			if (this.outputContext.Width != outputFrame.Width)
+			if (this.outputContext.Width != sourceFrame.Width)
 			{
 				scalerInvalid = true;
 			}
-			if (this.outputContext.Height != outputFrame.Height)
+			if (this.outputContext.Height != sourceFrame.Height)
 			{
 				scalerInvalid = true;
 			}
@@ -80,17 +80,17 @@ namespace GarneVan
                         this.scaler.Dispose();
                         this.scaler = null;
                     }
-                    else if (this.scaler.SourceFormat != outputFrame.AVPixelFormat)
+                    else if (this.scaler.SourceFormat != sourceFrame.AVPixelFormat)
                     {
                         this.scaler.Dispose();
                         this.scaler = null;
                     }
-                    else if (this.scaler.SourceWidth != outputFrame.Width)
+                    else if (this.scaler.SourceWidth != sourceFrame.Width)
                     {
                         this.scaler.Dispose();
                         this.scaler = null;
                     }
-                    else if (this.scaler.SourceHeight != outputFrame.Height)
+                    else if (this.scaler.SourceHeight != sourceFrame.Height)
                     {
                         this.scaler.Dispose();
                         this.scaler = null;
@@ -100,9 +100,9 @@ namespace GarneVan
                 if (this.scaler == null)
                 {
                     this.scaler = new SwScaler(
-                        outputFrame.Width,
-                        outputFrame.Height,
-                        outputFrame.AVPixelFormat,
+                        sourceFrame.Width,
+                        sourceFrame.Height,
+                        sourceFrame.AVPixelFormat,
                         this.outputContext.Width,
                         this.outputContext.Height,
                         this.outputContext.AVPixelFormat,
@@ -123,10 +123,10 @@ namespace GarneVan
                 // not overwritten by the next scale.
                 this.scaledFrame = new AVVideoFrame(this.scaler.DestinationFormat, this.scaler.DestinationWidth, this.scaler.DestinationHeight);
 				this.scaledFrame.AddRef();
-                this.scaler.Scale(outputFrame, 0, outputFrame.Height, this.scaledFrame);
+                this.scaler.Scale(sourceFrame, 0, sourceFrame.Height, this.scaledFrame);
                 // Scaling does not carry the timestamp, so it is copied across explicitly.
-                this.scaledFrame.Pts = outputFrame.Pts;
-                outputFrame.Release();
+                this.scaledFrame.Pts = sourceFrame.Pts;
+                sourceFrame.Release();
 			}
 			else
 			{
@@ -134,7 +134,7 @@ namespace GarneVan
                 {
                     this.scaledFrame.Release();
                 }
-                this.scaledFrame = outputFrame;
+                this.scaledFrame = sourceFrame;
 			}
 		}
 

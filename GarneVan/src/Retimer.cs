@@ -101,7 +101,7 @@ namespace GarneVan
                             // The trailing frame gets the average number of duplicates per
                             // original gap: e.g. 10 originals and 27 total give 17/9, rounded to
                             // 2. With only one original frame the divisor is zero.
-                            double trueResult = ((double)(this.totalFramesSupplied - this.originalFramesSupplied)) / ((double)(this.originalFramesSupplied - 1));
+                            double trueResult = ((double)(this.totalFramesSupplied - this.originalFramesSupplied)) / (this.originalFramesSupplied - 1);
                             this.finalDuplicatesRequired = (long)Math.Round(trueResult);
                             this.duplicatesSupplied = 1;
                         }

@@ -146,13 +146,13 @@ namespace EvmeMex.Nalpeiron
 			try
 			{
 				nlsLicenseCheckResult = null;
-				string activationStr = string.Empty;
+				string deactivationCode = string.Empty;
 				// This may be "unknown" when no key has been stored, and it is passed to the
 				// service as it stands.
 				string licenseCode = LicenseCode;
-				// On success activationStr holds the string the service returned, and the method
+				// On success deactivationCode holds the string the service returned, and the method
 				// hands it to the caller.
-				int error = nlsLicense.nExportLicense(licenseCode, ref activationStr);
+				int error = nlsLicense.nExportLicense(licenseCode, ref deactivationCode);
 				Logger.WriteLine(LogLevel.Debug,"NLS > Deactivation return result {0}",error);
 				bool result = (error == 0);
 
@@ -160,7 +160,7 @@ namespace EvmeMex.Nalpeiron
 				{
 					// Called only after the service reports success.
 					ClearStoredLicenseKey();
-					return activationStr;
+					return deactivationCode;
 				}
 			}
 			catch (ApplicationException e)
@@ -175,17 +175,17 @@ namespace EvmeMex.Nalpeiron
             try
             {
                 nlsLicenseCheckResult = null;
-                string activationStr = string.Empty;
-                // On success activationStr holds the string the service returned, and the method
+                string deactivationCode = string.Empty;
+                // On success deactivationCode holds the string the service returned, and the method
                 // hands it to the caller.
-                int error = nlsLicense.nRemoveLicense(ref activationStr);
+                int error = nlsLicense.nRemoveLicense(ref deactivationCode);
                 Logger.WriteLine(LogLevel.Debug, "NLS > Deactivation return result {0}", error);
                 bool result = (error == 0);
 
                 if (result)
                 {
                     ClearStoredLicenseKey();
-                    return activationStr;
+                    return deactivationCode;
                 }
             }
             catch (ApplicationException e)
@@ -355,7 +355,7 @@ namespace EvmeMex.Nalpeiron
 
 		private RegistryKey GetStoredLicenseRegKey()
 		{
-			// Write the license key to a registry location based on the product
+			// The registry key the license key is stored under, created if missing
 			try {
 				// Opening HKLM\SOFTWARE for writing needs administrative rights. Any failure is
 				// caught and null is returned.

@@ -8,7 +8,7 @@ namespace Welteria.LandaTor
     /// <summary>
     /// OperationThread provides a thread which is dedicated to handling frequent time-sensitive
     /// critical operations, primarily video playback.  On a modern multi-core system, increased
-    /// performance is expected in comparison to calling an operation routine from an unpredictible
+    /// performance is expected in comparison to calling an operation routine from an unpredictable
     /// thread
     /// </summary>
     public class OperationThread : IDisposable
@@ -44,11 +44,11 @@ namespace Welteria.LandaTor
             //start the threadprocess
             // The static count allows only one live instance at a time. It is checked before it
             // is incremented, so a rejected construction leaves it unchanged.
-            if (dbgCount != 0)
+            if (instanceCount != 0)
             {
                 throw new Exception("Only one instance of OperationThread is allowed at a time.");
             }
-            OperationThread.dbgCount++;
+            OperationThread.instanceCount++;
 
             this.killThread = false;
             threadKilledEvent = new AutoResetEvent(false);
@@ -62,7 +62,7 @@ namespace Welteria.LandaTor
         /// Register an operation to be called by the OperationThread;
         /// this operation call will be the only operation called until it completes
         /// </summary>
-        /// <param name="fn">SlottedFunction object containing the operation operation to execute, and any parameters to pass it</param>
+        /// <param name="fn">SlottedFunction object containing the operation to execute, and any parameters to pass it</param>
         public void Enslot(SlottedFunction fn)
         {
             if(Thread.CurrentThread != this.ownerThread)
@@ -86,9 +86,9 @@ namespace Welteria.LandaTor
         /// this operation call will be provided a slot index;  any operation called
         /// will occur in the order in which they are registered, although the provided queueing
         /// mechanism greatly enhances the ability to re-order, remove, and replace existing
-        /// operation operations
+        /// operations
         /// </summary>
-        /// <param name="fn">SlottedFunction object containing the operation operation to execute, and any parameters to pass it</param>
+        /// <param name="fn">SlottedFunction object containing the operation to execute, and any parameters to pass it</param>
         /// <param name="slotID">A value which uniquely identifies the operation</param>
         public void Enslot(SlottedFunction fn, int slotID)
         {
@@ -108,7 +108,7 @@ namespace Welteria.LandaTor
         }
 
         /// <summary>
-        /// Clear() is used to clear the slot containing a particular operation operation
+        /// Clear() is used to clear the slot containing a particular operation
         /// </summary>
         /// <param name="slotID">The value which uniquely identifies the operation</param>
         public void Clear(int slotID)
@@ -122,7 +122,7 @@ namespace Welteria.LandaTor
         }
 
         /// <summary>
-        /// operationThreadProc() executes repeatedly to see if any operation operations need 
+        /// OperationThreadProc() executes repeatedly to see if any operations need 
         /// to be called, and executes them when found
         /// </summary>
         private void OperationThreadProc()
@@ -151,7 +151,7 @@ namespace Welteria.LandaTor
                         bool enslotted;
                         lock (this.slots)
                         {
-                            // remove operation operation to play/run
+                            // remove operation to play/run
                             // The entry is removed before it is invoked, so an operation runs
                             // once per enslotting. An operation that enslots its own slot ID
                             // again is queued for the next pass.
@@ -165,7 +165,7 @@ namespace Welteria.LandaTor
                             {
                                 //call operation function specified by delegate
                                 fn.Result = fn.Function.DynamicInvoke(fn.Params);
-                                //signal anyone who might be waiting on the operation operation
+                                //signal anyone who might be waiting on the operation
                                 fn.Complete.Set();
                             }
                             catch (Exception ex)
@@ -187,7 +187,7 @@ namespace Welteria.LandaTor
                 Thread.Sleep(1);
             }
             // Frees the single-instance count so that a new OperationThread can be constructed.
-            dbgCount--;
+            instanceCount--;
             this.threadKilledEvent.Set();
         }
 
@@ -204,7 +204,7 @@ namespace Welteria.LandaTor
         }
 
         /// <summary>
-        /// Dispose() terminates all operation operations and terminates the worker thread.
+        /// Dispose() terminates all operations and terminates the worker thread.
         /// </summary>
         public void Dispose()
         {
@@ -227,7 +227,7 @@ namespace Welteria.LandaTor
         private Dictionary<int, long> registered = new Dictionary<int, long>();
         private long registrations;
 
-        private static int      dbgCount;
+        private static int      instanceCount;
         #endregion
     }
 

@@ -131,9 +131,6 @@ namespace Welteria.LandaTor
             if (!(sample is AudioSample))
                 return false;
 
-            if (sample == null)
-                return false;
-
             currentSample = sample;
 
             // Only the first sample after creation or after Pause sets the anchor. Later samples
@@ -161,7 +158,7 @@ namespace Welteria.LandaTor
                         // channel count. On failure it stays null, and the next raw sample tries
                         // again.
                         wavePlayer = new WavePlayer();
-                        if (!wavePlayer.Initialise(-1, (int)audioSample.Description.SampleRate, audioSample.Description.BitsPerSample, (int)audioSample.Description.Channels))
+                        if (!wavePlayer.Initialise(-1, audioSample.Description.SampleRate, audioSample.Description.BitsPerSample, audioSample.Description.Channels))
                         {
                             Logger.WriteLine(LogLevel.ERROR, "Failed to initialise wave player with audio sample {0}", audioSample.Description.ToString());
                             wavePlayer = null;
@@ -275,17 +272,9 @@ namespace Welteria.LandaTor
         {
             // Off the UI thread, this re-posts itself with BeginInvoke and returns at once. The
             // caller does not wait for the labels to change.
-            MethodInvoker method = null;
             if(InvokeRequired)
             {
-                if(method == null)
-                {
-                    method = () =>
-                    {
-                        UpdateUI();
-                    };
-                }
-                BeginInvoke(method);
+                BeginInvoke(new MethodInvoker(UpdateUI));
                 return;
             }
             try
@@ -307,7 +296,7 @@ namespace Welteria.LandaTor
 
             // Shown both as an absolute time and as elapsed time. For example, 15,000,000 ticks
             // displays as 00:00:01.500.
-            TimeSpan streamTimeSpan = new TimeSpan((long)audioStreamTime);
+            TimeSpan streamTimeSpan = new TimeSpan(audioStreamTime);
             DateTime streamDateTime = new DateTime(zeroPointTime.PlaybackTime + audioStreamTime);
 
             labelAudioStreamTime.Text = "Stream Time: " + streamDateTime.ToString("yyyy/MM/dd HH:mm:ss.fff") + "    " + streamTimeSpan.ToString("hh\\:mm\\:ss\\.fff");

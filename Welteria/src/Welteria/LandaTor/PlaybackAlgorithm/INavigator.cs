@@ -21,10 +21,10 @@ namespace Welteria.LandaTor.PlaybackAlgorithm
         SSIResult NextVideoSample(NavigationTime endTime);
         SSIResult NextAudioSample(NavigationTime endTime);
         SampleWithStreamIndex[] CurrentSamples { get; }
-        bool IsStreamActive(int i);
-        void SetActiveStreams(int[] p);
-        bool IsAudio(int i);
-        bool IsVideo(int i);
+        bool IsStreamActive(int trackStreamIndex);
+        void SetActiveStreams(int[] streamIndices);
+        bool IsAudio(int trackStreamIndex);
+        bool IsVideo(int trackStreamIndex);
         NavigationState GetState();
         /// <summary>
         /// A state returned by GetState can be restored later; this returns the samples current at

@@ -61,27 +61,27 @@ namespace Welteria.LandaTor.PlaybackAlgorithm
             return track.Stream(trackStreamIndex);
         }
 
-        public bool IsStreamActive(int i)
+        public bool IsStreamActive(int trackStreamIndex)
         {
-            return track.IsStreamActive(i);
+            return track.IsStreamActive(trackStreamIndex);
         }
 
-        public bool IsAudio(int i)
+        public bool IsAudio(int trackStreamIndex)
         {
-            return track.IsAudio(i);
+            return track.IsAudio(trackStreamIndex);
         }
 
-        public bool IsVideo(int i)
+        public bool IsVideo(int trackStreamIndex)
         {
-            return track.IsVideo(i);
+            return track.IsVideo(trackStreamIndex);
         }
 
         /// <summary>
         /// Samples of streams made inactive leave the samples on show.
         /// </summary>
-        public void SetActiveStreams(int[] p)
+        public void SetActiveStreams(int[] streamIndices)
         {
-            track.SetActiveStreams(p);
+            track.SetActiveStreams(streamIndices);
             for (int i = 0; i < track.StreamCount; i++)
             {
                 if (!track.IsStreamActive(i))

@@ -139,10 +139,10 @@ namespace Welteria.LandaTor.PlaybackController
             }
         }
 
-        public bool IsStreamActive(int i)
+        public bool IsStreamActive(int trackStreamIndex)
         {
             this.CheckMutex();
-            bool rval = this.trackNavigator.IsStreamActive(i);
+            bool rval = this.trackNavigator.IsStreamActive(trackStreamIndex);
             this.ReleaseMutex();
             return rval;
         }
@@ -151,25 +151,25 @@ namespace Welteria.LandaTor.PlaybackController
         /// Changing which streams are active alters navigation state, so it uses the operation pair
         /// rather than the read pair.
         /// </summary>
-        public void SetActiveStreams(int[] p)
+        public void SetActiveStreams(int[] streamIndices)
         {
             this.CheckOperationMutex();
-            this.trackNavigator.SetActiveStreams(p);
+            this.trackNavigator.SetActiveStreams(streamIndices);
             this.ReleaseOperationMutex();
         }
 
-        public bool IsVideo(int i)
+        public bool IsVideo(int trackStreamIndex)
         {
             this.CheckMutex();
-            bool rval = this.trackNavigator.IsVideo(i);
+            bool rval = this.trackNavigator.IsVideo(trackStreamIndex);
             this.ReleaseMutex();
             return rval;
         }
 
-        public bool IsAudio(int i)
+        public bool IsAudio(int trackStreamIndex)
         {
             this.CheckMutex();
-            bool rval = this.trackNavigator.IsAudio(i);
+            bool rval = this.trackNavigator.IsAudio(trackStreamIndex);
             this.ReleaseMutex();
             return rval;
         }

@@ -25,11 +25,11 @@ namespace Welteria.LandaTor.PlaybackAlgorithm
             currentSamples.Clear();
         }
 
-        public bool Contains(int treackStreamIndex)
+        public bool Contains(int trackStreamIndex)
         {
             for (int i = currentSamples.Count - 1; i >= 0; i--)
             {
-                if (currentSamples[i].TrackStreamIndex == treackStreamIndex)
+                if (currentSamples[i].TrackStreamIndex == trackStreamIndex)
                     return true;
             }
             return false;

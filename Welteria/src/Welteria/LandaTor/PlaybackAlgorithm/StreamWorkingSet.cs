@@ -12,43 +12,43 @@ namespace Welteria.LandaTor.PlaybackAlgorithm
         {
             // The set keeps the order streams were added in, with no duplicates. Callers walk it
             // by position.
-            stream = new List<int>();
+            trackStreamIndices = new List<int>();
         }
 
         public StreamWorkingSet(CurrentSampleCollection currentSamples)
         {
             // This constructor does not check for duplicates, unlike Add.
-            stream = new List<int>(currentSamples.Count);
+            trackStreamIndices = new List<int>(currentSamples.Count);
             for (int i = 0; i < currentSamples.Count; i++)
             {
-                stream.Add(currentSamples[i].TrackStreamIndex);
+                trackStreamIndices.Add(currentSamples[i].TrackStreamIndex);
             }
         }
 
-        public int Count { get { return stream.Count; } }
-        public int this[int index] { get { return this.stream[index]; } }
+        public int Count { get { return trackStreamIndices.Count; } }
+        public int this[int index] { get { return this.trackStreamIndices[index]; } }
         public void Add(int trackStreamIndex)
         {
-            if (!stream.Contains(trackStreamIndex)) 
+            if (!trackStreamIndices.Contains(trackStreamIndex)) 
             {
-                stream.Add(trackStreamIndex);
+                trackStreamIndices.Add(trackStreamIndex);
             }
         }
 
         public void Remove(int trackStreamIndex)
         {
-            if (stream.Contains(trackStreamIndex))
+            if (trackStreamIndices.Contains(trackStreamIndex))
             {
-                stream.Remove(trackStreamIndex);
+                trackStreamIndices.Remove(trackStreamIndex);
             }
         }
 
         public void Clear()
         {
-            stream.Clear();
+            trackStreamIndices.Clear();
         }
 
-        List<int> stream;
+        List<int> trackStreamIndices;
     }
 
 }

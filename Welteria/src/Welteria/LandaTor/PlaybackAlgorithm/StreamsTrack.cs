@@ -7,10 +7,10 @@ using Welteria.CCTVModel;
 namespace Welteria.LandaTor.PlaybackAlgorithm
 {
     /// <summary>
-    /// An implementation of IStreamCOllection to provide a sequence of samples from one or more IStreams
+    /// An implementation of NavigableStreamCollection to provide a sequence of samples from one or more IStreams
     /// </summary>
     /// <remarks>
-    /// IStreamsTrack is a collection of IStream that provides a single subset of active streams that can be traversed together.
+    /// StreamsTrack is a collection of IStream that provides a single subset of active streams that can be traversed together.
     /// By providing multiple StreamsTrack collections, we can provide a player with concurrent screens that can process samples
     /// independently from each other.
     /// </remarks>
@@ -49,12 +49,12 @@ namespace Welteria.LandaTor.PlaybackAlgorithm
             // The new stream's index equals its position in reportedStreams. Align and
             // SetActiveStreams depend on this when they index alignUsingGoToTime by
             // TrackStreamIndex.
-            SuperStream s = new SuperStream(streamCount, newStream);
-            reportedStreams.Add(s);
+            SuperStream superStream = new SuperStream(streamCount, newStream);
+            reportedStreams.Add(superStream);
             // A new stream has never been positioned, so the first time it is aligned this must be
             // done by time, not by stepping.
             alignUsingGoToTime.Add(true);
-            base.AddStream(s);   // This doesn't alter the TrackStreamIndex of the stream added
+            base.AddStream(superStream);   // This doesn't alter the TrackStreamIndex of the stream added
 
             // If this is the first stream added, make sure that the alignment position is set as BeforeStart()
             if (StreamCount == 1)
@@ -65,7 +65,7 @@ namespace Welteria.LandaTor.PlaybackAlgorithm
             }
 
             // Return the TrackStreamIndex of the stream added
-            return s.TrackStreamIndex;
+            return superStream.TrackStreamIndex;
         }
 
         public override void SetActiveStreams(int[] streamIndices)
@@ -325,7 +325,7 @@ namespace Welteria.LandaTor.PlaybackAlgorithm
 
             // totalStreams counts only the active streams in the working set. It reaches zero when
             // every entry is inactive.
-            int beforeStreamCount = 0, totalStreams = workingSet.Count;
+            int afterEndStreamCount = 0, totalStreams = workingSet.Count;
 
             for (int i = 0; i < workingSet.Count; i++)
             {
@@ -345,7 +345,7 @@ namespace Welteria.LandaTor.PlaybackAlgorithm
                     if (workingSample.State == SampleState.TooLate)
                     {
                         // Count the number of streams that are positioned after the last sample
-                        beforeStreamCount++;
+                        afterEndStreamCount++;
                     } 
                     else if (workingSample <= startSample)
                     {
@@ -368,12 +368,12 @@ namespace Welteria.LandaTor.PlaybackAlgorithm
                 return false;
             }
 
-            if (beforeStreamCount > 0)   // beforeStreamCount > 0 implies that totalStreams > 0
+            if (afterEndStreamCount > 0)   // afterEndStreamCount > 0 implies that totalStreams > 0
             {
                 // All streams past the end are treated as a special case only when every active
                 // working-set stream is in that state. A mix of streams that have ended and
                 // streams that have not gives NotKnown.
-                if (beforeStreamCount != totalStreams)
+                if (afterEndStreamCount != totalStreams)
                 {
                     sample = SuperSample.NotKnown;
                     return false;

@@ -284,9 +284,9 @@ namespace Welteria.LandaTor.PlaybackAlgorithm {
             if (nextIsAvailable && nextSample.State != SampleState.EndOfStreamAfterEnd && endTime < nextSample.Time)
                 return false;
             if (streamPositionOffset == -1) {
-                SuperSample recoveryPosition;
-                if (StreamNext(currentSample.Time, out recoveryPosition) == false &&
-                    recoveryPosition.State == SampleState.StreamFailed) {
+                SuperSample adjustSample;
+                if (StreamNext(currentSample.Time, out adjustSample) == false &&
+                    adjustSample.State == SampleState.StreamFailed) {
                     SetStreamFailed();
                     return false;
                 }
@@ -325,9 +325,9 @@ namespace Welteria.LandaTor.PlaybackAlgorithm {
             if (previousIsAvailable && previousSample.State != SampleState.EndOfStreamBeforeStart && endTime > previousSample.Time)
                 return false;
             if (streamPositionOffset == 1) {
-                SuperSample recoveryPosition;
-                if (StreamPrevious(currentSample.Time, out recoveryPosition) == false &&
-                    recoveryPosition.State == SampleState.StreamFailed) {
+                SuperSample adjustSample;
+                if (StreamPrevious(currentSample.Time, out adjustSample) == false &&
+                    adjustSample.State == SampleState.StreamFailed) {
                     SetStreamFailed();
                     return false;
                 }
@@ -491,7 +491,7 @@ namespace Welteria.LandaTor.PlaybackAlgorithm {
             }
         }
 
-        private void UnexpectedNoKnownSample (SuperSample sample) {
+        private void UnexpectedNotKnownSample (SuperSample sample) {
             Logger.WriteLine(LogLevel.CRITICAL, "!!!! SuperStream internal error !!!!");
             Logger.WriteLine(LogLevel.CRITICAL, "SuperSample: {0}", sample);
             ErrorDump();

@@ -134,14 +134,14 @@ namespace Welteria.LandaTor.PlaybackController
                             }
                             else if (this.currentSpeed < 0.0)
                             {
-                                // bothNull stays true only when every stepped sample is at its
+                                // allAtEnd stays true only when every stepped sample is at its
                                 // end. An empty step result also leaves it true and ends playback.
-                                bool        bothNull = true;
+                                bool        allAtEnd = true;
                                 SampleWithStreamIndex[] stepSamples = navigator.StepBackward();
                                 foreach (SampleWithStreamIndex sample in stepSamples)
                                 {
                                     if  ((sample.Sample.SampleState != SampleState.EndOfStream) && (sample.Sample.SampleState != SampleState.NullValue))
-                                        bothNull = false;
+                                        allAtEnd = false;
                                 }
                                 // During reverse playback the stepped samples are shown at once,
                                 // and last is paced against the clock before the next step.
@@ -151,7 +151,7 @@ namespace Welteria.LandaTor.PlaybackController
                                 else
                                     last = null;
                             
-                                if (bothNull)
+                                if (allAtEnd)
                                     this.videoEndOfStream = true;
                             }
                             else

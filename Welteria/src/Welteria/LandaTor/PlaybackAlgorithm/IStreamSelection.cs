@@ -15,7 +15,7 @@ namespace Welteria.LandaTor.PlaybackAlgorithm
         IStream Stream(int index);
         bool IsStreamActive(int index);
         /// <summary>
-        /// This setting reads as controlling whether streams that appear later start active.
+        /// Whether streams that appear later start active.
         /// </summary>
         bool SetNewStreamsActive { get; set; }
         void SetActiveStreams(int[] streamIndices);

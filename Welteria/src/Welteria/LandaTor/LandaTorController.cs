@@ -148,8 +148,7 @@ namespace Welteria.LandaTor
             playbackController.PlaybackHalted += playbackController_PlaybackHalted;
             playbackController.OperationException += playbackController_OperationException;
             playbackController.SetSampleHandler(sampleHandler);
-            LoadTask itemTask = new LoadTask(ActivityThread.Instance, loadDefinition, model);
-            return itemTask;
+            return new LoadTask(ActivityThread.Instance, loadDefinition, model);
         }
 
         public void HandleLoadCompleted(TaskResult taskResult)
@@ -309,22 +308,19 @@ namespace Welteria.LandaTor
         public ExportTask ExportVideo(ExportDefinition exportDefinition)
         {
             Logger.WriteLine(LogLevel.Debug, "LandaTorController::ExportVideo");
-            ExportTask itemTask = new ExportTask(exportDefinition);
-            return itemTask;
+            return new ExportTask(exportDefinition);
         }
 
         public void PrintFrame(ExportSampleDefinition exportDefinition)
         {
             Logger.WriteLine(LogLevel.Debug, "LandaTorController::PrintFrame");
-            // These casts assume the definition holds a concrete Stream and an ISample; anything
-            // else throws before auditing or printing.
-            int stream = ((Stream)exportDefinition.Stream).Number;
+            int stream = exportDefinition.Stream.Number;
             long alarmId = 0;
-            SvSampleTime TimeStamp = ((ISample)exportDefinition.Sample).TimeStamp;
+            SvSampleTime timeStamp = exportDefinition.Sample.TimeStamp;
             // The audit entry is written before printing, so it is recorded even if printing
             // fails. For SaveFrame it is written only after a successful write.
             UserEventLogger.ImageExport(UserEventLogger.ImageExportType.Printer, stream,
-                alarmId, TimeStamp.PlaybackTime, null);
+                alarmId, timeStamp.PlaybackTime, null);
             WelteriaPrinter welteriaPrinter = new WelteriaPrinter();
             welteriaPrinter.Print(exportDefinition.PageSource);
         }
@@ -334,11 +330,11 @@ namespace Welteria.LandaTor
             Logger.WriteLine(LogLevel.Debug, "LandaTorController::SaveFrame");
             WelteriaImageWriter welteriaImageWriter = new WelteriaImageWriter();
             welteriaImageWriter.Write(exportDefinition.Path, exportDefinition.PageSource);
-            int stream = ((Stream)exportDefinition.Stream).Number;
+            int stream = exportDefinition.Stream.Number;
             long alarmId = 0;
-            SvSampleTime TimeStamp = ((ISample)exportDefinition.Sample).TimeStamp;
+            SvSampleTime timeStamp = exportDefinition.Sample.TimeStamp;
             UserEventLogger.ImageExport(UserEventLogger.ImageExportType.BMP, stream,
-                alarmId, TimeStamp.PlaybackTime, null);
+                alarmId, timeStamp.PlaybackTime, null);
         }
 
         private Welteria.LandaTor.PlaybackController.PlaybackController playbackController = null;
@@ -382,7 +378,7 @@ namespace Welteria.LandaTor
                         // seconds is 5 * 10000000 = 50,000,000 ticks. The rewind only happens when
                         // the key released was Play and RewindSeconds is non-zero.
                         this.GoToTime(model.CurrentClockTime.PlaybackTime -
-                            (footPedalConfiguration.RewindSeconds * 10000000L), sender);
+                            (footPedalConfiguration.RewindSeconds * TimeSpan.TicksPerSecond), sender);
                         this.StepForward(sender);
                     }
                     break;
@@ -396,7 +392,7 @@ namespace Welteria.LandaTor
                     this.seekInterval = Config.LandaTorConfig.Current.FootPedalSeekInterval;
                     // give output for first toggle, no matter how quick
                     GoToTime(model.CurrentClockTime.PlaybackTime +
-                        (seekInterval * 10000000L), sender);
+                        (seekInterval * TimeSpan.TicksPerSecond), sender);
                     // keep stepping through if held down
                     seekTimer.Start();
                     break;
@@ -412,7 +408,7 @@ namespace Welteria.LandaTor
                     else
                     {
                         GoToTime(model.CurrentClockTime.PlaybackTime +
-                            (seekInterval * 10000000L), sender);
+                            (seekInterval * TimeSpan.TicksPerSecond), sender);
                     }
                     // keep stepping through if held down
                     seekTimer.Start();
@@ -435,7 +431,7 @@ namespace Welteria.LandaTor
             else
             {
                 GoToTime(model.CurrentClockTime.PlaybackTime +
-                    (seekInterval * 10000000L), sender);
+                    (seekInterval * TimeSpan.TicksPerSecond), sender);
             }
         }
 

@@ -10,11 +10,8 @@ namespace Welteria.LandaTor.MVC.Controller
 {
     public class LoadDefinition : LoadCandidate
     {
-        /// <summary>
-        /// The cast selects the path-only base constructor, which is ambiguous with a bare null.
-        /// </summary>
         private LoadDefinition() :
-            base((string)null)
+            base(null)
         {
         }
 
@@ -33,7 +30,7 @@ namespace Welteria.LandaTor.MVC.Controller
                 throw new ArgumentNullException("path");
             }
 
-            if ((object)decoderInfo == null)
+            if (decoderInfo == null)
             {
                 throw new ArgumentNullException("decoderInfo");
             }

@@ -67,27 +67,27 @@ namespace Welteria.LandaTor
                 return null;
             }
             List<String> results = new List<string>();
-            var f = System.IO.Directory.EnumerateFiles(path);
-            results.AddRange(f);
+            var files = System.IO.Directory.EnumerateFiles(path);
+            results.AddRange(files);
 
-            var d = System.IO.Directory.EnumerateDirectories(path);
-            foreach (var folder in d)
+            var folders = System.IO.Directory.EnumerateDirectories(path);
+            foreach (var folder in folders)
             {
                 results.Add(folder);
                 // A null from a nested call means abort; it is skipped here and the abort check
                 // below returns null for this level too.
-                String[] s = null;
+                String[] folderContents = null;
                 try
                 {
-                    s = ScanFolder(folder);
+                    folderContents = ScanFolder(folder);
                 }
                 catch (UnauthorizedAccessException)
                 {
                     // A subfolder that cannot be read is listed without its contents.
                 }
-                if (s != null)
+                if (folderContents != null)
                 {
-                    results.AddRange(s);
+                    results.AddRange(folderContents);
                 }
                 if (this.abortWorker)
                 {

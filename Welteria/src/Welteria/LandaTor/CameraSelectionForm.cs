@@ -200,7 +200,7 @@ namespace Welteria.LandaTor
                             streamImage.Checked = true;
 
                         streamImage.Tag = stream;
-                        streamImage.CheckedChanged += c_CheckedChanged;
+                        streamImage.CheckedChanged += streamImage_CheckedChanged;
                         flowLayoutPanel.Controls.Add(streamImage);
                     }
                     catch (EndOfStreamAfterEndException)
@@ -238,7 +238,7 @@ namespace Welteria.LandaTor
             }
         }
 
-        private void c_CheckedChanged(object sender, EventArgs e)
+        private void streamImage_CheckedChanged(object sender, EventArgs e)
         {
             if (handleEvents)
             {
@@ -247,17 +247,17 @@ namespace Welteria.LandaTor
                 // deselect.
                 model.PlaybackSpeed = 0;
                 model.SuspendEvents();
-                CheckableImage si = sender as CheckableImage;
-                if (si.Checked)
+                CheckableImage streamImage = sender as CheckableImage;
+                if (streamImage.Checked)
                 {
                     handleModelEvents = false;
-                    model.SelectStream(si.Tag as IStream);
+                    model.SelectStream(streamImage.Tag as IStream);
                     handleModelEvents = true;
                 }
                 else
                 {
                     handleModelEvents = false;
-                    model.DeselectStream(si.Tag as IStream);
+                    model.DeselectStream(streamImage.Tag as IStream);
                     handleModelEvents = true;
                 }
                 model.ResumeEvents();
@@ -288,10 +288,10 @@ namespace Welteria.LandaTor
         {
             for (int i = 0; i < flowLayoutPanel.Controls.Count; i++)
             {
-                CheckableImage ci = flowLayoutPanel.Controls[i] as CheckableImage;
-                if (ci != null)
+                CheckableImage streamImage = flowLayoutPanel.Controls[i] as CheckableImage;
+                if (streamImage != null)
                 {
-                    ci.Checked = true;
+                    streamImage.Checked = true;
                 }
             }
             // Only the first audio stream is chosen; through the combo handler, any other selected
@@ -313,10 +313,10 @@ namespace Welteria.LandaTor
         {
             for (int i = 0; i < flowLayoutPanel.Controls.Count; i++)
             {
-                CheckableImage ci = flowLayoutPanel.Controls[i] as CheckableImage;
-                if (ci != null)
+                CheckableImage streamImage = flowLayoutPanel.Controls[i] as CheckableImage;
+                if (streamImage != null)
                 {
-                    ci.Checked = false;
+                    streamImage.Checked = false;
                 }
             }
             // Selects "No audio". With audio support, the combo handler then deselects every audio

@@ -17,24 +17,24 @@ namespace Welteria.LandaTor
         ExceptionReporter exceptionReporter;
 
 
-        public ErrorUploadDialog(ExceptionReporter exr, LandaTorModel model = null, ErrorType type = ErrorType.Fatal)
+        public ErrorUploadDialog(ExceptionReporter reporter, LandaTorModel model = null, ErrorType type = ErrorType.Fatal)
             : base()
         {
-            Init(exr, model, type, "Operation");
+            Init(reporter, model, type, "Operation");
         }
 
 
-        public ErrorUploadDialog(ExceptionReporter exr, LandaTorModel model)
+        public ErrorUploadDialog(ExceptionReporter reporter, LandaTorModel model)
             : base()
         {
-            Init(exr, model, ErrorType.Fatal, "Operation");
+            Init(reporter, model, ErrorType.Fatal, "Operation");
         }
 
 
-        public ErrorUploadDialog(ExceptionReporter exr, LandaTorModel model, ErrorType errorType, string operationName)
+        public ErrorUploadDialog(ExceptionReporter reporter, LandaTorModel model, ErrorType errorType, string operationName)
             : base()
         {
-            Init(exr, model, errorType, operationName);
+            Init(reporter, model, errorType, operationName);
         }
 
 
@@ -42,19 +42,19 @@ namespace Welteria.LandaTor
         /// All constructors share this; InitializeComponent must run first because every control
         /// used below is created there.
         /// </summary>
-        private void Init(ExceptionReporter exr, LandaTorModel model, ErrorType errorType, string operationName)
+        private void Init(ExceptionReporter reporter, LandaTorModel model, ErrorType errorType, string operationName)
         {
             InitializeComponent();
-            this.exceptionReporter = exr;
+            this.exceptionReporter = reporter;
             this.linkLabelErrorUrl.Text = LandaTor.Config.LandaTorConfig.Current.ErrorUploadURL;
             // The link text and the click handler both read the current configured upload address.
             this.linkLabelErrorUrl.Click += new EventHandler(linkLabelErrorUrl_Click);
 
             StringBuilder sb = new StringBuilder();
-            sb.AppendLine("Message: " + exr.Message);
+            sb.AppendLine("Message: " + reporter.Message);
             sb.AppendLine(Environment.NewLine);
             sb.AppendLine("Stack Trace: ");
-            sb.AppendLine(exr.StackTrace);
+            sb.AppendLine(reporter.StackTrace);
             sb.AppendLine(Environment.NewLine);
             sb.AppendLine("Product: " + (ProductIdentity.Current ?? ProductIdentity.Default).Name + " " + (ProductIdentity.Current ?? ProductIdentity.Default).Version);
             sb.AppendLine("Username: " + Environment.UserName);
@@ -152,7 +152,7 @@ namespace Welteria.LandaTor
                 Logger.WriteLine(LogLevel.ERROR, "ErrorUploadDialog > CurrentThread apartment state isn't STA. Clipboard not used");
             }
 
-            string str = "";
+            string response = "";
             try
             {
                 string emailAddress = this.textBoxEmail.Text;
@@ -166,7 +166,7 @@ namespace Welteria.LandaTor
                 // The form is disabled while the synchronous submit blocks, and re-enabled on both
                 // success and failure.
                 this.Enabled = false;
-                str = FogBugz.BugReport.Submit(
+                response = FogBugz.BugReport.Submit(
                                         Welteria.LandaTor.Config.LandaTorConfig.Current.ErrorSubmitURL,
                                         "BugzScout",
                                         "LandaTor 2.1",
@@ -179,20 +179,20 @@ namespace Welteria.LandaTor
                                         );
                 this.Enabled = true;
                 MessageBox.Show(
-                    str,
+                    response,
                     "Error Report Submitted", 
                     MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception exc)
             {
                 this.Enabled = true;
-                // str stays empty if Submit itself threw, so the message then shows only the
+                // response stays empty if Submit itself threw, so the message then shows only the
                 // exception text.
                 MessageBox.Show(
                     "There was a problem submitting the error report, please submit a manual report in your web browser."
                     + Environment.NewLine
                     + Environment.NewLine
-                    + str
+                    + response
                     + Environment.NewLine
                     + exc.Message, "There was a problem submitting the error report.", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }

@@ -107,10 +107,10 @@ namespace Welteria.LandaTor
             }
         }
 
-        protected virtual void OnStatusChanged(Status s)
+        protected virtual void OnStatusChanged(Status newStatus)
         {
             if (StatusChanged != null)
-                StatusChanged(this, new EventArgs<Status>(s));
+                StatusChanged(this, new EventArgs<Status>(newStatus));
         }
 
         public void BeginAsync()
@@ -214,12 +214,12 @@ namespace Welteria.LandaTor
 
         public event EventHandler<EventArgs<TaskResult>> Completed;
 
-        protected virtual void OnCompleted(TaskResult t)
+        protected virtual void OnCompleted(TaskResult taskResult)
         {
             // Result is stored before handlers run, so Completed handlers can read it.
-            result = t;
+            result = taskResult;
             if (Completed != null)
-                Completed(this, new EventArgs<TaskResult>(t));
+                Completed(this, new EventArgs<TaskResult>(taskResult));
         }
 
         public event EventHandler<EventArgs<string>> Message;

@@ -59,7 +59,7 @@ namespace Welteria.LandaTor {
                 string emailSrc = param.UserEmailAddress;
                 // A blank or whitespace-only address falls back to the support address, so the
                 // tracker always receives a sender.
-                if (string.IsNullOrEmpty(emailSrc) || string.IsNullOrWhiteSpace(emailSrc)) {
+                if (string.IsNullOrWhiteSpace(emailSrc)) {
                     emailSrc = "support@viewer-vendor.example";
                 }
 
@@ -118,19 +118,19 @@ namespace Welteria.LandaTor {
         }
 
         public event EventHandler<EventArgs<TaskResult>> Completed;
-        protected virtual void OnCompleted(TaskResult t) {
+        protected virtual void OnCompleted(TaskResult taskResult) {
             // Stored before Completed is raised so handlers reading Result see it.
-            result = t;
+            result = taskResult;
             if (Completed != null) {
-                Completed(this, new EventArgs<TaskResult>(t));
+                Completed(this, new EventArgs<TaskResult>(taskResult));
             }
         }
 
         public event EventHandler<EventArgs<string>> Message;
 
-        protected virtual void OnMessage(string s) {
+        protected virtual void OnMessage(string message) {
             if (Message != null) {
-                Message(this, new EventArgs<string>(s));
+                Message(this, new EventArgs<string>(message));
             }
         }
 

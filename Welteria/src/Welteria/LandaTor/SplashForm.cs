@@ -21,8 +21,8 @@ namespace Welteria.LandaTor
             labelCopyright.Text = copyright;
             pictureBoxLogo.Image = logo;
 
-            linkLabelLandaTorCom.Click += (s1, e1) => { this.DialogResult = DialogResult.Yes; this.Close(); };
-            buttonOk.Click += (s2, e2) => { this.DialogResult = DialogResult.OK; this.Close(); };
+            linkLabelLandaTorCom.Click += (sender, e) => { this.DialogResult = DialogResult.Yes; this.Close(); };
+            buttonOk.Click += (sender, e) => { this.DialogResult = DialogResult.OK; this.Close(); };
 
             textBoxNodeCode.Text = GetNodeCode();
         }

@@ -227,15 +227,15 @@ namespace Welteria.LandaTor
                 machineName = Dns.GetHostName();
 
                 IPAddress[] ipAddresses = Dns.GetHostAddresses(machineName);
-                foreach (IPAddress ipAddress1 in ipAddresses)
+                foreach (IPAddress address in ipAddresses)
                 {
-                    if (!ipAddress1.IsIPv6LinkLocal && !ipAddress1.IsIPv6Multicast && !ipAddress1.IsIPv6SiteLocal)
+                    if (!address.IsIPv6LinkLocal && !address.IsIPv6Multicast && !address.IsIPv6SiteLocal)
                     {
                         if (!String.IsNullOrEmpty(ipAddress))
                         {
                             ipAddress += "|";
                         }
-                        ipAddress += ipAddress1.ToString();
+                        ipAddress += address.ToString();
                     }
                 }
             }
@@ -429,10 +429,10 @@ namespace Welteria.LandaTor
 
         private string _Unload(int numberOfCameras, string formattedCameraCounts)
         {
-            string Strng = "Unload," + numberOfCameras.ToString();
+            string entry = "Unload," + numberOfCameras.ToString();
             if (formattedCameraCounts != null && formattedCameraCounts != "")
-                Strng += "," + formattedCameraCounts;
-            return LogMessage(Strng);            
+                entry += "," + formattedCameraCounts;
+            return LogMessage(entry);            
         }
 
         private string _ImageExport(ImageExportType exportType, int cameraNumber, long frameNumber, long frameTime, string formattedExportParameters)
@@ -451,10 +451,10 @@ namespace Welteria.LandaTor
                 imageTime = "invalid frameTime";
             }
 
-            string Strng = "ImageExport" + "," + exportType.ToString() + "," + cameraNumber.ToString() + "," + frameNumber.ToString() + ",\"" + imageTime + "\"";
+            string entry = "ImageExport" + "," + exportType.ToString() + "," + cameraNumber.ToString() + "," + frameNumber.ToString() + ",\"" + imageTime + "\"";
             if (formattedExportParameters != null && formattedExportParameters != "")
-                Strng += "," + formattedExportParameters;
-            return LogMessage(Strng);
+                entry += "," + formattedExportParameters;
+            return LogMessage(entry);
         }
 
         private string _VideoExport(VideoExportType exportType, int cameraNumber,
@@ -484,7 +484,7 @@ namespace Welteria.LandaTor
                 imageTime2 = "invalid time";
             }
 
-            string Strng = "VideoExport"
+            string entry = "VideoExport"
                 + "," + exportType.ToString()
                 + "," + cameraNumber.ToString()
                 + "," + firstImageNumber.ToString()
@@ -495,46 +495,46 @@ namespace Welteria.LandaTor
                 ;
 
             if (formattedExportParameters != null && formattedExportParameters != "")
-                Strng += "," + formattedExportParameters;
+                entry += "," + formattedExportParameters;
 
-            return LogMessage(Strng);
+            return LogMessage(entry);
         }
 
         private string _VideoExportComplete(TaskStatus result)
         {
-            UserOperationResult UOperationResult = UserOperationResult.Cancelled;
+            UserOperationResult operationResult = UserOperationResult.Cancelled;
             // Any status not listed falls back to Cancelled.
             switch(result)
             {
                 case TaskStatus.Cancelled:
-                    UOperationResult = UserOperationResult.Cancelled;
+                    operationResult = UserOperationResult.Cancelled;
                     break;
                 case TaskStatus.Failed:
-                    UOperationResult = UserOperationResult.Failed;
+                    operationResult = UserOperationResult.Failed;
                     break;
                 case TaskStatus.Success:
-                    UOperationResult = UserOperationResult.Success;
+                    operationResult = UserOperationResult.Success;
                     break;
             }
-            return LogMessage("VideoExportComplete" + "," + UOperationResult.ToString());
+            return LogMessage("VideoExportComplete" + "," + operationResult.ToString());
         }
 
         private string _VideoExportComplete(TaskStatus result, string message)
         {
-            UserOperationResult UOperationResult = UserOperationResult.Cancelled;
+            UserOperationResult operationResult = UserOperationResult.Cancelled;
             switch(result)
             {
                 case TaskStatus.Cancelled:
-                    UOperationResult = UserOperationResult.Cancelled;
+                    operationResult = UserOperationResult.Cancelled;
                     break;
                 case TaskStatus.Failed:
-                    UOperationResult = UserOperationResult.Failed;
+                    operationResult = UserOperationResult.Failed;
                     break;
                 case TaskStatus.Success:
-                    UOperationResult = UserOperationResult.Success;
+                    operationResult = UserOperationResult.Success;
                     break;
             }
-            return LogMessage("VideoExportComplete" + "," + UOperationResult.ToString() + "," + EscapeString(message));
+            return LogMessage("VideoExportComplete" + "," + operationResult.ToString() + "," + EscapeString(message));
         }
 
         /// <summary>
@@ -546,13 +546,12 @@ namespace Welteria.LandaTor
         {
             if (source != null)
             {
-                /* remove all the special comma's replacing them by a comma 
+                /* replace all the commas by a [comma] token
                  */
-                string source1 = source.Replace(",", "[comma]");
-                /* remove all the special newline character strings replacing them by a single character
+                string escaped = source.Replace(",", "[comma]");
+                /* replace all the CRLF pairs by a [newline] token
                  */
-                string source2 = source1.Replace("\r\n", "[newline]");
-                return source2;
+                return escaped.Replace("\r\n", "[newline]");
             }
             return "[null]";
         }

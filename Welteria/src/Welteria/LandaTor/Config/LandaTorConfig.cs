@@ -179,17 +179,16 @@ namespace Welteria.LandaTor.Config {
             // Placeholders are replaced before environment expansion, so a product name or version
             // containing %...% text would itself be expanded by the next pass. Reversing the order
             // would leave such text literal instead.
-            string t1 = value.Replace("$(manufacturerName)", manufacturerName);
-            t1        = t1.Replace("$(productName)", prodName);
-            t1        = t1.Replace("$(productVersion)", prodVersion);
-            string t2 = t1;
+            string expanded = value.Replace("$(manufacturerName)", manufacturerName);
+            expanded = expanded.Replace("$(productName)", prodName);
+            expanded = expanded.Replace("$(productVersion)", prodVersion);
             // Environment variables that are not defined are left unchanged in the string, so
             // callers may still receive text such as %computername%.
-            t2 = Environment.ExpandEnvironmentVariables(t2);
+            expanded = Environment.ExpandEnvironmentVariables(expanded);
             // Every expansion is logged at DEBUG_1, and the getters below call this on every read,
             // so frequent reads produce one log line each when that level is enabled.
-            Logger.WriteLine(LogLevel.DEBUG_1, "LandaTorConfig::ExpandString {0} -> {1}", value, t2);
-            return t2;
+            Logger.WriteLine(LogLevel.DEBUG_1, "LandaTorConfig::ExpandString {0} -> {1}", value, expanded);
+            return expanded;
         }
 
         /// <summary>
@@ -199,8 +198,7 @@ namespace Welteria.LandaTor.Config {
         [ConfigurationProperty("LogFilePath", IsRequired = false, DefaultValue = @"%AppData%\$(manufacturerName)\$(productName)$(productVersion)\%computername%.csv")]
         public virtual string LogFilePath {
             get { 
-                string x = (string)base["LogFilePath"];
-                return ExpandString(x); 
+                return ExpandString((string)base["LogFilePath"]); 
             }
             set { base["LogFilePath"] = value; OnChanged(); }
         }

@@ -43,12 +43,12 @@ namespace Welteria.LandaTor.WelteriaDebug
                 }
                 sb.Append("v" + item.VersionMajor + "." + item.VersionMinor + "    ");
                 int padSize = 0;
-                foreach (var f in item.FileExtensions)
+                foreach (var extension in item.FileExtensions)
                 {
-                    sb.Append(f + " ");
+                    sb.Append(extension + " ");
                     // Each extension counts its length plus the trailing space, so ".avi .mp4"
                     // counts 10 of the 20 columns.
-                    padSize += f.Length + 1;
+                    padSize += extension.Length + 1;
                 }
                 pad = 20 - padSize;
                 for (int i = 0; i < pad; i++)

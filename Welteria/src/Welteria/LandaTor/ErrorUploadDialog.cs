@@ -63,8 +63,8 @@ namespace Welteria.LandaTor
             sb.AppendLine("CLR: " + Environment.Version);
             sb.AppendLine("Is Nalpeiron Flag: " + EvmeMex.LicenseManager.CurrentLicense.IsNalpeiron);
             // A fresh license manager is built only to read its license code for the report.
-            EvmeMex.Nalpeiron.NalpeironLicenseManager nalTest = new EvmeMex.Nalpeiron.NalpeironLicenseManager(0, 0, 0, 0, 0);
-            sb.AppendLine("NLS Code: " + nalTest.LicenseCode);
+            EvmeMex.Nalpeiron.NalpeironLicenseManager nalpManager = new EvmeMex.Nalpeiron.NalpeironLicenseManager(0, 0, 0, 0, 0);
+            sb.AppendLine("NLS Code: " + nalpManager.LicenseCode);
             sb.AppendLine("Node code of License: " + EvmeMex.LicenseManager.CurrentLicense.NodeLockCode);
             sb.AppendLine("Node code of Machine: " + EvmeMex.LicenseManager.GetNodeCode());
 

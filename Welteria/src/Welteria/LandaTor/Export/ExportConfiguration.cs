@@ -17,9 +17,9 @@ namespace Welteria.LandaTor.Export
         public  enum ExportFramerate { Native, Fixed25Fps, Fixed29Fps }
         public enum ExportGapHandling { MaintainGaps, ReplaceGaps }
 
-        public static string Describe (ExportFramerate r)
+        public static string Describe (ExportFramerate framerate)
         {
-            switch (r)
+            switch (framerate)
             {
                 case ExportFramerate.Fixed25Fps:
                     return "Duplicate and re-time frames as needed to achieve fixed 25fps video playback.";
@@ -34,9 +34,9 @@ namespace Welteria.LandaTor.Export
             }
         }
 
-        public static string Describe(ExportGapHandling r)
+        public static string Describe(ExportGapHandling gapHandling)
         {
-            switch (r)
+            switch (gapHandling)
             {
                 case ExportGapHandling.MaintainGaps:
                     return "Long sections of absent video are kept intact.";
@@ -66,10 +66,10 @@ namespace Welteria.LandaTor.Export
             get { return Framerate.ToString(); }
             set
             {
-                ExportFramerate r;
-                if (Enum.TryParse(value, out r))
+                ExportFramerate parsed;
+                if (Enum.TryParse(value, out parsed))
                 {
-                    Framerate = r;
+                    Framerate = parsed;
                 }
                 else
                 {
@@ -89,10 +89,10 @@ namespace Welteria.LandaTor.Export
             get { return GapHandling.ToString(); }
             set
             {
-                ExportGapHandling r;
-                if (Enum.TryParse(value, out r))
+                ExportGapHandling parsed;
+                if (Enum.TryParse(value, out parsed))
                 {
-                    GapHandling = r;
+                    GapHandling = parsed;
                 }
                 else
                 {

@@ -18,9 +18,9 @@ namespace Welteria.LandaTor.Export
         if (allExportConfigurations == null || ExportConfigurationStore.Changed)
         {
           allExportConfigurations = new List<ExportConfiguration>();
-          foreach (string configurationName in ExportConfigurationStore.StoredConfigurations)
+          foreach (string configurationPath in ExportConfigurationStore.StoredConfigurations)
           {
-            var configuration = ExportConfigurationStore.Retrieve(configurationName);
+            var configuration = ExportConfigurationStore.Retrieve(configurationPath);
             if (configuration != null)
               allExportConfigurations.Add(configuration);
           }

@@ -31,8 +31,7 @@ namespace Welteria.LandaTor.Export
         public static void AddStorePath(string path)
         {
             storePaths.Add(path);
-            // Changed is only ever set to true in the shown code, so it stays set after the first
-            // added path.
+            // Changed is never set back to false, so it stays set after the first added path.
             Changed = true;
         }
 
@@ -48,7 +47,7 @@ namespace Welteria.LandaTor.Export
         {
             get
             {
-                return string.Format(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Welteria Defence and Security\LandaTor\ExportConfigurations".Replace('\\', Path.DirectorySeparatorChar)));
+                return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Welteria Defence and Security\LandaTor\ExportConfigurations".Replace('\\', Path.DirectorySeparatorChar));
             }
         }
 
@@ -56,10 +55,10 @@ namespace Welteria.LandaTor.Export
         {
             get
             {
-                Assembly a = Assembly.GetExecutingAssembly();
-                if (a != null)
+                Assembly assembly = Assembly.GetExecutingAssembly();
+                if (assembly != null)
                 {
-                    string assemblyFile = a.Location;
+                    string assemblyFile = assembly.Location;
                     string assemblyPath = Path.GetDirectoryName(assemblyFile);
                     if (assemblyPath != null)
                     {
@@ -110,14 +109,14 @@ namespace Welteria.LandaTor.Export
         }
 
         /// <summary>
-        /// name must be a full path exactly as returned by StoredConfigurations, not a bare
+        /// path must be a full path exactly as returned by StoredConfigurations, not a bare
         /// configuration name. A path that is not listed throws; a file that exists but fails to
         /// read or parse is logged and null is returned.
         /// </summary>
-        public static ExportConfiguration Retrieve(String name)
+        public static ExportConfiguration Retrieve(String path)
         {
             String[] paths = StoredConfigurations;
-            if (!paths.Contains(name))
+            if (!paths.Contains(path))
             {
                 throw new KeyNotFoundException("ExportConfiguration with that name was not found");
             }
@@ -125,18 +124,17 @@ namespace Welteria.LandaTor.Export
             try
             {
                 // The stream is closed on success here, and in the catch below if reading throws.
-                fs = File.Open(name, FileMode.Open, FileAccess.Read);
+                fs = File.Open(path, FileMode.Open, FileAccess.Read);
                 StreamReader sr = new StreamReader(fs);
                 string json = sr.ReadToEnd();
                 fs.Close();
-                ExportConfiguration c = (ExportConfiguration)JsonConvert.DeserializeObject(json, typeof(ExportConfiguration));
-                return c;
+                return (ExportConfiguration)JsonConvert.DeserializeObject(json, typeof(ExportConfiguration));
             }
             catch (Exception e)
             {
                 if (fs != null)
                     fs.Close();
-                Logger.WriteLine(LogLevel.ERROR, "Error deserialising export configuration {0}", name);
+                Logger.WriteLine(LogLevel.ERROR, "Error deserialising export configuration {0}", path);
                 Logger.WriteLine(LogLevel.ERROR, e.ToString());
                 return null;
             }
@@ -147,29 +145,29 @@ namespace Welteria.LandaTor.Export
         /// file with the same name is not matched by the check below, because the full paths
         /// differ.
         /// </summary>
-        public static void Save(ExportConfiguration c, bool overwrite)
+        public static void Save(ExportConfiguration configuration, bool overwrite)
         {
-            if (c == null)
+            if (configuration == null)
             {
-                throw new ArgumentNullException("c");
+                throw new ArgumentNullException("configuration");
             }
-            string name = System.IO.Path.Combine(CustomConfigurationStorePath, c.Name + ".ecf");
+            string path = System.IO.Path.Combine(CustomConfigurationStorePath, configuration.Name + ".ecf");
             // Without overwrite an existing file throws here, before anything on disk is touched.
-            if (StoredConfigurations.Contains(name) && !overwrite)
+            if (StoredConfigurations.Contains(path) && !overwrite)
             {
                 throw new ArgumentException("ExportConfiguration with that name already exists");
             }
-            if (overwrite && System.IO.File.Exists(name))
+            if (overwrite && System.IO.File.Exists(path))
             {
-                System.IO.File.Delete(name);
+                System.IO.File.Delete(path);
             }
             // CreateNew fails if the file appeared after the delete above, so an existing file is
             // never partly overwritten.
-            FileStream fs = System.IO.File.Open(name, FileMode.CreateNew, FileAccess.ReadWrite);
+            FileStream fs = System.IO.File.Open(path, FileMode.CreateNew, FileAccess.ReadWrite);
             // This writes with DataContractJsonSerializer while Retrieve reads with Json.NET, so
             // any change to ExportConfiguration's members has to stay readable by both.
             DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(ExportConfiguration));
-            serializer.WriteObject(fs, c);
+            serializer.WriteObject(fs, configuration);
             fs.Close();
         }
     }

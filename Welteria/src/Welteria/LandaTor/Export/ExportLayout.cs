@@ -47,19 +47,19 @@ namespace Welteria.LandaTor.Export
     public VideoSample Transform(VideoSample sample, int hourCorrection)
     {
       // Transform the sample, apply an optional daylight correction hour offset
-      var time = ((ISample)sample).TimeStamp;
+      var time = sample.TimeStamp;
       // 36,000,000,000 ticks of 100 ns make one hour. A correction of 2 adds 72,000,000,000 to
       // both playback and display time. A correction of 0 keeps the original time.
       if (hourCorrection != 0)
         time = new SvSampleTime(
-                    time.PlaybackTime + (hourCorrection * 36000000000),
-                    time.DisplayTime + (hourCorrection * 36000000000),
+                    time.PlaybackTime + (hourCorrection * System.TimeSpan.TicksPerHour),
+                    time.DisplayTime + (hourCorrection * System.TimeSpan.TicksPerHour),
                     time.DaylightOffset,
                     time.HasDaylightOffset,
                     time.TimezoneOffset,
                     time.HasTimeZoneOffset);
 
-      // Are we using a fixed size layout, in which al cases are tiled within one image?
+      // Are we using a fixed size layout, in which all cases are tiled within one image?
       if (FixedSize)
         return SubRegionHelper.
           Transform(sample, time, ContainerSize, ActiveRegion, ApplyAspectRatioCorrection, ShowMetadata);
@@ -90,9 +90,9 @@ namespace Welteria.LandaTor.Export
 
       // The source sample is released right after; its bitmap has already been drawn into
       // newBitmap.
-      var newSample = new VideoSample(null, ((ISample)sample).Parent, newDesc, ((ISample)sample).TimeStamp, newBitmap);
-      ((ISample)sample).Release();
-      // If we are drawing the metadata, we need to make a tap 
+      var newSample = new VideoSample(null, sample.Parent, newDesc, sample.TimeStamp, newBitmap);
+      sample.Release();
+      // If we are drawing the metadata, it is written into the rows added below the picture
       if (ShowMetadata)
         newSample = SubRegionHelper.WriteMetadata(newSample, time, false, System.Drawing.Rectangle.Empty);
 

@@ -122,9 +122,9 @@ namespace Welteria.LandaTor.Export
 
         /// <summary>
         /// Makes at most 5 seek attempts. Each OperationNotDone or BeforeStart failure moves the
-        /// requested time 10000000 later and writes it back into seekParams, so the caller sees the
-        /// shifted time. Example: a request at T that fails five times leaves seekParams at
-        /// T+50000000. Other exception types propagate at once.
+        /// requested time one second later and writes it back into seekParams, so the caller sees
+        /// the shifted time. Example: a request at T that fails five times leaves seekParams at
+        /// T plus five seconds. Other exception types propagate at once.
         /// </summary>
         public ISample GoToTime(SvSeekParams seekParams)
         {
@@ -138,13 +138,13 @@ namespace Welteria.LandaTor.Export
                 }
                 catch (OperationNotDoneException ex)
                 {
-                    seekParams.timeStamp = new SvSampleTime(seekParams.timeStamp.PlaybackTime + 10000000);
+                    seekParams.timeStamp = new SvSampleTime(seekParams.timeStamp.PlaybackTime + TimeSpan.TicksPerSecond);
                     lastException = ex;
                     tries++;
                 }
                 catch (EndOfStreamBeforeStartException ex)
                 {
-                    seekParams.timeStamp = new SvSampleTime(seekParams.timeStamp.PlaybackTime + 10000000);
+                    seekParams.timeStamp = new SvSampleTime(seekParams.timeStamp.PlaybackTime + TimeSpan.TicksPerSecond);
                     lastException = ex;
                     tries++;
                 }              

@@ -4,12 +4,12 @@ using Welteria.CCTVModel;
 
 namespace Welteria.LandaTor.Export
 {
+    /// <summary>
+    /// Shows the full recorded range as a bar with draggable start and end markers. Selection
+    /// is held as times, and pixels are recomputed on every paint.
+    /// </summary>
     public partial class ExportTimeline : UserControl
     {
-        /// <summary>
-        /// Shows the full recorded range as a bar with draggable start and end markers. Selection
-        /// is held as times, and pixels are recomputed on every paint.
-        /// </summary>
         ToolTip toolTip;
 
         SvSampleTime startTime;
@@ -215,9 +215,7 @@ namespace Welteria.LandaTor.Export
             double positionProportion = (double)positionX / (double)timelineRect.Width;
 
             long timeval = (long)(positionProportion * timeRange) + startTime.DisplayTime;
-            SvSampleTime sampleTime = new SvSampleTime(timeval, timeval, startTime.TimezoneContext); 
-
-            return sampleTime;
+            return new SvSampleTime(timeval, timeval, startTime.TimezoneContext);
         }
 
         /// <summary>
@@ -232,25 +230,25 @@ namespace Welteria.LandaTor.Export
             double timeProportion = (double)(time.AdjustedDisplayTime - startTime.AdjustedDisplayTime) / (double)timeRange;
             int positionOnBar = (int)Math.Round(timelineWidth * timeProportion);
 
-            return positionOnBar += timelineRect.X;
+            return positionOnBar + timelineRect.X;
         }
 
         /// <summary>
         /// Raised only by mouse drags. The SelectionStartTime setter does not raise it.
         /// </summary>
-        protected virtual void OnSelectionStartTimeChanged(SvSampleTime t)
+        protected virtual void OnSelectionStartTimeChanged(SvSampleTime time)
         {
             if (SelectionStartTimeChanged != null)
             {
-                SelectionStartTimeChanged(this, new EventArgs<SvSampleTime>(t));
+                SelectionStartTimeChanged(this, new EventArgs<SvSampleTime>(time));
             }
         }
 
-        protected virtual void OnSelectionEndTimeChanged(SvSampleTime t)
+        protected virtual void OnSelectionEndTimeChanged(SvSampleTime time)
         {
             if (SelectionEndTimeChanged != null)
             {
-                SelectionEndTimeChanged(this, new EventArgs<SvSampleTime>(t));
+                SelectionEndTimeChanged(this, new EventArgs<SvSampleTime>(time));
             }
         }
     }

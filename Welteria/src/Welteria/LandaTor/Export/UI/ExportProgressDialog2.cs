@@ -3,13 +3,13 @@ using System.Windows.Forms;
 
 namespace Welteria.LandaTor.Export.UI
 {
+    /// <summary>
+    /// Runs exportTask on a BackgroundExportTask and shows its progress. The dialog closes
+    /// itself on error or cancellation. On success it either closes, if hideWhenComplete is
+    /// set, or waits for OK.
+    /// </summary>
     public partial class ExportProgressDialog2 : Form
     {
-        /// <summary>
-        /// Runs exportTask on a BackgroundExportTask and shows its progress. The dialog closes
-        /// itself on error or cancellation. On success it either closes, if hideWhenComplete is
-        /// set, or waits for OK.
-        /// </summary>
         bool hideWhenComplete = false;
         ExportProgressView exportProgressView;
         BackgroundExportTask backgroundExportTask;
@@ -20,7 +20,7 @@ namespace Welteria.LandaTor.Export.UI
         {
             if (exportTask == null)
             {
-                throw new ArgumentNullException("exportActivity", "VideoExportActivity instance must not be null.");
+                throw new ArgumentNullException("exportTask", "ExportTask instance must not be null.");
             }
             this.exportTask = exportTask;
             this.hideWhenComplete = hideWhenComplete;
@@ -80,7 +80,7 @@ namespace Welteria.LandaTor.Export.UI
             {
                 // Forces a full bar, since truncated progress values can leave it short of 100.
                 exportProgressView.SetProgressValue(100);
-                if (hideWhenComplete == true)
+                if (hideWhenComplete)
                 {
                     Close();
                     return;

@@ -44,48 +44,47 @@ namespace Welteria.LandaTor.Export.UI
 
         /// <summary>
         /// Draws a bracket along one side of bounds with a 5-pixel point at its middle, pointing in
-        /// the given direction. In the Left and Right cases the variable holds an x coordinate
-        /// despite its name.
+        /// the given direction.
         /// </summary>
         private void RenderSquareBrace(Graphics graphics, Rectangle bounds, ArrowDirection direction)
         {
             switch (direction)
             {
                 case ArrowDirection.Up:
-                    int y = bounds.Top + bounds.Height / 2;
-                    graphics.DrawLine(Pens.Black, bounds.Left, bounds.Bottom, bounds.Left, y);
-                    graphics.DrawLine(Pens.Black, bounds.Left, y, bounds.Left + bounds.Width / 2 - 5, y);
-                    graphics.DrawLine(Pens.Black, bounds.Left + bounds.Width / 2 - 5, y, bounds.Left + bounds.Width / 2, bounds.Top);
-                    graphics.DrawLine(Pens.Black, bounds.Left + bounds.Width / 2, bounds.Top, bounds.Left + bounds.Width / 2 + 5, y);
-                    graphics.DrawLine(Pens.Black, bounds.Left + bounds.Width / 2 + 5, y, bounds.Right, y);
-                    graphics.DrawLine(Pens.Black, bounds.Right, y, bounds.Right, bounds.Bottom);
+                    int upLineY = bounds.Top + bounds.Height / 2;
+                    graphics.DrawLine(Pens.Black, bounds.Left, bounds.Bottom, bounds.Left, upLineY);
+                    graphics.DrawLine(Pens.Black, bounds.Left, upLineY, bounds.Left + bounds.Width / 2 - 5, upLineY);
+                    graphics.DrawLine(Pens.Black, bounds.Left + bounds.Width / 2 - 5, upLineY, bounds.Left + bounds.Width / 2, bounds.Top);
+                    graphics.DrawLine(Pens.Black, bounds.Left + bounds.Width / 2, bounds.Top, bounds.Left + bounds.Width / 2 + 5, upLineY);
+                    graphics.DrawLine(Pens.Black, bounds.Left + bounds.Width / 2 + 5, upLineY, bounds.Right, upLineY);
+                    graphics.DrawLine(Pens.Black, bounds.Right, upLineY, bounds.Right, bounds.Bottom);
                     break;
                 case ArrowDirection.Down:
-                    int y1 = bounds.Top + bounds.Height / 2;
-                    graphics.DrawLine(Pens.Black, bounds.Left, bounds.Top, bounds.Left, y1);
-                    graphics.DrawLine(Pens.Black, bounds.Left, y1, bounds.Left + bounds.Width / 2 - 5, y1);
-                    graphics.DrawLine(Pens.Black, bounds.Left + bounds.Width / 2 - 5, y1, bounds.Left + bounds.Width / 2, bounds.Bottom);
-                    graphics.DrawLine(Pens.Black, bounds.Left + bounds.Width / 2, bounds.Bottom, bounds.Left + bounds.Width / 2 + 5, y1);
-                    graphics.DrawLine(Pens.Black, bounds.Left + bounds.Width / 2 + 5, y1, bounds.Right, y1);
-                    graphics.DrawLine(Pens.Black, bounds.Right, y1, bounds.Right, bounds.Top);
+                    int downLineY = bounds.Top + bounds.Height / 2;
+                    graphics.DrawLine(Pens.Black, bounds.Left, bounds.Top, bounds.Left, downLineY);
+                    graphics.DrawLine(Pens.Black, bounds.Left, downLineY, bounds.Left + bounds.Width / 2 - 5, downLineY);
+                    graphics.DrawLine(Pens.Black, bounds.Left + bounds.Width / 2 - 5, downLineY, bounds.Left + bounds.Width / 2, bounds.Bottom);
+                    graphics.DrawLine(Pens.Black, bounds.Left + bounds.Width / 2, bounds.Bottom, bounds.Left + bounds.Width / 2 + 5, downLineY);
+                    graphics.DrawLine(Pens.Black, bounds.Left + bounds.Width / 2 + 5, downLineY, bounds.Right, downLineY);
+                    graphics.DrawLine(Pens.Black, bounds.Right, downLineY, bounds.Right, bounds.Top);
                     break;
                 case ArrowDirection.Left:
-                    int y2 = bounds.Left + bounds.Width / 2;
-                    graphics.DrawLine(Pens.Black, bounds.Right, bounds.Top, y2, bounds.Top);
-                    graphics.DrawLine(Pens.Black, y2, bounds.Top, y2, bounds.Top + bounds.Height / 2 - 5);
-                    graphics.DrawLine(Pens.Black, y2, bounds.Top + bounds.Height / 2 - 5, bounds.Left, bounds.Top + bounds.Height / 2);
-                    graphics.DrawLine(Pens.Black, bounds.Left, bounds.Top + bounds.Height / 2, y2, bounds.Top + bounds.Height / 2 + 5);
-                    graphics.DrawLine(Pens.Black, y2, bounds.Top + bounds.Height / 2 + 5, y2, bounds.Bottom);
-                    graphics.DrawLine(Pens.Black, y2, bounds.Bottom, bounds.Right, bounds.Bottom);
+                    int leftLineX = bounds.Left + bounds.Width / 2;
+                    graphics.DrawLine(Pens.Black, bounds.Right, bounds.Top, leftLineX, bounds.Top);
+                    graphics.DrawLine(Pens.Black, leftLineX, bounds.Top, leftLineX, bounds.Top + bounds.Height / 2 - 5);
+                    graphics.DrawLine(Pens.Black, leftLineX, bounds.Top + bounds.Height / 2 - 5, bounds.Left, bounds.Top + bounds.Height / 2);
+                    graphics.DrawLine(Pens.Black, bounds.Left, bounds.Top + bounds.Height / 2, leftLineX, bounds.Top + bounds.Height / 2 + 5);
+                    graphics.DrawLine(Pens.Black, leftLineX, bounds.Top + bounds.Height / 2 + 5, leftLineX, bounds.Bottom);
+                    graphics.DrawLine(Pens.Black, leftLineX, bounds.Bottom, bounds.Right, bounds.Bottom);
                     break;
                 case ArrowDirection.Right:
-                    int y3 = bounds.Left + bounds.Width / 2;
-                    graphics.DrawLine(Pens.Black, bounds.Left, bounds.Top, y3, bounds.Top);
-                    graphics.DrawLine(Pens.Black, y3, bounds.Top, y3, bounds.Top + bounds.Height / 2 - 5);
-                    graphics.DrawLine(Pens.Black, y3, bounds.Top + bounds.Height / 2 - 5, bounds.Right, bounds.Top + bounds.Height / 2);
-                    graphics.DrawLine(Pens.Black, bounds.Right, bounds.Top + bounds.Height / 2, y3, bounds.Top + bounds.Height / 2 + 5);
-                    graphics.DrawLine(Pens.Black, y3, bounds.Top + bounds.Height / 2 + 5, y3, bounds.Bottom);
-                    graphics.DrawLine(Pens.Black, bounds.Left, bounds.Bottom, y3, bounds.Bottom);
+                    int rightLineX = bounds.Left + bounds.Width / 2;
+                    graphics.DrawLine(Pens.Black, bounds.Left, bounds.Top, rightLineX, bounds.Top);
+                    graphics.DrawLine(Pens.Black, rightLineX, bounds.Top, rightLineX, bounds.Top + bounds.Height / 2 - 5);
+                    graphics.DrawLine(Pens.Black, rightLineX, bounds.Top + bounds.Height / 2 - 5, bounds.Right, bounds.Top + bounds.Height / 2);
+                    graphics.DrawLine(Pens.Black, bounds.Right, bounds.Top + bounds.Height / 2, rightLineX, bounds.Top + bounds.Height / 2 + 5);
+                    graphics.DrawLine(Pens.Black, rightLineX, bounds.Top + bounds.Height / 2 + 5, rightLineX, bounds.Bottom);
+                    graphics.DrawLine(Pens.Black, bounds.Left, bounds.Bottom, rightLineX, bounds.Bottom);
                     break;
             }
         }
@@ -200,8 +199,8 @@ namespace Welteria.LandaTor.Export.UI
                     }
                 }
 
-                StringFormat leftCenter = new StringFormat(StringFormat.GenericDefault);
-                leftCenter.Alignment = StringAlignment.Center;
+                StringFormat centered = new StringFormat(StringFormat.GenericDefault);
+                centered.Alignment = StringAlignment.Center;
                 StringFormat rotated = new StringFormat(StringFormat.GenericDefault);
                 // Vertical text is used for the height labels.
                 rotated.FormatFlags = StringFormatFlags.DirectionRightToLeft | StringFormatFlags.DirectionVertical;
@@ -209,18 +208,18 @@ namespace Welteria.LandaTor.Export.UI
 
                 if (previewSample == null && layout.ContainerSize.IsEmpty)
                 {
-                    e.Graphics.DrawString("?", textFont, Brushes.Black, ConvertRect(containerWidthBounds), leftCenter);
+                    e.Graphics.DrawString("?", textFont, Brushes.Black, ConvertRect(containerWidthBounds), centered);
                 }
                 else
                 {
-                    e.Graphics.DrawString(sampleFrameSize.Width.ToString(), textFont, Brushes.Black, ConvertRect(containerWidthBounds), leftCenter);
+                    e.Graphics.DrawString(sampleFrameSize.Width.ToString(), textFont, Brushes.Black, ConvertRect(containerWidthBounds), centered);
                 }
 
                 RenderSquareBrace(e.Graphics, containerMeasureWidthBounds, ArrowDirection.Up);
                 if (!layout.ActiveRegion.IsEmpty)
                 {
                     RenderSquareBrace(e.Graphics, activeWidthBounds, ArrowDirection.Down);
-                    e.Graphics.DrawString(layout.ActiveRegion.Width.ToString(), textFont, Brushes.Black, ConvertRect(activeMeasureWidthBounds), leftCenter);
+                    e.Graphics.DrawString(layout.ActiveRegion.Width.ToString(), textFont, Brushes.Black, ConvertRect(activeMeasureWidthBounds), centered);
                 }
                 if (previewSample == null && layout.ContainerSize.IsEmpty)
                 {
@@ -242,7 +241,7 @@ namespace Welteria.LandaTor.Export.UI
                     e.Graphics.DrawImage(previewSample.Image, containerBounds);
                 }
                 textFont.Dispose();
-                leftCenter.Dispose();
+                centered.Dispose();
                 rotated.Dispose();
             }
             catch (Exception)

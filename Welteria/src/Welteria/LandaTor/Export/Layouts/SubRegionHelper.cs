@@ -37,29 +37,29 @@ namespace Welteria.LandaTor.Export.Layouts
 
             RectangleF rect = AspectRatio.ResizeAndCenterInRectangle(aspectSampleSize, subRegion);
 
-            float hm = (masterRegion.Width - subRegion.Width) / 2;
-            float vm = (masterRegion.Height - subRegion.Height) / 2;
+            float horizontalMargin = (masterRegion.Width - subRegion.Width) / 2;
+            float verticalMargin = (masterRegion.Height - subRegion.Height) / 2;
             // The title strip is 29 pixels high and sits just below the sub-region, inside the
             // master region's vertical margin; where the margin is too small for it, it covers
             // the bottom of the canvas.
-            Rectangle titleRectangle = new Rectangle((int)Math.Round(hm), (int)Math.Round(Math.Min(subRegion.Height + vm, masterRegion.Height - 29)), (int)(Math.Round(subRegion.Width)), 29);
+            Rectangle titleRectangle = new Rectangle((int)Math.Round(horizontalMargin), (int)Math.Round(Math.Min(subRegion.Height + verticalMargin, masterRegion.Height - 29)), (int)(Math.Round(subRegion.Width)), 29);
 
             RectangleF drawArea = new RectangleF(rect.X, rect.Y, scaledSampleSize.Width, scaledSampleSize.Height);
             try
             {
                 Bitmap scaled = new Bitmap((int)masterRegion.Width, (int)masterRegion.Height, sample.Image.PixelFormat);
-                Graphics gr = Graphics.FromImage(scaled);
-                gr.Clear(Color.Black);
-                gr.DrawImage(sample.Image, drawArea);
-                gr.Dispose();
-                VideoSample vidsample = new VideoSample(null, sample.Parent, new VideoSampleDescription(scaled.Width, scaled.Height, 2, scaled.Width, scaled.Height, VideoFormat.Jpeg), sample.TimeStamp, scaled);
+                Graphics graphics = Graphics.FromImage(scaled);
+                graphics.Clear(Color.Black);
+                graphics.DrawImage(sample.Image, drawArea);
+                graphics.Dispose();
+                VideoSample scaledSample = new VideoSample(null, sample.Parent, new VideoSampleDescription(scaled.Width, scaled.Height, 2, scaled.Width, scaled.Height, VideoFormat.Jpeg), sample.TimeStamp, scaled);
                 // The input sample is released only when drawing succeeds. If it fails, the
                 // untransformed input is returned.
                 sample.Release();
                 if (writeMetadata)
-                    vidsample = WriteMetadata(vidsample, timeStamp, false, titleRectangle);
+                    scaledSample = WriteMetadata(scaledSample, timeStamp, false, titleRectangle);
                 
-                return vidsample;
+                return scaledSample;
             }
             catch (Exception)
             {
@@ -84,28 +84,28 @@ namespace Welteria.LandaTor.Export.Layouts
                 newSample = sample;
             else
             {
-                var img = sample.Image;
-                var bmp = new Bitmap(img.Width, img.Height + SubRegionHelper.TitlesHeight);
-                var graph = Graphics.FromImage(bmp);
-                graph.DrawImageUnscaled(img, new Point(0, 0));
-                graph.Dispose();
-                newSample = new VideoSample(null, sample.Parent, new VideoSampleDescription(bmp.Width, bmp.Height, 2, bmp.Width, bmp.Height, sample.Description.Format), timeStamp, bmp);
+                var image = sample.Image;
+                var expanded = new Bitmap(image.Width, image.Height + SubRegionHelper.TitlesHeight);
+                var expandedGraphics = Graphics.FromImage(expanded);
+                expandedGraphics.DrawImageUnscaled(image, new Point(0, 0));
+                expandedGraphics.Dispose();
+                newSample = new VideoSample(null, sample.Parent, new VideoSampleDescription(expanded.Width, expanded.Height, 2, expanded.Width, expanded.Height, sample.Description.Format), timeStamp, expanded);
             }
 
             // An empty rectangle means the strip covers the bottom TitlesHeight rows of the image.
             if (titleRectangle == Rectangle.Empty)
                 titleRectangle = new Rectangle(0, newSample.Image.Height - SubRegionHelper.TitlesHeight, newSample.Image.Width, SubRegionHelper.TitlesHeight);
 
-            Bitmap bmpx = newSample.Image;
-            Graphics graphx = Graphics.FromImage(bmpx);
+            Bitmap canvas = newSample.Image;
+            Graphics graphics = Graphics.FromImage(canvas);
 
-            graphx.FillRectangle(Brushes.White, titleRectangle);
+            graphics.FillRectangle(Brushes.White, titleRectangle);
             string title = sample.Parent.Number.ToString() + ": " + timeStamp.ToString(TimeBasis.Local);
             // The font is created once and shared by all calls.
             if (titleFont == null)
                 titleFont = new Font(FontFamily.GenericSansSerif, 20.0f);
-            graphx.DrawString(title, titleFont, Brushes.Black, titleRectangle.X, titleRectangle.Y);
-            graphx.Dispose();
+            graphics.DrawString(title, titleFont, Brushes.Black, titleRectangle.X, titleRectangle.Y);
+            graphics.Dispose();
             return newSample;
         }
     }

@@ -8,7 +8,7 @@ using EvmeMex;
 namespace Welteria.LandaTor
 {
     /// <summary>
-    /// Class to implement Welteria.LandaTor.TrackedFrameExporter.idf.
+    /// One video frame as a single page: the picture, with its time stamp and camera below it.
     /// </summary>
     public class TrackedFrameExporter : Welteria.Export.IPageSource
     {
@@ -54,14 +54,14 @@ namespace Welteria.LandaTor
             cursorExtent = new System.Drawing.RectangleF(pageExtent.Left, cursorPt.Y, pageExtent.Width, pageExtent.Top + pageExtent.Height - cursorPt.Y);
 
             // Render the fields below the image.
-            cursorPt = renderer.RenderNamedField(graphics, cursorExtent, new System.Drawing.PointF(0, 0), new NamedField("Time stamp", ((ISample)sample).TimeStamp.ToString(TimeBasis.DaysAndClockTime)));
+            cursorPt = renderer.RenderNamedField(graphics, cursorExtent, new System.Drawing.PointF(0, 0), new NamedField("Time stamp", sample.TimeStamp.ToString(TimeBasis.DaysAndClockTime)));
 
             // Again, update the current extent reference:
             cursorExtent = new System.Drawing.RectangleF(pageExtent.Left, cursorPt.Y, pageExtent.Width, pageExtent.Top + pageExtent.Height - cursorPt.Y);
 
             // Each field starts at the Y where the previous one ended, and the remaining extent
             // shrinks to fit the rest of the page.
-            cursorPt = renderer.RenderNamedField(graphics, cursorExtent, new System.Drawing.PointF(0, 0), new NamedField("Camera", ((Welteria.CCTVModel.Stream)stream).Number.ToString() + ": " + ((Welteria.CCTVModel.Stream)stream).Name));
+            cursorPt = renderer.RenderNamedField(graphics, cursorExtent, new System.Drawing.PointF(0, 0), new NamedField("Camera", stream.Number.ToString() + ": " + stream.Name));
 
             // Again, update the current extent reference:
             cursorExtent = new System.Drawing.RectangleF(pageExtent.Left, cursorPt.Y, pageExtent.Width, pageExtent.Top + pageExtent.Height - cursorPt.Y);

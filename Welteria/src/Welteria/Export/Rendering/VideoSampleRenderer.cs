@@ -25,8 +25,8 @@ namespace Welteria.Export.Rendering
             if (showTimeStamp)
             {
                 SvSampleTime time = sample.TimeStamp;
-                long hours = hourCorrection * System.TimeSpan.TicksPerHour;
-                time = new SvSampleTime(time.PlaybackTime + hours, time.DisplayTime + hours, time.DaylightOffset,
+                long correction = hourCorrection * System.TimeSpan.TicksPerHour;
+                time = new SvSampleTime(time.PlaybackTime + correction, time.DisplayTime + correction, time.DaylightOffset,
                     time.HasDaylightOffset, time.TimezoneOffset, time.HasTimeZoneOffset);
                 cursor = renderer.RenderNamedField(graphics, below, PointF.Empty, new NamedField("Time stamp", time.ToString(TimeBasis.DaysAndClockTime)));
                 below = new RectangleF(extent.Left, cursor.Y, imageExtent.Width, extent.Bottom - cursor.Y);

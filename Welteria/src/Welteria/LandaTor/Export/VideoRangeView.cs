@@ -25,8 +25,6 @@ namespace Welteria.LandaTor.Export
 
             InitializeComponent();
 
-            CCTVModel.StreamType streamType = stream.StreamType;
-
             this.opThread = opThread;
             this.stream = stream;
             this.startTime = startTime;

@@ -32,7 +32,7 @@ namespace Welteria.LandaTor.Export
         /// <summary>
         /// Transforms an existing VideoSample into one according to the layout.
         /// </summary>
-        /// <param name="sample">The new sample according to the layout.</param>
+        /// <param name="sample">The sample to lay out.</param>
         /// <param name="hourCorrection">The number of hours by which to offset the recording time (necessary for exports).</param>
         VideoSample Transform(VideoSample sample, int hourCorrection);
 

@@ -103,11 +103,11 @@ namespace Welteria.LandaTor.Export
         }
 
         public event EventHandler<EventArgs<double>> ProgressChanged;
-        protected virtual void OnProgressChanged(double v)
+        protected virtual void OnProgressChanged(double progress)
         {
             if (this.ProgressChanged != null)
             {
-                this.ProgressChanged(this, new EventArgs<double>(v));
+                this.ProgressChanged(this, new EventArgs<double>(progress));
             }
         }
 

@@ -273,11 +273,11 @@ namespace Welteria.LandaTor.Export
         /// Returns false when nobody is subscribed. With several subscribers, the value from the
         /// last one invoked is returned.
         /// </summary>
-        protected virtual bool OnProgressChanged(double v)
+        protected virtual bool OnProgressChanged(double progress)
         {
             if (ProgressChanged != null)
             {
-                return ProgressChanged(v);
+                return ProgressChanged(progress);
             }
             return false;
         }

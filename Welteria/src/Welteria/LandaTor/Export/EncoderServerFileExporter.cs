@@ -215,11 +215,11 @@ namespace Welteria.LandaTor.Export
 
         public event TaskProgress ProgressChanged;
 
-        protected virtual bool OnProgressChanged(double v)
+        protected virtual bool OnProgressChanged(double progress)
         {
             if (ProgressChanged != null)
             {
-                return ProgressChanged(v);
+                return ProgressChanged(progress);
             }
             return false;
         }

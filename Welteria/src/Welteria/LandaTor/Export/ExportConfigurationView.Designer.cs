@@ -9,7 +9,7 @@ namespace Welteria.LandaTor.Export
 
         private System.Windows.Forms.Panel panelPlaceholderLayout;
 
-        private System.Windows.Forms.RichTextBox richTextBoxDecription;
+        private System.Windows.Forms.RichTextBox richTextBoxDescription;
 
         /// <summary>
         /// Clean up any resources being used.
@@ -33,7 +33,7 @@ namespace Welteria.LandaTor.Export
         private void InitializeComponent()
         {
             this.panelPlaceholderLayout = new System.Windows.Forms.Panel();
-            this.richTextBoxDecription = new System.Windows.Forms.RichTextBox();
+            this.richTextBoxDescription = new System.Windows.Forms.RichTextBox();
             this.SuspendLayout();
             // 
             // panelPlaceholderLayout
@@ -45,22 +45,22 @@ namespace Welteria.LandaTor.Export
             this.panelPlaceholderLayout.Size = new System.Drawing.Size(295, 195);
             this.panelPlaceholderLayout.TabIndex = 8;
             // 
-            // richTextBoxDecription
+            // richTextBoxDescription
             // 
-            this.richTextBoxDecription.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            this.richTextBoxDescription.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
                         | System.Windows.Forms.AnchorStyles.Left)
                         | System.Windows.Forms.AnchorStyles.Right)));
-            this.richTextBoxDecription.BackColor = System.Drawing.SystemColors.Window;
-            this.richTextBoxDecription.BorderStyle = System.Windows.Forms.BorderStyle.None;
-            this.richTextBoxDecription.Cursor = System.Windows.Forms.Cursors.Default;
-            this.richTextBoxDecription.Font = new System.Drawing.Font("Microsoft Sans Serif", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.richTextBoxDecription.Location = new System.Drawing.Point(301, 3);
-            this.richTextBoxDecription.Name = "richTextBoxDecription";
-            this.richTextBoxDecription.ReadOnly = true;
-            this.richTextBoxDecription.Size = new System.Drawing.Size(422, 155);
-            this.richTextBoxDecription.TabIndex = 15;
-            this.richTextBoxDecription.TabStop = false;
-            this.richTextBoxDecription.Text = "";
+            this.richTextBoxDescription.BackColor = System.Drawing.SystemColors.Window;
+            this.richTextBoxDescription.BorderStyle = System.Windows.Forms.BorderStyle.None;
+            this.richTextBoxDescription.Cursor = System.Windows.Forms.Cursors.Default;
+            this.richTextBoxDescription.Font = new System.Drawing.Font("Microsoft Sans Serif", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.richTextBoxDescription.Location = new System.Drawing.Point(301, 3);
+            this.richTextBoxDescription.Name = "richTextBoxDecription";
+            this.richTextBoxDescription.ReadOnly = true;
+            this.richTextBoxDescription.Size = new System.Drawing.Size(422, 155);
+            this.richTextBoxDescription.TabIndex = 15;
+            this.richTextBoxDescription.TabStop = false;
+            this.richTextBoxDescription.Text = "";
             // 
             // ExportConfigurationView
             // 
@@ -68,7 +68,7 @@ namespace Welteria.LandaTor.Export
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.BackColor = System.Drawing.SystemColors.Window;
             this.Controls.Add(this.panelPlaceholderLayout);
-            this.Controls.Add(this.richTextBoxDecription);
+            this.Controls.Add(this.richTextBoxDescription);
             this.Name = "ExportConfigurationView";
             this.Size = new System.Drawing.Size(726, 201);
             this.ResumeLayout(false);

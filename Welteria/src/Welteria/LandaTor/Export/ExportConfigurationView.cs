@@ -68,7 +68,7 @@ namespace Welteria.LandaTor.Export
         {
             // Cleared first because each section below appends to the existing text; without it a
             // second Init would repeat every line.
-            richTextBoxDecription.Text = "";
+            richTextBoxDescription.Text = "";
             layoutView = new Welteria.LandaTor.Export.UI.ExportLayoutPreview(exportConfiguration.Layout);
             layoutView.Dock = DockStyle.Fill;
             // A new layout view is shown the sample already previewed, if any.
@@ -84,46 +84,46 @@ namespace Welteria.LandaTor.Export
             // an all-null configuration leaves the box empty.
             if (exportConfiguration.TimingOptions != null)
             {
-                richTextBoxDecription.Text =
-                    richTextBoxDecription.Text +
+                richTextBoxDescription.Text =
+                    richTextBoxDescription.Text +
                     ExportTimingOptions.Describe(exportConfiguration.TimingOptions.Framerate) +
                     Environment.NewLine;
 
-                richTextBoxDecription.Text =
-                    richTextBoxDecription.Text +
+                richTextBoxDescription.Text =
+                    richTextBoxDescription.Text +
                     ExportTimingOptions.Describe(exportConfiguration.TimingOptions.GapHandling) +
                     Environment.NewLine;
             }
 
             if (exportConfiguration.VideoCompression != null)
             {
-                richTextBoxDecription.Text =
-                    richTextBoxDecription.Text +
+                richTextBoxDescription.Text =
+                    richTextBoxDescription.Text +
                     exportConfiguration.VideoCompression.CompressionFormat.Description +
                     Environment.NewLine;
             }
 
             if (exportConfiguration.AudioCompression != null)
             {
-                richTextBoxDecription.Text =
-                    richTextBoxDecription.Text +
+                richTextBoxDescription.Text =
+                    richTextBoxDescription.Text +
                     exportConfiguration.AudioCompression.CompressionFormat.Description +
                     Environment.NewLine;
             }
 
             if (exportConfiguration.FileFormat != null)
             {
-                richTextBoxDecription.Text =
-                    richTextBoxDecription.Text +
+                richTextBoxDescription.Text =
+                    richTextBoxDescription.Text +
                     exportConfiguration.FileFormat.Description +
                     Environment.NewLine;
             }
 
             // Bullets are applied once over the whole text after it is built, turning every
             // appended line into a bullet item.
-            richTextBoxDecription.SelectAll();
-            richTextBoxDecription.SelectionBullet = true;
-            richTextBoxDecription.DeselectAll();
+            richTextBoxDescription.SelectAll();
+            richTextBoxDescription.SelectionBullet = true;
+            richTextBoxDescription.DeselectAll();
         }
 
         public ExportConfiguration ExportConfiguration

@@ -50,11 +50,7 @@ namespace Welteria.LandaTor.Export {
         private bool Encode(IntPtr data, int dataLength, out int compressedDataLength) {
             compressedDataLength = 0;
 
-            bool retVal = false;
-            if (Encode(handle, data, dataLength, tempBuffer, tempBuffer.Length, out compressedDataLength)) {
-                retVal = true;
-            }
-            return retVal;
+            return Encode(handle, data, dataLength, tempBuffer, tempBuffer.Length, out compressedDataLength);
         }
 
         private bool Encode(Bitmap image, out int compressedDataLength) {

@@ -29,7 +29,7 @@ namespace Welteria.LandaTor.Export
         /// </summary>
         FILESET,
         /// <summary>
-        /// Encoder server export engine, using the export web services.  This supports audio synchonised mjpeg, 264
+        /// Encoder server export engine, using the export web services.  This supports audio synchronised mjpeg, 264
         /// and 265 export onwards.
         /// </summary>
         ENCODERSERVER

@@ -248,17 +248,11 @@ namespace Welteria.LandaTor
             {
                 throw new ArgumentNullException("sample");
             }
-            // The sample != null test is redundant after the throw above. This logs only the very
-            // first VideoSample this control receives.
-            if (this.localSample == null && sample != null && sample is VideoSample)
+            // This logs only the very first VideoSample this control receives.
+            if (this.localSample == null && sample is VideoSample)
             {
                 Logger.WriteLine(LogLevel.Params, "First sample on stream {0} is {1}", stream.Number,
                     ((sample as VideoSample).Description).ToString());
-            }
-
-            if (sample == null)
-            {
-                throw new ArgumentNullException("sample");
             }
 
             // The control owns each sample it shows and releases the previous one when replaced,

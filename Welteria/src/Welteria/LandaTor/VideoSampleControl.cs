@@ -450,7 +450,7 @@ namespace Welteria.LandaTor
                 // draw the bitmap using StretchDIBits
                 StretchDIBits(hdc, (int)(drawLeft + 0.5), (int)(drawTop + 0.5), (int)(displayWidth + 0.5), (int)(displayHeight + 0.5),
                              0, 0, sample.Description.Width, sample.Description.Height,
-                             sample.ImageHandle, ref bmi, (uint)DIB_RGB_COLORS, SRCCOPY);
+                             sample.ImageHandle, ref bmi, DIB_RGB_COLORS, SRCCOPY);
                 // GetHdc locks the Graphics object, so no GDI+ drawing may happen on it until this
                 // release.
                 graphics.ReleaseHdc();
@@ -625,8 +625,8 @@ namespace Welteria.LandaTor
 
                 // The caption band is 25px high at the bottom of the control and is drawn before
                 // the image, which is sized to leave that band free.
-                RectangleF captionRect = new RectangleF(0.0f, (float)(Height - captionHeight),
-                    (float)Width, (float)25);
+                RectangleF captionRect = new RectangleF(0.0f, Height - captionHeight,
+                    Width, captionHeight);
                 graphics.FillRectangle(this.backgroundColourBrush, captionRect);
 
                 RenderImage(videoSample, graphics, 0, 0, Width, Height - captionHeight, videoSample.Description.AspectRatioW, videoSample.Description.AspectRatioH);
@@ -714,7 +714,7 @@ namespace Welteria.LandaTor
 
                 // calculate how wide the timestamp is, and lay it out below the image.  Subtract
                 // it from the total width available to filter out that behind it
-                float availableWidth = (float)this.Width;
+                float availableWidth = this.Width;
 
                 SvSampleTime timeStamp = localSample.TimeStamp;
                 string shortStampText = timeStamp.ToString(TimeBasis.Playback);
@@ -722,36 +722,36 @@ namespace Welteria.LandaTor
                 // The timestamp is right-aligned, and everything else must fit in the width to its
                 // left.
                 availableWidth -= captionSize.Width;
-                graphics.DrawString(shortStampText, captionFontToUse, whiteBrush, new PointF(availableWidth, (float)(Height - captionHeight)));
+                graphics.DrawString(shortStampText, captionFontToUse, whiteBrush, new PointF(availableWidth, Height - captionHeight));
 
                 // Draw the icon on the time info
                 Image infoImage = ApplicationResources.InfoImage2;
                 // The icon is one em square. At 9pt and 96 dpi, that is 9*96/72 = 12px.
-                float spacing = (float)captionFontToUse.SizeInPoints * (float)graphics.DpiX / (float)72;
-                float imagescale = (float)1;
+                float spacing = captionFontToUse.SizeInPoints * graphics.DpiX / 72;
+                float imagescale = 1;
                 float imageSize = spacing * imagescale;
                 float imagePos = availableWidth - spacing;
-                infoIconRect = new RectangleF(imagePos, (float)(Height - captionHeight + 1), imageSize, imageSize);
+                infoIconRect = new RectangleF(imagePos, Height - captionHeight + 1, imageSize, imageSize);
                 graphics.DrawImage(infoImage, infoIconRect);
                 // A second em is reserved as a gap between the stream name and the icon.
                 imagePos -= spacing;
                 availableWidth = imagePos;
 
                 // If there is space, put the stream number
-                float xPosition = (float)0;
+                float xPosition = 0;
                 string tempStreamName = stream.Number.ToString("00") + ":";
                 colonSize = graphics.MeasureString(tempStreamName, captionFontToUse);
                 // The number is drawn only if it fits; colonSize is still used as the name offset
                 // even when it is skipped.
                 if (xPosition + colonSize.Width < availableWidth)
                 {
-                    captionRect = new RectangleF(xPosition, (float)(Height - captionHeight), colonSize.Width, (float)25);
+                    captionRect = new RectangleF(xPosition, Height - captionHeight, colonSize.Width, captionHeight);
                     graphics.DrawString(tempStreamName, captionFontToUse, whiteBrush, captionRect, captionFormat);
                 }
 
                 // hide the stream name if it's going to overlay the stream number
                 SizeF nameSize = graphics.MeasureString(stream.Name, captionFontToUse);
-                captionRect = new RectangleF(xPosition + colonSize.Width, (float)(Height - captionHeight), availableWidth - (xPosition + colonSize.Width), (float)25);
+                captionRect = new RectangleF(xPosition + colonSize.Width, Height - captionHeight, availableWidth - (xPosition + colonSize.Width), captionHeight);
                 graphics.DrawString(stream.Name, captionFontToUse, whiteBrush, captionRect, captionFormat);
 
                 // we have to hide the stream information ready for the encoder version of LandaTor coming along
@@ -761,7 +761,7 @@ namespace Welteria.LandaTor
                 {
                     // The decoder name is centred in the space left after the name's measured
                     // width. This space may be negative when the name is long.
-                    captionRect = new RectangleF(colonSize.Width + nameSize.Width, (float)(Height - captionHeight), availableWidth - (colonSize.Width + nameSize.Width), (float)25);
+                    captionRect = new RectangleF(colonSize.Width + nameSize.Width, Height - captionHeight, availableWidth - (colonSize.Width + nameSize.Width), captionHeight);
                     graphics.DrawString(decoderName, captionFontToUse, whiteBrush, captionRect, decoderNameFormat);
                 }
             }
@@ -1029,7 +1029,7 @@ namespace Welteria.LandaTor
         private const int COLORONCOLOR = 3;			            // delete the pixels
 
         /// <summary>
-        /// This must match the hard-coded 25 used for caption rectangles in PaintFunc.
+        /// The height of the caption band PaintFunc draws along the bottom of the control.
         /// </summary>
         private const int captionHeight = 25;                   // size of the caption overlay text
 

@@ -530,7 +530,7 @@ namespace Welteria.LandaTor
                 {
                     // Math.Abs throws OverflowException only for long.MinValue, which the
                     // subtraction can produce by wrapping.
-                    if (Math.Abs(diff) > 600000000L) { return true; }
+                    if (Math.Abs(diff) > TimeSpan.TicksPerMinute) { return true; }
                 }
                 catch (OverflowException)
                 {
@@ -632,15 +632,14 @@ namespace Welteria.LandaTor
                 RenderImage(videoSample, graphics, 0, 0, Width, Height - captionHeight, videoSample.Description.AspectRatioW, videoSample.Description.AspectRatioH);
 
                 // How 'old' is the sample?
-                // Do the calculation, if the sample age is great than 600,000,000ns (600ms) show the time
+                // Do the calculation, if the sample is more than a minute from the current time show its age
                 long sampleTime = this.localSample.TimeStamp.PlaybackTime;
                 if (this.globalCurrentTime.PlaybackTime != long.MinValue)
                 {
                     long diff = this.globalCurrentTime.PlaybackTime - sampleTime;
-                    // Timestamps appear to be in 100ns ticks (they are passed to TimeSpan), so the
-                    // threshold 600000000 is 60 seconds, not 600ms. Math.Abs here is not guarded
-                    // against long.MinValue, unlike ShowTimeOverlay.
-                    if (Math.Abs(diff) > 600000000L)
+                    // Timestamps are in 100ns ticks (they are passed to TimeSpan). Math.Abs here is
+                    // not guarded against long.MinValue, unlike ShowTimeOverlay.
+                    if (Math.Abs(diff) > TimeSpan.TicksPerMinute)
                     {
                         overlayVisible = true;
                         TimeSpan sampleAge;

@@ -105,8 +105,8 @@ namespace Welteria.LandaTor
             this.watchdogThread.Name = "VSC Watchdog (" + stream.Name + ")";
             watchdogThread.IsBackground = true;
             watchdogThread.Start();
-            // The handler is added to a shared config object and is never removed in the code
-            // shown, so that object keeps this control reachable.
+            // The handler is added to a shared config object and is never removed, so that
+            // object keeps this control reachable.
             LandaTorConfig.Current.Changed += new EventHandler(Current_Changed);
             showFramerate = LandaTorConfig.Current.ShowFramerate;
         }
@@ -616,11 +616,7 @@ namespace Welteria.LandaTor
 
             if (videoSample != null && this.stream != null)
             {
-                SvSampleTime time = SvSampleTime.Empty;
-
-                string temp = time.ToString();
-
-                SizeF captionSize = graphics.MeasureString(temp, captionFontToUse);
+                SizeF captionSize = graphics.MeasureString(SvSampleTime.Empty.ToString(), captionFontToUse);
                 SizeF colonSize = graphics.MeasureString("0:", captionFontToUse);
 
                 // The caption band is 25px high at the bottom of the control and is drawn before
@@ -738,14 +734,14 @@ namespace Welteria.LandaTor
 
                 // If there is space, put the stream number
                 float xPosition = 0;
-                string tempStreamName = stream.Number.ToString("00") + ":";
-                colonSize = graphics.MeasureString(tempStreamName, captionFontToUse);
+                string streamNumberText = stream.Number.ToString("00") + ":";
+                colonSize = graphics.MeasureString(streamNumberText, captionFontToUse);
                 // The number is drawn only if it fits; colonSize is still used as the name offset
                 // even when it is skipped.
                 if (xPosition + colonSize.Width < availableWidth)
                 {
                     captionRect = new RectangleF(xPosition, Height - captionHeight, colonSize.Width, captionHeight);
-                    graphics.DrawString(tempStreamName, captionFontToUse, whiteBrush, captionRect, captionFormat);
+                    graphics.DrawString(streamNumberText, captionFontToUse, whiteBrush, captionRect, captionFormat);
                 }
 
                 // hide the stream name if it's going to overlay the stream number

@@ -104,9 +104,9 @@ namespace Welteria.LandaTor
 
 			// The initial start and end point captions show the empty sample time, so the Convert
 			// items read as unset until the model reports real points.
-			var unain = SvSampleTime.Empty.ToString();
-			initialStartPointText = "Set &start point (Ctrl+N) (" + unain + ")";
-			initialEndPointText = "Set &end point (Ctrl+M) (" + unain + ")";
+			var emptyTimeText = SvSampleTime.Empty.ToString();
+			initialStartPointText = "Set &start point (Ctrl+N) (" + emptyTimeText + ")";
+			initialEndPointText = "Set &end point (Ctrl+M) (" + emptyTimeText + ")";
 
 			// File menu.
 			this.openMenuItem = new ToolStripMenuItem("&Open video (Ctrl+O)");
@@ -217,8 +217,8 @@ namespace Welteria.LandaTor
 			// updated.
 			if (ExportConfigurationCollection.ExportConfigurations.Length == 0)
 			{
-				var m = new ToolStripMenuItem("Error: No valid export configurations were available");
-				convertMenu.DropDownItems.Add(m);
+				var errorItem = new ToolStripMenuItem("Error: No valid export configurations were available");
+				convertMenu.DropDownItems.Add(errorItem);
 			}
 			else
 			{

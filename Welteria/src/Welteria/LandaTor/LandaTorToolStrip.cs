@@ -142,7 +142,7 @@ namespace Welteria.LandaTor
         private bool configEnableAudio;
         private bool productPlaysAudio;
         private HostEnvironment hostEnvironment;
-        private Logger.MessageEventHandler logger_message;
+        private Logger.MessageEventHandler loggerMessageHandler;
         /// <summary>
         /// Number of the camera last shown alone, or -1 if none; lets one-channel view come back to
         /// the same camera.
@@ -341,7 +341,7 @@ namespace Welteria.LandaTor
             ClearCameras();
             UpdateEnabledState();
             // Kept as a field so the same delegate can be passed to BeginInvoke in Logger_Message.
-            logger_message = Logger_Message;
+            loggerMessageHandler = Logger_Message;
 
             model.StreamAvailable += new EventHandler<EventArgs<IStream>>(model_StreamAvailable);
             model.SelectedVideoStreamsChanged += new EventHandler<EventArgs<IStream[]>>(model_SelectedVideoStreamsChanged);
@@ -426,12 +426,12 @@ namespace Welteria.LandaTor
 
         private void model_CurrentClockTimeChanged(object sender, EventArgs<SvSampleTime> e)
         {
-            var t = e.Value;
+            var time = e.Value;
             // Only a jump of more than 1,000,000 playback-time units from the shown time, or a
             // paused model (speed 0), updates the label; small steps while playing are dropped
             // before any marshalling, so most clock ticks never reach the UI thread. The
             // comparison reads SampleTime off the UI thread, so it may see a slightly stale value.
-            if (Math.Abs((decimal)SampleTime.PlaybackTime - t.PlaybackTime) > 1000000 || model.PlaybackSpeed == 0)
+            if (Math.Abs((decimal)SampleTime.PlaybackTime - time.PlaybackTime) > 1000000 || model.PlaybackSpeed == 0)
             {
                 // The check above runs on the calling thread; when marshalled, this handler runs
                 // again on the UI thread and repeats the check against the then-current
@@ -444,15 +444,15 @@ namespace Welteria.LandaTor
                 // long.MaxValue and long.MinValue are treated as "past the end" and "before the
                 // start" markers and are clamped to the model's time range, so the label never
                 // shows those sentinel values.
-                if (t.PlaybackTime == long.MaxValue)
+                if (time.PlaybackTime == long.MaxValue)
                 {
-                    t = model.TimeRange.LastTime;
+                    time = model.TimeRange.LastTime;
                 }
-                else if (t.PlaybackTime == long.MinValue)
+                else if (time.PlaybackTime == long.MinValue)
                 {
-                    t = model.TimeRange.FirstTime;
+                    time = model.TimeRange.FirstTime;
                 }
-                SampleTime = t;
+                SampleTime = time;
             }
         }
 
@@ -536,7 +536,7 @@ namespace Welteria.LandaTor
             if (toolStrip.InvokeRequired)
             {
                 // BeginInvoke, as we only care passing the message along, and carrying on
-                toolStrip.BeginInvoke(logger_message, new object[] { level, message });
+                toolStrip.BeginInvoke(loggerMessageHandler, new object[] { level, message });
                 return;
             }
 
@@ -787,20 +787,20 @@ namespace Welteria.LandaTor
         protected virtual void OnViewOneChannel()
         {
             VideoStream videoStream;
-            foreach (var vs in model.KnownStreams)
+            foreach (var stream in model.KnownStreams)
             {
-                if (vs is VideoStream)
+                if (stream is VideoStream)
                 {
-                    videoStream = vs as VideoStream;
+                    videoStream = stream as VideoStream;
                     // When "All Cameras" is selected in the combo, the stream remembered in
                     // singleSelectedChannel is reused so returning to one-channel view shows the
                     // same camera as before; with nothing remembered (-1) the first video stream
                     // found is taken and remembered.
                     if (this.SelectedCamera.CameraNumber == -1)
                     {
-                        if (vs.Number != singleSelectedChannel && singleSelectedChannel != -1)
+                        if (stream.Number != singleSelectedChannel && singleSelectedChannel != -1)
                             continue;
-                        singleSelectedChannel = vs.Number;
+                        singleSelectedChannel = stream.Number;
                         // SuspendEvents/ResumeEvents brackets the selection and mode change so
                         // listeners see one combined update rather than an intermediate state with
                         // a new selection but the old display mode.
@@ -813,7 +813,7 @@ namespace Welteria.LandaTor
                     // Otherwise the stream whose number matches the camera chosen in the combo is
                     // shown. If no stream matches, the model is left unchanged but ViewOneChannel
                     // still fires.
-                    if (vs.Number == this.SelectedCamera.CameraNumber)
+                    if (stream.Number == this.SelectedCamera.CameraNumber)
                     {
                         model.SuspendEvents();
                         model.SetSelectedStreams(new IStream[] { videoStream });
@@ -902,12 +902,12 @@ namespace Welteria.LandaTor
                     // Selects the matching stream here, then OnViewOneChannel repeats the lookup
                     // by SelectedCamera and raises ViewOneChannel; both find the same stream
                     // because the combo already holds this camera.
-                    foreach (var vs in model.KnownStreams)
+                    foreach (var stream in model.KnownStreams)
                     {
-                        if (vs.Number == camera.CameraNumber)
+                        if (stream.Number == camera.CameraNumber)
                         {
                             model.SuspendEvents();
-                            model.SetSelectedStreams(new IStream[] { vs });
+                            model.SetSelectedStreams(new IStream[] { stream });
                             model.DisplayMode = DisplayMode.OneStream;
                             model.ResumeEvents();
                             break;
@@ -1072,9 +1072,9 @@ namespace Welteria.LandaTor
             this.HasStream = true;
         }
 
-        public void SelectTrack(ITrack iTrack)
+        public void SelectTrack(ITrack track)
         {
-            this.tracksComboBox.SelectedItem = iTrack;
+            this.tracksComboBox.SelectedItem = track;
         }
 
         /// <summary>
@@ -1086,15 +1086,15 @@ namespace Welteria.LandaTor
         {
             if (!allChannels)
             {
-                foreach (var o in camerasComboBox.Items)
+                foreach (var item in camerasComboBox.Items)
                 {
-                    var ci = o as CameraInfo;
-                    if (ci != null)
+                    var camera = item as CameraInfo;
+                    if (camera != null)
                     {
-                        if (ci.CameraNumber == cameraNumber)
+                        if (camera.CameraNumber == cameraNumber)
                         {
                             propagateCameraSelection = false;
-                            this.camerasComboBox.SelectedItem = ci;
+                            this.camerasComboBox.SelectedItem = camera;
                             propagateCameraSelection = true;
                             break;
                         }

@@ -298,7 +298,7 @@ namespace Welteria.LandaTor
 		}
 
 		/// <summary>
-		///  This property provides the current playback time, in milliseconds,
+		///  This property provides the current playback time, in the ticks of SvSampleTime.PlaybackTime,
 		/// according to the position of the indicator on the timeline.
 		/// </summary>
 		public long Time
@@ -309,7 +309,7 @@ namespace Welteria.LandaTor
 				long time;
 
 				// Maps the 0..1 timeline fraction linearly onto the recording span. Example: start
-				// 10000 ms, end 70000 ms, position 0.25 gives 0.25 * 60000 + 10000 = 25000 ms.
+				// 10000, end 70000, position 0.25 gives 0.25 * 60000 + 10000 = 25000.
 				// When start equals end the result is always the start time.
 				time = (long)((timelineControl.Position * delta) + startTime.PlaybackTime);
 				Logger.WriteLine(LogLevel.TraceProgress, "LandaTorControls.Time Start:{0}   End:{1}    Selected:{2}", 
@@ -336,7 +336,7 @@ namespace Welteria.LandaTor
 				time = startTime;
 			else if (time.PlaybackTime == long.MaxValue)
 				time = endTime;
-			// Inverse of Time: 25000 ms in a 10000..70000 range gives (25000 - 10000) / 60000 =
+			// Inverse of Time: 25000 in a 10000..70000 range gives (25000 - 10000) / 60000 =
 			// 0.25.
 			SetPosition(delta != 0 ? (time.PlaybackTime - startTime.PlaybackTime) / delta : 0);
 

@@ -35,21 +35,21 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
         public DVDAuthorHost(string stagingPath, ExportDefinition exportDefinition)
         {
             this.stagingPath = stagingPath;
-            IStream vstrm = null;
-            foreach (IStream strm in exportDefinition.Streams)
+            IStream videoStream = null;
+            foreach (IStream stream in exportDefinition.Streams)
             {
-                switch (strm.StreamType)
+                switch (stream.StreamType)
                 {
                     case StreamType.AudioStream:
-                        audioStream = strm as AudioStream;
+                        audioStream = stream as AudioStream;
                         break;
                     case StreamType.VideoStream:
-                        vstrm = strm;
+                        videoStream = stream;
                         break;
                 }
             }
 
-            exportVideoStream = new ExportStreamWrapper(vstrm);
+            exportVideoStream = new ExportStreamWrapper(videoStream);
             this.exportDefinition = exportDefinition;
 
             mpeg2Encoder = new IppEncoder(IppEncoders.MPEG2Encoder);
@@ -63,25 +63,25 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
             // delegate between the read and the write.
             add
             {
-                SV_MultiStageProgressHandler handler = _progress;
-                SV_MultiStageProgressHandler obj2;
+                SV_MultiStageProgressHandler observed = _progress;
+                SV_MultiStageProgressHandler expected;
                 do
                 {
-                    obj2 = handler;
-                    SV_MultiStageProgressHandler handler3 = (SV_MultiStageProgressHandler) Delegate.Combine(obj2, value);
-                    handler = Interlocked.CompareExchange(ref _progress, handler3, obj2);
-                } while (handler != obj2);
+                    expected = observed;
+                    SV_MultiStageProgressHandler updated = (SV_MultiStageProgressHandler) Delegate.Combine(expected, value);
+                    observed = Interlocked.CompareExchange(ref _progress, updated, expected);
+                } while (observed != expected);
             }
             remove
             {
-                SV_MultiStageProgressHandler handler = _progress;
-                SV_MultiStageProgressHandler obj2;
+                SV_MultiStageProgressHandler observed = _progress;
+                SV_MultiStageProgressHandler expected;
                 do
                 {
-                    obj2 = handler;
-                    SV_MultiStageProgressHandler handler3 = (SV_MultiStageProgressHandler) Delegate.Remove(obj2, value);
-                    handler = Interlocked.CompareExchange(ref _progress, handler3, obj2);
-                } while (handler != obj2);
+                    expected = observed;
+                    SV_MultiStageProgressHandler updated = (SV_MultiStageProgressHandler) Delegate.Remove(expected, value);
+                    observed = Interlocked.CompareExchange(ref _progress, updated, expected);
+                } while (observed != expected);
             }
         }
 
@@ -230,8 +230,8 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
             string menuPath = Path.Combine(stagingPath, "menu.m2v");
             Stream menuStream = File.Create(menuPath);
 
-            string m2vPath = null;
-            string audioTempPath = Path.Combine(stagingPath, "VIDEO_TS");
+            string vobPath = null;
+            string videoTsPath = Path.Combine(stagingPath, "VIDEO_TS");
 
             try
             {
@@ -272,8 +272,8 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                 const int menuNumFrames = 125;
                 for (int i = 0; i < menuNumFrames; i++)
                 {
-                    bool enc = mpeg2Encoder.Encode(slide, out bits);
-                    if (enc && bits.Length > 0)
+                    bool encoded = mpeg2Encoder.Encode(slide, out bits);
+                    if (encoded && bits.Length > 0)
                     {
                         try
                         {
@@ -295,11 +295,11 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
 
                 OnMessageAvailable("Multiplexing DVD menu");
                 string menuStage1Path = Path.Combine(stagingPath, "menu.mpg");
-                string audioPath = Path.Combine(stagingPath, "silence.ac3");
+                string silencePath = Path.Combine(stagingPath, "silence.ac3");
                 
                 // mplex needs an audio stream, so the silent AC3 file from the resources is muxed
                 // with the menu video.
-                var mplex = new MplexProcess(menuPath, audioPath, menuStage1Path);
+                var mplex = new MplexProcess(menuPath, silencePath, menuStage1Path);
                 mplex.Stage = 1;
                 mplex.TotalStages = 6;
                 mplex.StoreAllOutput = true;
@@ -361,21 +361,21 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                 Stream outStream = File.Create(outPath);
                 var maxSize = false;
 
-                VideoSample imageGrabFrame = null;
+                VideoSample readAheadFrame = null;
                 VideoSample currFrame = null;
                 Image loadedImage;
                 while (true)
                 {
                     // A sample read ahead during gap measurement is used first; the previous frame
                     // is released only now, after its duplicates have been encoded.
-                    if (imageGrabFrame != null)
+                    if (readAheadFrame != null)
                     {
                         if (currFrame != null)
                         {
                             currFrame.Release();
                             GC.Collect();
                         }
-                        currFrame = imageGrabFrame;
+                        currFrame = readAheadFrame;
                     }
                     else
                     {
@@ -394,7 +394,7 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                             continue;
                         }
                     }
-                    imageGrabFrame = null;
+                    readAheadFrame = null;
 
                     loadedImage = currFrame.RawImage;
 
@@ -469,8 +469,8 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                     gfx = Graphics.FromImage(videoFrame);
                     gfx.DrawImage(fitImage, new Point(offsetX, offsetY));
 
-                    bool enc = mpeg2Encoder.Encode(videoFrame, out bits);
-                    if (enc && bits.Length > 0)
+                    bool encoded = mpeg2Encoder.Encode(videoFrame, out bits);
+                    if (encoded && bits.Length > 0)
                     {
                         outStream.Write(bits, 0, bits.Length);
                         // Stops encoding once the elementary stream reaches 4 GiB (4*1024^3
@@ -487,25 +487,25 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                     {
                         long gap = 0;
                         // The next sample is fetched here only to measure the gap; it is kept in
-                        // imageGrabFrame and becomes currFrame on the next pass, so no sample is
+                        // readAheadFrame and becomes currFrame on the next pass, so no sample is
                         // read twice or lost.
-                        imageGrabFrame = exportVideoStream.GetNextSample(SvGetSampleParams.Default) as VideoSample;
+                        readAheadFrame = exportVideoStream.GetNextSample(SvGetSampleParams.Default) as VideoSample;
                         // Samples with no image are released and skipped here too.
-                        while (imageGrabFrame != null && imageGrabFrame.RawImage == null)
+                        while (readAheadFrame != null && readAheadFrame.RawImage == null)
                         {
-                            imageGrabFrame.Release();
-                            imageGrabFrame = exportVideoStream.GetNextSample(SvGetSampleParams.Default) as VideoSample;
+                            readAheadFrame.Release();
+                            readAheadFrame = exportVideoStream.GetNextSample(SvGetSampleParams.Default) as VideoSample;
                         }
-                        if (imageGrabFrame != null)
+                        if (readAheadFrame != null)
                         {
-                            gap = imageGrabFrame.TimeStamp.PlaybackTime - currFrame.TimeStamp.PlaybackTime;
+                            gap = readAheadFrame.TimeStamp.PlaybackTime - currFrame.TimeStamp.PlaybackTime;
                         }
                         else
                         {
                             // At the end of the stream the last frame is held for one nominal
                             // frame, which rounds to one frame and adds no copies.
                             gap = (long) nomDurationMicros;
-                            imageGrabFrame = null;
+                            readAheadFrame = null;
                         }
 
                         // Gap in microseconds divided by the nominal frame duration gives the
@@ -533,8 +533,8 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                             // Redraws the same fitted image at the same offset so each copy
                             // matches the first encoded frame.
                             gfx.DrawImage(fitImage, new Point(offsetX, offsetY));
-                            enc = mpeg2Encoder.Encode(videoFrame, out bits);
-                            if (enc && bits.Length > 0)
+                            encoded = mpeg2Encoder.Encode(videoFrame, out bits);
+                            if (encoded && bits.Length > 0)
                             {
                                 outStream.Write(bits, 0, bits.Length);
                                 if (outStream.Length > 4*1024.0*1024.0*1024.0)
@@ -579,13 +579,13 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                     return UserOperationResult.Failed;
                 }
 
-                m2vPath = Path.Combine(stagingPath, "video.vob");
+                vobPath = Path.Combine(stagingPath, "video.vob");
 
                 // MPEG-PS erase multiplexed result from last multiplexer run
-                if (File.Exists(m2vPath))
-                    File.Delete(m2vPath);
+                if (File.Exists(vobPath))
+                    File.Delete(vobPath);
 
-                string audioStreamPath = audioPath;
+                string audioStreamPath = silencePath;
 
                 if (audioStream != null)
                 {
@@ -597,22 +597,20 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                     audioPipeline.Run();
 
                     // If file is empty (it must contain at least MP2 headers) use the silent track
-                    var fi = new FileInfo(audioStreamPath);
-                    // An empty MP2 file means no audio was exported, so the silent track is used
-                    // instead.
-                    if (fi.Length == 0)
-                        audioStreamPath = audioPath; // no audio
+                    var audioFile = new FileInfo(audioStreamPath);
+                    if (audioFile.Length == 0)
+                        audioStreamPath = silencePath; // no audio
                 }
 
                 OnMessageAvailable("Multiplexing stream");
-                mplex = new MplexProcess(outPath, audioStreamPath, m2vPath);
+                mplex = new MplexProcess(outPath, audioStreamPath, vobPath);
                 mplex.Stage = 4;
                 mplex.TotalStages = 6;
                 mplex.StoreAllOutput = true;
                 if (!RunResponsiveProcess(mplex, true))
                 {
-                    if (File.Exists(m2vPath))
-                        File.Delete(m2vPath);
+                    if (File.Exists(vobPath))
+                        File.Delete(vobPath);
                     // On failure the audio file is deleted; this path can be the shared
                     // silence.ac3 resource when no audio was exported.
                     if (File.Exists(audioStreamPath))
@@ -634,26 +632,26 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                 string dvdOutPath = stagingPath;
 
                 OnMessageAvailable("Authoring DVD structure");
-                var dvda = new DVDAuthorProcess(dvdAuthXmlPath, dvdOutPath);
-                dvda.Stage = 5;
-                dvda.TotalStages = 6;
-                dvda.StoreAllOutput = true;
+                var dvdAuthor = new DVDAuthorProcess(dvdAuthXmlPath, dvdOutPath);
+                dvdAuthor.Stage = 5;
+                dvdAuthor.TotalStages = 6;
+                dvdAuthor.StoreAllOutput = true;
                 // dvdauthor gives no parsed progress, so its run is not reported and cannot be
                 // cancelled through the progress callback.
-                if (!RunResponsiveProcess(dvda, false))
+                if (!RunResponsiveProcess(dvdAuthor, false))
                 {
-                    if (Directory.Exists(audioTempPath))
-                        Directory.Delete(audioTempPath, true);
-                    if (File.Exists(m2vPath))
-                        File.Delete(m2vPath);
+                    if (Directory.Exists(videoTsPath))
+                        Directory.Delete(videoTsPath, true);
+                    if (File.Exists(vobPath))
+                        File.Delete(vobPath);
                     if (File.Exists(audioStreamPath))
                         File.Delete(audioStreamPath);
-                    Logger.WriteLine(LogLevel.Error, dvda.Error);
+                    Logger.WriteLine(LogLevel.Error, dvdAuthor.Error);
                     return UserOperationResult.Warning;
                 }
 
-                if (File.Exists(m2vPath))
-                    File.Delete(m2vPath);
+                if (File.Exists(vobPath))
+                    File.Delete(vobPath);
                 if (File.Exists(audioStreamPath))
                     File.Delete(audioStreamPath);
 
@@ -689,10 +687,10 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
             catch (CCTVModelException)
             {
                 OnMessageAvailable("Error authoring DVD");
-                if (Directory.Exists(audioTempPath))
-                    Directory.Delete(audioTempPath, true);
-                if (File.Exists(m2vPath))
-                    File.Delete(m2vPath);
+                if (Directory.Exists(videoTsPath))
+                    Directory.Delete(videoTsPath, true);
+                if (File.Exists(vobPath))
+                    File.Delete(vobPath);
                 return UserOperationResult.Warning;
             }
         }
@@ -844,13 +842,11 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                     try
                     {
                         int parsedProg = int.Parse(progString);
-                        double prog = 1.0;
                         // Sector counts at or above the estimate leave progress unchanged, so it
                         // never reaches or passes 1.0 here.
                         if (parsedProg < inputFileSectors)
                         {
-                            prog = parsedProg/(double) inputFileSectors;
-                            progress = prog;
+                            progress = parsedProg/(double) inputFileSectors;
                         }
                     }
                     catch (FormatException)

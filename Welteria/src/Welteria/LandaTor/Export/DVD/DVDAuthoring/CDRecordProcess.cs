@@ -374,23 +374,23 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                 
                 // If parsing fails the defaults stay, which gives progress 0. If only the total
                 // fails, the total stays 1 and the ratio is capped at 0.95.
-                int bytesWritten=0, bytesTotal=1;               
+                int mbWritten=0, mbTotal=1;               
 
                 try
                 {
-                    bytesWritten = Int32.Parse(strWritten);
-                    bytesTotal = Int32.Parse(strTotal);
+                    mbWritten = Int32.Parse(strWritten);
+                    mbTotal = Int32.Parse(strTotal);
                 }
                 catch
                 {
 
                 }                
                 
-                if (bytesTotal == 0) 	// happens when closing a DVD+RW that has already been finalized
-                    bytesTotal = 1;                
+                if (mbTotal == 0) 	// happens when closing a DVD+RW that has already been finalized
+                    mbTotal = 1;                
 
                 // progress is capped below 100% until the write has finished
-                progress = Math.Min(Math.Max(0, (double)bytesWritten / (double)bytesTotal), 0.95);                
+                progress = Math.Min(Math.Max(0, (double)mbWritten / mbTotal), 0.95);                
             }
 
             if (line.Contains("Fixating time:"))

@@ -66,8 +66,7 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
     {
       if (storeAllOutput && e != null && e.Data != null)
       {
-        if (storeAllOutput)
-          outputStringBuilder.Append(e.Data);
+        outputStringBuilder.Append(e.Data);
       }
       // Subclasses see every event, including the final one with null Data that marks the end of
       // the stream.
@@ -77,8 +76,7 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
     {
       if (storeAllOutput && e != null && e.Data != null)
       {
-        if (storeAllOutput)
-          errorStringBuilder.AppendLine(e.Data);
+        errorStringBuilder.AppendLine(e.Data);
       }
       OnErrorDataReceived(sender, e);
     }

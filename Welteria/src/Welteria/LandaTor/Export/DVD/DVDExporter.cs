@@ -34,7 +34,7 @@ namespace Welteria.LandaTor.Export.DVD
         {
             // Constructing the MPEG-2 encoder here makes an installation or licensing problem
             // surface when the exporter is created, not midway through an export.
-            IIppEncoder ie = new IppEncoder(IppEncoders.MPEG2Encoder);
+            new IppEncoder(IppEncoders.MPEG2Encoder);
         }
 
         public bool Init(ExportDefinition exportDefinition)
@@ -121,8 +121,8 @@ namespace Welteria.LandaTor.Export.DVD
                     dvdAuthorHost = new DVDAuthorHost(exportDefinition.Destination.StagingPath, exportDefinition);
 
 
-                    dvdAuthorHost.Progress += new SV_MultiStageProgressHandler(dvdAuthorWriter_Progress);
-                    dvdAuthorHost.MessageAvailable += new ExportEventHandler(dvdAuthorWriter_MessageAvailable);
+                    dvdAuthorHost.Progress += new SV_MultiStageProgressHandler(dvdAuthorHost_Progress);
+                    dvdAuthorHost.MessageAvailable += new ExportEventHandler(dvdAuthorHost_MessageAvailable);
                 }
                 catch (Exception ex)
                 {
@@ -144,7 +144,7 @@ namespace Welteria.LandaTor.Export.DVD
                 catch (Exception ex)
                 {
                     this.Exception = ex;
-                    errorMessage = ex.Message + Environment.NewLine + ex.StackTrace.ToString();
+                    errorMessage = ex.Message + Environment.NewLine + ex.StackTrace;
                     succeeded = false;
                     return;
                 }
@@ -165,12 +165,12 @@ namespace Welteria.LandaTor.Export.DVD
                 #endregion DVDAuthorHost.Create
 
                 #region MkisofsProcess.Start
-                MkisofsProcess mk = null;
+                MkisofsProcess mkisofs = null;
                 try
                 {
                     // The ISO is written to WelteriaPath.FullPath from the staging folder's
                     // contents.
-                    mk = new MkisofsProcess(exportDefinition.Destination.StagingPath, exportDefinition.Destination.WelteriaPath.FullPath);
+                    mkisofs = new MkisofsProcess(exportDefinition.Destination.StagingPath, exportDefinition.Destination.WelteriaPath.FullPath);
                 }
                 catch (ArgumentException aex)
                 {
@@ -181,14 +181,14 @@ namespace Welteria.LandaTor.Export.DVD
                 bool isoAborted = false;
                 SetMessage("Creating ISO9660 disk image");
 
-                mk.Start();
+                mkisofs.Start();
                 // Polls every 50 ms so that progress is reported and the abort flag is noticed
                 // while mkisofs runs.
                 do
                 {
-                    if (mk.Wait(50))
+                    if (mkisofs.Wait(50))
                         break;
-                    OnExportProgress(1, totalStages, mk.Progress);
+                    OnExportProgress(1, totalStages, mkisofs.Progress);
                     isoAborted = abortFlag;
                 } while (!isoAborted);
                 if (isoAborted)
@@ -196,13 +196,13 @@ namespace Welteria.LandaTor.Export.DVD
                     aborted = true;
                     // A partial image is deleted on abort so that no incomplete .iso is left
                     // behind.
-                    mk.Kill();
+                    mkisofs.Kill();
                     if (File.Exists(exportDefinition.Destination.WelteriaPath.FullPath))
                         File.Delete(exportDefinition.Destination.WelteriaPath.FullPath);
                     succeeded = false;
                     return;
                 }
-                if (mk.ExitCode != 0)
+                if (mkisofs.ExitCode != 0)
                 {
                     errorMessage = "Creating the ISO9660 disk image failed";
                     succeeded = false;
@@ -375,7 +375,7 @@ namespace Welteria.LandaTor.Export.DVD
         /// <summary>
         /// The event argument is ignored; the current text is read from the host.
         /// </summary>
-        void dvdAuthorWriter_MessageAvailable(ExportEventType t)
+        void dvdAuthorHost_MessageAvailable(ExportEventType t)
         {
             SetMessage(dvdAuthorHost.Message);
         }
@@ -395,11 +395,11 @@ namespace Welteria.LandaTor.Export.DVD
         /// The authoring host's own stage numbers are ignored; its whole run is reported as stage 0
         /// of the exporter's three stages. Returning true asks the host to stop.
         /// </summary>
-        bool dvdAuthorWriter_Progress(object sender, int stage, int totalStages, double percent)
+        bool dvdAuthorHost_Progress(object sender, int stage, int totalStages, double progress)
         {
             // this.totalStages is used rather than the parameter, so the exporter's 3-stage scale
             // always applies.
-            OnExportProgress(0, this.totalStages, percent);
+            OnExportProgress(0, this.totalStages, progress);
             return abortFlag;
         }
 
@@ -411,12 +411,12 @@ namespace Welteria.LandaTor.Export.DVD
                 // Each stage gets an equal 1/totalStages share of the overall bar. Stage 0 maps to
                 // 0..1/3 and stage 2 maps to 2/3..1. For example, stage 1 of 3 at progress 0.5
                 // gives 1/3 * 0.5 + 1/3 = 0.5 overall.
-                double normalisedTotalProgress = 1.0 / totalStages;
-                double normalisedStageStart = (double)stage / (double)totalStages;
+                double stageSize = 1.0 / totalStages;
+                double stageStart = (double)stage / totalStages;
 
-                double oTotalProgress = normalisedTotalProgress * progress + normalisedStageStart;
+                double totalProgress = stageSize * progress + stageStart;
 
-                ExportProgress(this, new EventArgs<double>(oTotalProgress));
+                ExportProgress(this, new EventArgs<double>(totalProgress));
                 // Returns the abort flag so progress callbacks can double as cancellation checks
                 // for the caller.
                 return abortFlag;

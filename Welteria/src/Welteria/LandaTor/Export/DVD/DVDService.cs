@@ -58,7 +58,7 @@ namespace Welteria.LandaTor.Export.DVD
                     else if (mcdbControl.DeviceIsBurner())
                     {
                         recordingDevices.Add(i);
-                        bool b = ReadyToBurn(i); // triggers initial device scan, not because we need the status, but because we need to block until complete
+                        ReadyToBurn(i); // triggers initial device scan, not because we need the status, but because we need to block until complete
                     }
                 }            
 
@@ -111,7 +111,7 @@ namespace Welteria.LandaTor.Export.DVD
 
                             // For example, 1000 of 4000 blocks gives 0.25. The value is not
                             // clamped, and an ImageSize of 0 gives a non-finite result.
-                            double progress = (double)actual / (double)total;
+                            double progress = (double)actual / total;
 
                             OnBurnProgress(progress);
 

@@ -3,18 +3,14 @@ using System.Windows.Forms;
 using Welteria.Export;
 using Welteria.LandaTor.Config;
 using Welteria.LandaTor.Export.DVD.DVDAuthoring;
-using MCDB;
 using System.IO;
 
 namespace Welteria.LandaTor.Export.DVD {
 	/// <summary>
-	/// Settings panel for DVD export options.
+	/// Settings panel for DVD export: picture layout and playback timing, each chosen with one
+	/// group of radio buttons.
 	/// </summary>
 	internal class DVDExporterSettingsPanel : UserControl {
-        /// <summary>
-        /// Settings panel for DVD export: picture layout and playback timing, each chosen with one
-        /// group of radio buttons.
-        /// </summary>
         public event ExportEventHandler ExportEvent;
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using FFMpegNet.AVFormat;
 using GarneVan;
-using Welteria.Logging;
 using System.Linq;
 using Welteria.CCTVModel;
 
@@ -40,16 +39,16 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
             if (exportDefinition == null)
                 return ExportDestination.ExportDestinationType.Unknown;
 
-            int num = GetFileExportersCount(exportDefinition);
+            int fileExportersCount = GetFileExportersCount(exportDefinition);
 
             // No exporters means either nothing to export or no data in time period 
             // of all selected streams, so not knowing
-            if(num <= 0)
+            if(fileExportersCount <= 0)
                 return ExportDestination.ExportDestinationType.Unknown;
 
-            // If only one message then means exporting just one file, which means the 
+            // If only one exporter then means exporting just one file, which means the 
             // destination is a file not a folder
-            if(num == 1)
+            if(fileExportersCount == 1)
                 return ExportDestination.ExportDestinationType.File;
             
             return ExportDestination.ExportDestinationType.Folder;
@@ -115,16 +114,13 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
                     );
             }
 
-            ExportDefinition newExportDefinition =
-                new ExportDefinition(
+            return new ExportDefinition(
                     exportDefinition.StartTime,
                     exportDefinition.EndTime,
                     exportDefinition.HourCorrection,
                     streams,
                     exportDefinition.Configuration,
                     exportDestination);
-
-            return newExportDefinition;
         }
 
 
@@ -194,12 +190,10 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
             List<IStream> audioVideoStreams = GetStreamsInGroup(streams);
 
             // Streams that are not in audio / video pair
-            IStream[] stripedStreams = streams.Except(audioVideoStreams).ToArray();
+            IStream[] unpairedStreams = streams.Except(audioVideoStreams).ToArray();
 
             // Count the audio / video pairs grouped by stream name plus the unpaired streams
-            int nGrouped = audioVideoStreams.GroupBy(s => s.Name).Count() + stripedStreams.Count();
-
-            return nGrouped;
+            return audioVideoStreams.GroupBy(s => s.Name).Count() + unpairedStreams.Count();
         }
 
 
@@ -244,7 +238,7 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
             List<IStream> audioVideoStreams = GetStreamsInGroup(streams);
 
             // Streams that are not in audio / video pair
-            IStream[] stripedStreams = streams.Except(audioVideoStreams).ToArray();
+            IStream[] unpairedStreams = streams.Except(audioVideoStreams).ToArray();
 
             var grouped = audioVideoStreams
                .GroupBy(s => s.Name);
@@ -260,7 +254,7 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
                 }
             }
 
-            foreach (IStream stream in stripedStreams)
+            foreach (IStream stream in unpairedStreams)
             {
                 ExportDefinition newExportDefinition = CreateFromStreams(new IStream[]{stream}, exportDefinition);
                 FFMpegFileExporter fileExporter = new FFMpegFileExporter(newExportDefinition);

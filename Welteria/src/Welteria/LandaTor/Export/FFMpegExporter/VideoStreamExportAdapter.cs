@@ -17,7 +17,7 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
     class VideoStreamExportAdapter : GarneVan.IFrameSource
     {
         bool multipleOf4;
-        VideoSampleDescription videoSampleDesription;
+        VideoSampleDescription videoSampleDescription;
 
         Welteria.CCTVModel.VideoStream stream;
         Welteria.CCTVModel.VideoSample currentSample;
@@ -55,29 +55,29 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
             this.layout = exportDefinition.Configuration.Layout;
             this.multipleOf4 = multipleOf4;
 
-            VideoSample tmpSample = null;
+            VideoSample firstSample = null;
             try
             {
                 // If the start time lies before the start of the stream, the first sample the
                 // stream has is used instead.
-                tmpSample = stream.GoToTime(new SvSeekParams(this.startTime)) as VideoSample;
+                firstSample = stream.GoToTime(new SvSeekParams(this.startTime)) as VideoSample;
             }
             catch (Welteria.CCTVModel.EndOfStreamBeforeStartException)
             {
-                tmpSample = stream.GetNextSample(SvGetSampleParams.Default) as VideoSample;
+                firstSample = stream.GetNextSample(SvGetSampleParams.Default) as VideoSample;
             }
 
             // A seek can land on an invalid sample, so the sample after it is tried once.
-            if (tmpSample.SampleState == SampleState.Invalid)
-                tmpSample = stream.GetNextSample(SvGetSampleParams.Default) as VideoSample;
+            if (firstSample.SampleState == SampleState.Invalid)
+                firstSample = stream.GetNextSample(SvGetSampleParams.Default) as VideoSample;
             // Every frame's Pts is measured from this time, so the first exported frame has Pts 0.
-            firstAvailableSampleTime = tmpSample.TimeStamp;
+            firstAvailableSampleTime = firstSample.TimeStamp;
 
             // The description is taken after the transform because the encoder sees transformed
             // frames, not the raw camera size.
-            tmpSample = layout.Transform(tmpSample, exportDefinition.HourCorrection);
-            this.videoSampleDesription = tmpSample.Description;
-            tmpSample.Release();
+            firstSample = layout.Transform(firstSample, exportDefinition.HourCorrection);
+            this.videoSampleDescription = firstSample.Description;
+            firstSample.Release();
 
             try
             {
@@ -96,33 +96,29 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
 
         private AVVideoFrame MakeFrameFromSample(VideoSample sample)
         {
-            // Assumes 3 bytes per pixel. At 640x480 that is 921,600 bytes, copied row by row as
-            // the bitmap's rows are padded to its stride.
-            int bufferSize = sample.RawImage.Width * sample.RawImage.Height * 3;
-            AVVideoFrame ret = new AVVideoFrame(AVPixelFormat.AV_PIX_FMT_BGR24, sample.RawImage.Width, sample.RawImage.Height);
-
-            int size = bufferSize;
-            int allocatedSize = ret.Size;
+            AVVideoFrame frame = new AVVideoFrame(AVPixelFormat.AV_PIX_FMT_BGR24, sample.RawImage.Width, sample.RawImage.Height);
 
             BitmapData data = sample.RawImage.LockBits(new Rectangle(0, 0, sample.RawImage.Width, sample.RawImage.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, sample.RawImage.PixelFormat);
 
+            // Assumes 3 bytes per pixel, copied row by row as the bitmap's rows are padded to its
+            // stride.
             int rowSize = sample.RawImage.Width * 3;
             for (int row = 0; row < sample.RawImage.Height; row++)
-                CopyMemory(ret.GetData(0) + row * ret.GetLineSize(0), data.Scan0 + row * data.Stride, (uint)rowSize);
+                CopyMemory(frame.GetData(0) + row * frame.GetLineSize(0), data.Scan0 + row * data.Stride, (uint)rowSize);
 
             sample.RawImage.UnlockBits(data);
             // PlaybackTime ticks are 100 ns, so dividing by 10,000 gives milliseconds. For
             // example, a difference of 400,000 ticks gives Pts 40.
-            ret.Pts = (long)((sample.TimeStamp.PlaybackTime - firstAvailableSampleTime.PlaybackTime) / 10000.0);
+            frame.Pts = (long)((sample.TimeStamp.PlaybackTime - firstAvailableSampleTime.PlaybackTime) / (double)TimeSpan.TicksPerMillisecond);
             
-            return ret;
+            return frame;
         }
 
         public VideoSampleDescription Description
         {
             get
             {
-                return this.videoSampleDesription;
+                return this.videoSampleDescription;
             }
         }
 
@@ -159,19 +155,19 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
                     if (multipleOf4)
                     {
                         // Ensure image is multiple of 4
-                        Math.DivRem(transformedSample.Image.Width, 4, out int xom4);
-                        Math.DivRem(transformedSample.Image.Height, 4, out int yom4);
-                        if (xom4 != 0) xom4 = 4 - xom4;
-                        if (yom4 != 0) yom4 = 4 - yom4;
-                        if (xom4 != 0 || yom4 != 0)
+                        Math.DivRem(transformedSample.Image.Width, 4, out int xPadding);
+                        Math.DivRem(transformedSample.Image.Height, 4, out int yPadding);
+                        if (xPadding != 0) xPadding = 4 - xPadding;
+                        if (yPadding != 0) yPadding = 4 - yPadding;
+                        if (xPadding != 0 || yPadding != 0)
                         {
-                            int width = transformedSample.Image.Width + xom4;
-                            int height = transformedSample.Image.Height + yom4;
+                            int width = transformedSample.Image.Width + xPadding;
+                            int height = transformedSample.Image.Height + yPadding;
                             var desc = new VideoSampleDescription(width, height, transformedSample.Description.Planes, transformedSample.Description.Width, transformedSample.Description.Height, transformedSample.Description.Format);
                             var bmp = new Bitmap(width, height, transformedSample.Image.PixelFormat);
-                            var graph = Graphics.FromImage(bmp);
-                            graph.DrawImageUnscaled(transformedSample.Image, xom4 / 2, yom4 / 2);
-                            graph.Dispose();
+                            var graphics = Graphics.FromImage(bmp);
+                            graphics.DrawImageUnscaled(transformedSample.Image, xPadding / 2, yPadding / 2);
+                            graphics.Dispose();
                             var newSample = new VideoSample(null, transformedSample.Parent, desc, transformedSample.TimeStamp, bmp);
                             transformedSample.Dispose();
                             currentSample = newSample;

@@ -3,7 +3,6 @@ using GarneVan;
 using FFMpegNet;
 using FFMpegNet.AVCodec;
 using Welteria.CCTVModel;
-using Welteria.Logging;
 using System.Runtime.InteropServices;
 using FFMpegNet.AVUtil;
 
@@ -102,7 +101,7 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
                  * AudioSampleDescription.Channels);
 
             AVAudioFrame frame = new AVAudioFrame(AVSampleFormat.AV_SAMPLE_FMT_S16,
-                nSamples, (int)AudioSampleDescription.Channels, AudioSampleDescription.SampleRate);
+                nSamples, AudioSampleDescription.Channels, AudioSampleDescription.SampleRate);
             // A remainder in that division, or padding in the frame, would leave the buffer partly
             // filled, so any mismatch is rejected.
             if (dataLength != frame.Size)
@@ -115,8 +114,7 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
             // frame pts is just frame timestamp in ms, using timebase of 1/1000.
             long playbackTimeMS = (long)((sample.TimeStamp.PlaybackTime - firstAvailableSampleTime.PlaybackTime) / (double)TimeSpan.TicksPerMillisecond);
             // Milliseconds are rescaled to sample ticks, so 1500 ms at 8000 Hz gives pts 12000.
-            long pts = AVRational.RescaleQ(playbackTimeMS, msTimebase, timeBase);
-            frame.Pts = pts;
+            frame.Pts = AVRational.RescaleQ(playbackTimeMS, msTimebase, timeBase);
     
 
             return frame;

@@ -55,8 +55,8 @@ namespace Welteria.LandaTor.Export.FileSetExporter
             {
                 // Refuses a non-empty folder, so frame files never overwrite or mix with existing
                 // files.
-                IEnumerable<String> ages = Directory.EnumerateFileSystemEntries(this.ExportDefinition.Destination.WelteriaPath.FullPath);
-                if (ages.Count() > 0)
+                IEnumerable<String> entries = Directory.EnumerateFileSystemEntries(this.ExportDefinition.Destination.WelteriaPath.FullPath);
+                if (entries.Count() > 0)
                 {
                     return TaskResult.Failed("Output folder is not empty.");
                 }
@@ -152,21 +152,21 @@ namespace Welteria.LandaTor.Export.FileSetExporter
 
         private TaskResult ExportStream(IStream stream, string folderName)
         {
-            ISample startingSample = null;
+            ISample currentSample = null;
             try
             {
-                startingSample = stream.GoToTime(new SvSeekParams(this.ExportDefinition.StartTime, SvGetSampleParams.Default));
+                currentSample = stream.GoToTime(new SvSeekParams(this.ExportDefinition.StartTime, SvGetSampleParams.Default));
             }
             catch (Welteria.CCTVModel.EndOfStreamBeforeStartException)
             {
-                startingSample = stream.GetNextSample(SvGetSampleParams.Default);
+                currentSample = stream.GetNextSample(SvGetSampleParams.Default);
             }
 
             // One retry with the next sample. If that is also invalid or null, the stream fails.
-            if (startingSample == null || startingSample.SampleState != SampleState.Valid)
+            if (currentSample == null || currentSample.SampleState != SampleState.Valid)
             {
-                startingSample = stream.GetNextSample(SvGetSampleParams.Default);
-                if (startingSample == null || startingSample.SampleState != SampleState.Valid)
+                currentSample = stream.GetNextSample(SvGetSampleParams.Default);
+                if (currentSample == null || currentSample.SampleState != SampleState.Valid)
                     return TaskResult.Failed("Could not obtain starting sample from stream");
             }
 
@@ -187,16 +187,15 @@ namespace Welteria.LandaTor.Export.FileSetExporter
             } 
 
             int onOperationNotDoneCounter = 0;
-            // Despite its name, this holds the range in 100 ns ticks, so progress is a fraction
-            // from 0 to 1.
-            double totalSeconds = this.ExportDefinition.EndTime.PlaybackTime - this.ExportDefinition.StartTime.PlaybackTime;
-            double currentPercent = 0.0;
+            // The range in 100 ns ticks, so progress is a fraction from 0 to 1.
+            double totalTicks = this.ExportDefinition.EndTime.PlaybackTime - this.ExportDefinition.StartTime.PlaybackTime;
+            double currentProgress = 0.0;
             int frameNumber = 0;
             string filename = null;
             // The end time is exclusive here. A sample exactly at EndTime is not exported.
-            while (startingSample != null && startingSample.SampleState == SampleState.Valid && startingSample.TimeStamp.PlaybackTime < this.ExportDefinition.EndTime.PlaybackTime)
+            while (currentSample != null && currentSample.SampleState == SampleState.Valid && currentSample.TimeStamp.PlaybackTime < this.ExportDefinition.EndTime.PlaybackTime)
             {
-                VideoSample sample = startingSample as VideoSample;
+                VideoSample sample = currentSample as VideoSample;
                 if (sample == null)
                 {
                     if (dataFile != null)
@@ -205,7 +204,7 @@ namespace Welteria.LandaTor.Export.FileSetExporter
                 }
 
                 if (dataFile != null)
-                    dataFile.WriteLine(this.GetDataLine(startingSample));
+                    dataFile.WriteLine(this.GetDataLine(currentSample));
 
                 // File names are six-digit zero-padded numbers starting at 000000, so they sort in
                 // frame order.
@@ -234,15 +233,15 @@ namespace Welteria.LandaTor.Export.FileSetExporter
                 }
                 catch (ExternalException exception)
                 {
-                    DriveInfo[] @diarray = DriveInfo.GetDrives();
-                    foreach (DriveInfo dinf in @diarray)
+                    DriveInfo[] drives = DriveInfo.GetDrives();
+                    foreach (DriveInfo drive in drives)
                     {
                         // A save error is treated as running out of space only when some ready
                         // drive has less than 1 MB free. Any other save error is logged and the
                         // export carries on.
-                        if (dinf.IsReady && dinf.AvailableFreeSpace < 1048576) // 1 MB free space.
+                        if (drive.IsReady && drive.AvailableFreeSpace < 1048576) // 1 MB free space.
                         {
-                            startingSample.Release();
+                            currentSample.Release();
                             GC.Collect();
                             if (dataFile != null)
                                 dataFile.Close();
@@ -254,10 +253,10 @@ namespace Welteria.LandaTor.Export.FileSetExporter
                 }
 
                 frameNumber++;
-                startingSample.Release();
+                currentSample.Release();
                 sample.Dispose();
                 sample = null;
-                startingSample = null;
+                currentSample = null;
                 // Forces collection after each frame so bitmap memory does not build up over long
                 // exports.
                 GC.Collect();              
@@ -267,7 +266,7 @@ namespace Welteria.LandaTor.Export.FileSetExporter
                 readNextSample:
                 try
                 {
-                  startingSample = stream.GetNextSample(SvGetSampleParams.Default);
+                  currentSample = stream.GetNextSample(SvGetSampleParams.Default);
                 }
                 catch (EndOfStreamAfterEndException)
                 {
@@ -285,14 +284,14 @@ namespace Welteria.LandaTor.Export.FileSetExporter
                 }
 
                 // A stream may also answer null at its end.
-                if (startingSample == null)
+                if (currentSample == null)
                     break;
 
                 // Test for cancelled.
-                currentPercent = (startingSample.TimeStamp.PlaybackTime - this.ExportDefinition.StartTime.PlaybackTime) / totalSeconds;
+                currentProgress = (currentSample.TimeStamp.PlaybackTime - this.ExportDefinition.StartTime.PlaybackTime) / totalTicks;
                 // Returning true from a handler cancels the export. The data sheet is closed
                 // first.
-                if (this.OnProgressChanged(currentPercent))
+                if (this.OnProgressChanged(currentProgress))
                 {
                     if (dataFile != null)
                         dataFile.Close();

@@ -209,16 +209,16 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
             byte[] bits;
 
             var dvdformat = "PAL";
-            // Nominal frame duration in microseconds: 400,000 for PAL and 333,333.3 for NTSC, used
+            // Nominal frame duration in 100 ns ticks: 400,000 for PAL and 333,333.3 for NTSC, used
             // to turn timestamp gaps into frame counts.
-            double nomDurationMicros = 400000;
+            double nomDurationTicks = 400000;
 
             // Only a height of 480 selects NTSC; every other height is treated as PAL and picks
             // the PAL resource set.
             if (imageHeight == 480)
             {
                 dvdformat = "NTSC";
-                nomDurationMicros = 333333.3;
+                nomDurationTicks = 333333.3;
             }
 
             ExtractResources(stagingPath, dvdformat);
@@ -504,15 +504,15 @@ namespace Welteria.LandaTor.Export.DVD.DVDAuthoring
                         {
                             // At the end of the stream the last frame is held for one nominal
                             // frame, which rounds to one frame and adds no copies.
-                            gap = (long) nomDurationMicros;
+                            gap = (long) nomDurationTicks;
                             readAheadFrame = null;
                         }
 
-                        // Gap in microseconds divided by the nominal frame duration gives the
-                        // frame count; e.g. a 2,000,000 us gap at PAL's 400,000 us per frame
+                        // Gap in 100 ns ticks divided by the nominal frame duration gives the
+                        // frame count; e.g. a 2,000,000-tick gap at PAL's 400,000 ticks per frame
                         // rounds to 5, so the frame already written plus 4 copies fill the span. A
                         // gap under half a frame rounds to 0 and adds no copies.
-                        int duplicateFrames = (int) Math.Round(gap/nomDurationMicros);
+                        int duplicateFrames = (int) Math.Round(gap/nomDurationTicks);
 
                         Logger.WriteLine(LogLevel.Debug, "DVD Export > duplicateFrames = {0}", duplicateFrames);
 

@@ -17,4 +17,3 @@ namespace Welteria.LandaTor.Plugins { }
 namespace Welteria.LandaTor.XML { }
 namespace Welteria.LandaTor.MVC.View { }
 namespace SMARTDOT.MDbase { }
-namespace MCDB { }

@@ -316,11 +316,11 @@ namespace Welteria.LandaTor.Export.FFMpegExporter
 
         public event TaskProgress ProgressChanged;
 
-        protected virtual bool OnProgressChanged(double v)
+        protected virtual bool OnProgressChanged(double progress)
         {
             if (this.ProgressChanged != null)
             {
-                return this.ProgressChanged(v);
+                return this.ProgressChanged(progress);
             }
             // With no listener, false is returned, which means the export is never cancelled.
             return false;

@@ -306,10 +306,10 @@ namespace Welteria.LandaTor.Export.FileSetExporter
 
         public event TaskProgress ProgressChanged;
 
-        protected virtual bool OnProgressChanged(double v)
+        protected virtual bool OnProgressChanged(double progress)
         {
             if (this.ProgressChanged != null)
-                return this.ProgressChanged(v);
+                return this.ProgressChanged(progress);
             else
                 return false;
         }

@@ -41,18 +41,18 @@ namespace Welteria.FileOpenWizard
             videoSearchWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(videoSearchWorker_RunWorkerCompleted);
             videoSearchWorker.ProgressChanged += new ProgressChangedEventHandler(videoSearchWorker_ProgressChanged);
             
-            List<DecoderInfo> DecoderInfoList = new List<DecoderInfo>();
+            List<DecoderInfo> decoderInfoList = new List<DecoderInfo>();
             
             // Non-generic decoders are inserted at the front, so their rules are added first.
             // Generic decoders come after them in their original order. Non-generic decoders end
             // up in reverse of their collection order.
             foreach (DecoderInfo d in decoderCollection.Decoders)
                 if (d.IsGeneric)
-                    DecoderInfoList.Add(d);
+                    decoderInfoList.Add(d);
                 else
-                    DecoderInfoList.Insert(0, d);
+                    decoderInfoList.Insert(0, d);
 
-            foreach (DecoderInfo d in DecoderInfoList)
+            foreach (DecoderInfo d in decoderInfoList)
             {
                 // Decoders flagged ProhibitWizard contribute no search rules.
                 if (d.ProhibitWizard)
@@ -77,9 +77,9 @@ namespace Welteria.FileOpenWizard
             }
         }
 
-        public bool AddRule(DecoderInfo decoderId, int ruleNumber, string ruleText)
+        public bool AddRule(DecoderInfo decoder, int ruleNumber, string ruleText)
         {
-            VideoSearchRule r = VideoSearchRule.Make(decoderId, ruleNumber, ruleText);
+            VideoSearchRule r = VideoSearchRule.Make(decoder, ruleNumber, ruleText);
             if (r == null)
                 return false;
 
@@ -429,7 +429,7 @@ namespace Welteria.FileOpenWizard
                 VideoCandidate[] videoCandidateArray = progressChangedArgs[0] as VideoCandidate[];
 
                 // Index 1 is always the bool flag set in DoWork, so this unboxing cast is exact.
-                bool thisisprobablyTheLastChange = (bool)progressChangedArgs[1];
+                bool probablyTheLastTime = (bool)progressChangedArgs[1];
 
                 // As this decoder has found something of interest it gets to go in the list in place of the generic decoder
                 if (videoCandidateArray.Length > 0)
@@ -441,7 +441,7 @@ namespace Welteria.FileOpenWizard
                         // bar moves as each candidate is queried.
                         int intermediateProgress = pastProgress + ((newPercentage - pastProgress) * (i + 1) / (videoCandidateArray.Length));
 
-                        this.videoCandidateQueue.Enqueue(new VideoCandidateWithProgress(videoCandidateArray[i], intermediateProgress, thisisprobablyTheLastChange));                        
+                        this.videoCandidateQueue.Enqueue(new VideoCandidateWithProgress(videoCandidateArray[i], intermediateProgress, probablyTheLastTime));                        
                     }
                 }
                 else
@@ -450,7 +450,7 @@ namespace Welteria.FileOpenWizard
                     // An empty batch still queues an entry with a null candidate. Otherwise the
                     // progress value and the last-batch flag of a rule that found nothing would be
                     // lost.
-                    this.videoCandidateQueue.Enqueue(new VideoCandidateWithProgress(null, newPercentage, thisisprobablyTheLastChange));                
+                    this.videoCandidateQueue.Enqueue(new VideoCandidateWithProgress(null, newPercentage, probablyTheLastTime));                
                 }
 
                 // Must be updated after the batch is queued, because the interpolation above reads
@@ -493,7 +493,7 @@ namespace Welteria.FileOpenWizard
                             // listed only if its own decoder reports Success for that file.
                             Decoder.QueryResult queryResult = decoder.Query(v.Files[0].Path, QueryMode.DoNotUse_4x3x30);
 
-                            if (queryResult.QueryResultValue == CCTVModel.QueryResult.Success && queryResult.QueryResultValue == CCTVModel.QueryResult.Success && videoForm != null)
+                            if (queryResult.QueryResultValue == CCTVModel.QueryResult.Success && videoForm != null)
                             {
                                 videoForm.Progress = currentVideoCandidate.Progress;
                                 v.LoadConfidence = 50;
@@ -677,7 +677,7 @@ namespace Welteria.FileOpenWizard
                 videoForm.Hide();
 
             if (message != null)
-                UserMessage.Show((IWin32Window)owner, message, "Open Video Wizard");
+                UserMessage.Show(owner, message, "Open Video Wizard");
             active = false;
             // Every exit path raises the event with a null selection, so listeners always learn
             // the wizard has ended.

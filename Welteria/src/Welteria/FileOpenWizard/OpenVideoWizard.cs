@@ -482,9 +482,9 @@ namespace Welteria.FileOpenWizard
                         // Only run one query at a time, wait until finished!
                         currentVideoCandidate = this.videoCandidateQueue.Dequeue();
 
-                        // VideoCandiate is null for entries that carry only progress and the
+                        // VideoCandidate is null for entries that carry only progress and the
                         // last-batch flag. Those entries are handled by the block after this if.
-                        VideoCandidate v = currentVideoCandidate.VideoCandiate;
+                        VideoCandidate v = currentVideoCandidate.VideoCandidate;
 
                         if (v != null)
                         {

@@ -12,20 +12,20 @@ namespace Welteria.FileOpenWizard
         /// Carries a candidate from the searching thread with the progress so far. Last marks the
         /// final report.
         /// </summary>
-        private VideoCandidate videoCandiate;
+        private VideoCandidate videoCandidate;
         private int progress;
         private bool last;
 
-        public VideoCandidateWithProgress(VideoCandidate videoCandiate, int progress, bool last)
+        public VideoCandidateWithProgress(VideoCandidate videoCandidate, int progress, bool last)
         {
-            this.videoCandiate = videoCandiate;
+            this.videoCandidate = videoCandidate;
             this.progress = progress;
             this.last = last;
         }
 
-        public VideoCandidate VideoCandiate
+        public VideoCandidate VideoCandidate
         {
-            get { return this.videoCandiate; }
+            get { return this.videoCandidate; }
         }
 
         public int Progress

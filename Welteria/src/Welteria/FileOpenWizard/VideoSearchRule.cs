@@ -46,10 +46,10 @@ namespace Welteria.FileOpenWizard
 		/// <summary>
 		/// Make a search rule object, given a sequence of VideoPathRule strings separated by | characters.
 		/// </summary>
-		/// <param name="decoderId">The decoder object this rule belongs to (this is used to check field syntax).</param>
+		/// <param name="decoder">The decoder object this rule belongs to (this is used to check field syntax).</param>
 		/// <param name="source">The source string.</param>
 		/// <returns>The rule, or null if the source string is bad.</returns>
-		public static VideoSearchRule Make(DecoderInfo decoderId, int ruleNumber, string source)
+		public static VideoSearchRule Make(DecoderInfo decoder, int ruleNumber, string source)
 		{
 			List<PatternPart> parts = new List<PatternPart>();
 			List<VideoPathRule> rules = new List<VideoPathRule>();
@@ -96,7 +96,7 @@ namespace Welteria.FileOpenWizard
 			}
 
             VideoSearchRule ret = new VideoSearchRule(rules.ToArray());
-			ret.decoder = decoderId;
+			ret.decoder = decoder;
 			ret.decoderRuleNumber = ruleNumber;
 			return ret;
 		}
@@ -168,17 +168,17 @@ namespace Welteria.FileOpenWizard
                 resultant = new List<PatternPartValueListWithFile>(); 
 
                 // Iterate all previous (not necessarily good) rule matches.
-                foreach (PatternPartValueListWithFile proFile in accumulatedResults)
+                foreach (PatternPartValueListWithFile previousMatch in accumulatedResults)
                 {
                     // Look for good attempts from the previous match.
-                    List<PatternPartValueListWithFile> iterationResult = rule.FindFiles(folder, proFile.List);
+                    List<PatternPartValueListWithFile> iterationResult = rule.FindFiles(folder, previousMatch.List);
 
                     // add any possible match results to the full not-yet-complete list
                     foreach(PatternPartValueListWithFile res in iterationResult)
                     {
                         // Previous links each match to the one it extended, forming a chain back
                         // to the first rule's file.
-                        res.Previous = proFile;
+                        res.Previous = previousMatch;
                         resultant.Add(res);
                     }
                 }
@@ -240,7 +240,7 @@ namespace Welteria.FileOpenWizard
 
                         foreach(CachedFile f in totalFiles)
                         {
-                            bFound = ((object) f == (object) ppv.File);
+                            bFound = (f == ppv.File);
                             if (bFound)
                             {
                                 break;

@@ -88,9 +88,9 @@ namespace Welteria.FileOpenWizard
         /// <returns>The rule list... or a empty list.</returns>
         public List<PatternPartValueListWithFile> FindFiles(CachedFolder folder, PatternPartValueList context)
         {
-            List<PatternPartValueListWithFile> r = new List<PatternPartValueListWithFile>();
-            FindFilesInternal(folder, 0, context, r);
-            return r;
+            List<PatternPartValueListWithFile> result = new List<PatternPartValueListWithFile>();
+            FindFilesInternal(folder, 0, context, result);
+            return result;
         }
 
         private void FindFilesInternal(CachedFolder basePath, int depth, PatternPartValueList context, List<PatternPartValueListWithFile> result)
@@ -112,8 +112,7 @@ namespace Welteria.FileOpenWizard
                 }
 
                 // Get new folder. Accumulate base.
-                CachedFolder newfolder = currentBase.GetSubFolder(resolvedPath);
-                currentBase = newfolder;
+                currentBase = currentBase.GetSubFolder(resolvedPath);
 
                 // Return right away if our path does not exist
                 if (currentBase == null)
@@ -128,20 +127,20 @@ namespace Welteria.FileOpenWizard
 
                 // Each subfolder whose name matches the pattern extends the context and recurses
                 // with the next depth, so one rule can yield many matches.
-                foreach (CachedFolder x in currentBase.GetSubFolders())
+                foreach (CachedFolder subFolder in currentBase.GetSubFolders())
                 {
-                    string folderName = x.FolderName;
-                    PatternPartValueList l = pat.Match(folderName, 0, folderName.Length, context);
+                    string folderName = subFolder.FolderName;
+                    PatternPartValueList folderContext = pat.Match(folderName, 0, folderName.Length, context);
 
-                    if (l != null)
+                    if (folderContext != null)
                     {
-                        string resolvedPath = pat.Resolve(l);
+                        string resolvedPath = pat.Resolve(folderContext);
 
                         if (resolvedPath != null)
                         {
                             CachedFolder newfolder = currentBase.GetSubFolder(resolvedPath);
 
-                            FindFilesInternal(newfolder, depth + 1, l, result);
+                            FindFilesInternal(newfolder, depth + 1, folderContext, result);
                         }
                     }
                 }

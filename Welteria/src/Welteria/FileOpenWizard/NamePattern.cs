@@ -32,13 +32,13 @@ namespace Welteria.FileOpenWizard
             // we need a string for every one, if we have no value...
             for (int i = 0; i < patternPart.Length; i++)
             {
-                string p = patternPart[i].Resolve(context);
-                if (p == null)
+                string resolved = patternPart[i].Resolve(context);
+                if (resolved == null)
                 {
                     return null;
                 }
 
-                sb.Append(p);
+                sb.Append(resolved);
             }
 
             return sb.ToString();
@@ -142,14 +142,14 @@ namespace Welteria.FileOpenWizard
         /// <param name="source"></param>
         /// <param name="startIndex"></param>
         /// <param name="length"></param>
-        /// <param name="preceedingContext"></param>
+        /// <param name="precedingContext"></param>
         /// <returns></returns>
-        public PatternPartValueList Match(string source, int startIndex, int length, PatternPartValueList preceedingContext)
+        public PatternPartValueList Match(string source, int startIndex, int length, PatternPartValueList precedingContext)
         {
             // we may change the context, but make a new list if we need to do so.
             // we store the changes in the final 'context' list, but for efficiency
-            // only clone 'preceedingContext' first time this list is changed.
-            PatternPartValueList context = preceedingContext;
+            // only clone 'precedingContext' first time this list is changed.
+            PatternPartValueList context = precedingContext;
 
             // an empty pattern matches no name, as it resolves to none.
             if (patternPart.Length == 0)
@@ -238,9 +238,9 @@ namespace Welteria.FileOpenWizard
                         }
 
                         // entry in context
-                        // 'myContext' is 'context' or a clone of it, that we can edit in
+                        // 'context' is 'precedingContext' or a clone of it, that we can edit in
                         context = PatternPartValueList.Add(context, pp, source.Substring(matchStart[i], pp.MinSize));
-                        // could not update 'myContext'
+                        // could not update 'context'
                         if (context == null)
                         {
                             return null;
@@ -314,9 +314,9 @@ namespace Welteria.FileOpenWizard
                     }
 
                     // entry in context
-                    // 'myContext' is 'context' or a clone of it, that we can edit in
+                    // 'context' is 'precedingContext' or a clone of it, that we can edit in
                     context = PatternPartValueList.Add(context, pp, source.Substring(newStart, pp.MinSize));
-                    // could not update 'myContext'
+                    // could not update 'context'
                     if (context == null)
                     {
                         return null;
@@ -362,9 +362,9 @@ namespace Welteria.FileOpenWizard
                     }
 
                     // entry in context
-                    // 'myContext' is 'context' or a clone of it, that we can edit in
+                    // 'context' is 'precedingContext' or a clone of it, that we can edit in
                     context = PatternPartValueList.Add(context, current, source.Substring(currentStart, currentMatch));
-                    // could not update 'myContext'
+                    // could not update 'context'
                     if (context == null)
                     {
                         return null;

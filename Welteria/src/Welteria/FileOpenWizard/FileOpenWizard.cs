@@ -156,7 +156,7 @@ namespace Welteria.FileOpenWizard
             {
                 // Matching is by reference, so an equal but distinct DecoderInfo instance becomes
                 // a separate candidate.
-                if ((object)candidate[i].Decoder == (object)decoder)
+                if (candidate[i].Decoder == decoder)
                 {
                     // A repeat decoder may raise its confidence but keeps its list position, so
                     // the order can stop being highest first after an update.

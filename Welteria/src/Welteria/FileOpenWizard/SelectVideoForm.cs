@@ -82,20 +82,20 @@ namespace Welteria.FileOpenWizard
 					ListViewItem lvi = fileListView.Items[i];
 					// Each row's Tag holds its candidates sorted by falling confidence, so element
 					// 0 is the best and decides the row's order.
-					List<VideoCandidate> lvo = lvi.Tag as List<VideoCandidate>;
+					List<VideoCandidate> candidates = lvi.Tag as List<VideoCandidate>;
 
 					bool updated = false;
-					for (int j = lvo.Count-1 ; j >= 0 ; j--)
+					for (int j = candidates.Count-1 ; j >= 0 ; j--)
 					{
-						VideoCandidate item = lvo[j];
+						VideoCandidate item = candidates[j];
 						if (vc.Overlaps(item))
 						{
-							lvo.RemoveAt(j);
+							candidates.RemoveAt(j);
 							updated = true;
 						}
 					}
 
-					if (lvo.Count == 0)
+					if (candidates.Count == 0)
 					{
 						fileListView.Items.RemoveAt(i);
 					}
@@ -119,14 +119,14 @@ namespace Welteria.FileOpenWizard
 				for ( ; i < fileListView.Items.Count ; ++i)
 				{
 					ListViewItem lvi = fileListView.Items[i];
-					List<VideoCandidate> vl = lvi.Tag as List<VideoCandidate>;
+					List<VideoCandidate> candidates = lvi.Tag as List<VideoCandidate>;
 
-					if (vl[0].LoadConfidence != 100)
+					if (candidates[0].LoadConfidence != 100)
 					{
 						break;
 					}
 
-					if (vl[0].Overlaps(vc))
+					if (candidates[0].Overlaps(vc))
 					{
 						return;
 					}
@@ -137,24 +137,24 @@ namespace Welteria.FileOpenWizard
 				for ( ; i < fileListView.Items.Count ; ++i)
 				{
 					ListViewItem lvi = fileListView.Items[i];
-					List<VideoCandidate> vl = lvi.Tag as List<VideoCandidate>;
+					List<VideoCandidate> candidates = lvi.Tag as List<VideoCandidate>;
 					// Rows are keyed by the first file's object reference, not its name; a weaker
 					// candidate for the same file joins that row.
-					if ((object)vl[0].Files[0] == (object)vc.Files[0])
+					if (candidates[0].Files[0] == vc.Files[0])
 					{
 						int j = 0;
-						for ( ; j < vl.Count ; ++j)
+						for ( ; j < candidates.Count ; ++j)
 						{
 							// Inserts before the first weaker candidate so the row's list stays
 							// sorted by falling confidence.
-							if (vl[j].LoadConfidence < vc.LoadConfidence)
+							if (candidates[j].LoadConfidence < vc.LoadConfidence)
 							{
-								vl.Insert(j, vc);
+								candidates.Insert(j, vc);
 								break;
 							}
 						}
-						if (j == vl.Count)
-							vl.Add(vc);
+						if (j == candidates.Count)
+							candidates.Add(vc);
 
 						UpdateListViewItem(i);
 
@@ -175,9 +175,9 @@ namespace Welteria.FileOpenWizard
 		private void AddListViewItem(VideoCandidate vc)
 		{
 			ListViewItem lvi = new ListViewItem(vc.Files[0].FileName);
-			List<VideoCandidate> vl = new List<VideoCandidate>();
-			vl.Add(vc);
-			lvi.Tag = vl;
+			List<VideoCandidate> candidates = new List<VideoCandidate>();
+			candidates.Add(vc);
+			lvi.Tag = candidates;
 			lvi.SubItems.Add(vc.Files[0].Parent.Path);
 			lvi.SubItems.Add(vc.Rule.Decoder.Name.ToString());
 
@@ -186,10 +186,10 @@ namespace Welteria.FileOpenWizard
 			int i = 0;
 			for ( ; i < fileListView.Items.Count ; ++i)
 			{
-				ListViewItem q = fileListView.Items[i];
-				List<VideoCandidate> vq = q.Tag as List<VideoCandidate>;
+				ListViewItem row = fileListView.Items[i];
+				List<VideoCandidate> rowCandidates = row.Tag as List<VideoCandidate>;
 				// Rows are kept sorted by their best confidence; ties go after existing rows.
-				if (vq[0].LoadConfidence < vc.LoadConfidence)
+				if (rowCandidates[0].LoadConfidence < vc.LoadConfidence)
 				{
 					fileListView.Items.Insert(i, lvi);
 					break;
@@ -207,15 +207,15 @@ namespace Welteria.FileOpenWizard
 		private void UpdateListViewItem(int i)
 		{
 			ListViewItem lvi = fileListView.Items[i];
-			List<VideoCandidate> lvl = lvi.Tag as List<VideoCandidate>;
+			List<VideoCandidate> candidates = lvi.Tag as List<VideoCandidate>;
 			StringBuilder sb = new StringBuilder();
 
 			// The video type column lists each candidate's decoder name in row order, best first.
-			sb.Append(lvl[0].Rule.Decoder.Name.ToString());
-			for (int j = 1 ; j < lvl.Count ; ++j)
+			sb.Append(candidates[0].Rule.Decoder.Name.ToString());
+			for (int j = 1 ; j < candidates.Count ; ++j)
 			{
 				sb.Append(", ");
-				sb.Append(lvl[j].Rule.Decoder.Name.ToString());
+				sb.Append(candidates[j].Rule.Decoder.Name.ToString());
 			}
 
 			lvi.SubItems[2].Text = sb.ToString();
@@ -287,16 +287,16 @@ namespace Welteria.FileOpenWizard
 
 					for (int i = 0 ; i < fileListView.Items.Count ; ++i)
 					{
-						List<VideoCandidate> lc = fileListView.Items[i].Tag as List<VideoCandidate>;
+						List<VideoCandidate> candidates = fileListView.Items[i].Tag as List<VideoCandidate>;
 
 						// One CSV line per row: file name, folder, then each decoder with its
 						// confidence in brackets.
-						sw.Write("\"{0}\"", lc[0].Files[0].FileName);
-						sw.Write(", \"{0}\"", lc[0].Files[0].Parent.Path);
+						sw.Write("\"{0}\"", candidates[0].Files[0].FileName);
+						sw.Write(", \"{0}\"", candidates[0].Files[0].Parent.Path);
 
-						for (int j = 0 ; j < lc.Count ; ++j)
+						for (int j = 0 ; j < candidates.Count ; ++j)
 						{
-							sw.Write(", \"{0}({1})\"", lc[j].Rule.Decoder.Name.ToString(), lc[j].LoadConfidence);
+							sw.Write(", \"{0}({1})\"", candidates[j].Rule.Decoder.Name.ToString(), candidates[j].LoadConfidence);
 						}
 						sw.WriteLine();
 					}

@@ -30,7 +30,7 @@ namespace Welteria.FileOpenWizard {
                 // Walks up to the root, prefixing each folder name and a separator: "a.txt" under
                 // "x" under "C:" gives "C:\x\a.txt".
                 for (CachedFolder node = Parent; node != null; node = node.Parent) {
-                    stb.Insert(0, backSlash);
+                    stb.Insert(0, separator);
                     stb.Insert(0, node.FolderName);
                 }
 
@@ -66,6 +66,6 @@ namespace Welteria.FileOpenWizard {
 
         #endregion
 
-        private static char backSlash = System.IO.Path.DirectorySeparatorChar;
+        private static char separator = System.IO.Path.DirectorySeparatorChar;
     }
 }

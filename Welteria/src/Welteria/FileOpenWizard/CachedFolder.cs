@@ -61,8 +61,8 @@ namespace Welteria.FileOpenWizard
             System.IO.Path.GetFullPath(path); // dirty trick
 
             // the last folder counts only when the path ends with \, so add one if it is missing.
-            if (!path.EndsWith(backSlash.ToString()))
-                path += backSlash;
+            if (!path.EndsWith(separator.ToString()))
+                path += separator;
             
             // Directory.Exists runs before the rooted check, so a relative path to an existing
             // folder is tested against the process's current directory. Either failure gives null,
@@ -285,9 +285,9 @@ namespace Welteria.FileOpenWizard
                     {
                         // The names were already cut to file names above, so normally no separator
                         // is left here.
-                        int pos = s.LastIndexOf(backSlash);
-                        string txt = (pos < 0 ? s : s.Substring(pos + 1));
-                        AddSubFolder(new CachedFolder(txt));
+                        int pos = s.LastIndexOf(separator);
+                        string name = (pos < 0 ? s : s.Substring(pos + 1));
+                        AddSubFolder(new CachedFolder(name));
                     }
                 }
             }
@@ -369,14 +369,14 @@ namespace Welteria.FileOpenWizard
                 {
                     // This keeps the part after the last separator, then strips anything before a
                     // ':', so the stored name never contains a separator or a colon.
-                    int pos = path.LastIndexOf(backSlash);
-                    string txt = (pos < 0 ? path : path.Substring(pos + 1));
+                    int pos = path.LastIndexOf(separator);
+                    string name = (pos < 0 ? path : path.Substring(pos + 1));
                     // what is all this around?
-                    pos = txt.LastIndexOf(':');
-                    txt = (pos < 0 ? txt : txt.Substring(pos + 1));
+                    pos = name.LastIndexOf(':');
+                    name = (pos < 0 ? name : name.Substring(pos + 1));
                     // Unlike folders, the file list is rebuilt from scratch, so CachedFile objects
                     // handed out before are not the ones in the new list.
-                    files.Add(new CachedFile(this, txt));
+                    files.Add(new CachedFile(this, name));
                 }
             }
 
@@ -398,7 +398,7 @@ namespace Welteria.FileOpenWizard
                 CachedFolder parent = Parent;
                 while (parent != null)
                 {
-                    sb.Insert(0, backSlash);
+                    sb.Insert(0, separator);
                     sb.Insert(0, parent.FolderName);
 
                     parent = parent.Parent;
@@ -409,7 +409,7 @@ namespace Welteria.FileOpenWizard
                 {
                     // Only the root gets a trailing separator: the root gives "C:\", while C: > a
                     // gives "C:\a" with no trailing separator.
-                    sb.Append(backSlash);
+                    sb.Append(separator);
                 }
 
                 return sb.ToString();
@@ -425,13 +425,13 @@ namespace Welteria.FileOpenWizard
             {
                 // This sums the name lengths only and leaves out separators, so it is shorter than
                 // Path.Length. For C: > a it gives 3, but "C:\a" is 4 characters.
-                int l = this.FolderName.Length;
+                int length = this.FolderName.Length;
                 // the root has parent==null.
                 if (parent != null)
                 {
-                    l += parent.PathLength;
+                    length += parent.PathLength;
                 }
-                return l;
+                return length;
             }
         }
 
@@ -580,10 +580,10 @@ namespace Welteria.FileOpenWizard
 
         public override string ToString()
         {
-            return this.Path.ToString();
+            return this.Path;
         }
 
         // I hate type something for a function two get a constant
-        private static char backSlash = System.IO.Path.DirectorySeparatorChar;
+        private static char separator = System.IO.Path.DirectorySeparatorChar;
     }
 }

@@ -133,8 +133,8 @@ namespace Welteria.FileOpenWizard
 			}
 
 			// Major version 5 with minor 0 is Windows 2000 only; XP reports minor 1 and takes the
-			// disk drive path below despite the variable name.
-			bool win2kOrXP = (os.Version.Major == 5) && (os.Version.Minor == 0);
+			// disk drive path below.
+			bool win2k = (os.Version.Major == 5) && (os.Version.Minor == 0);
 
 			// Retrieve our WMI information; it makes the rest of the logic much simpler.
 			List<WmiLogicalDisk> logicalDisks = WmiLogicalDisk.GetDiskInfo();
@@ -193,7 +193,7 @@ namespace Welteria.FileOpenWizard
 				devices.Add(new VideoExportDevice(wmiCDDrive.Id, wmiCDDrive.Caption, wmiCDDrive.VolumeName, VideoExportDeviceType.CompactDisc, wmiCDDrive.MediaLoaded));
 			}
 
-			if (!win2kOrXP)
+			if (!win2k)
 			{
 				foreach (WmiDiskDrive diskDrive in diskDrives)
 				{

@@ -115,25 +115,25 @@ namespace Welteria.FileOpenWizard
 		public static List<WmiOperatingSystem> GetOperatingSystemInfo()
 		{
 			List<WmiOperatingSystem> ret = new List<WmiOperatingSystem>();
-			ManagementClass osClass;
-			ManagementObjectCollection osCollection = null;
+			ManagementClass wmiClass;
+			ManagementObjectCollection instances = null;
 
 			try
 			{
-				osClass = new ManagementClass("Win32_OperatingSystem");
-				osCollection = osClass.GetInstances();
+				wmiClass = new ManagementClass("Win32_OperatingSystem");
+				instances = wmiClass.GetInstances();
 			}
 			catch (System.Exception)
 			{
 				return ret;
 			}
 
-			if (osCollection == null)
+			if (instances == null)
 			{
 				return ret;
 			}
 
-			foreach (ManagementObject mo in osCollection)
+			foreach (ManagementObject mo in instances)
 			{
 				string name = (string )mo["Name"];
 				string version = (string )mo["Version"];
@@ -208,25 +208,25 @@ namespace Welteria.FileOpenWizard
 		public static List<WmiDiskDrive> GetDiskInfo()
 		{
 			List<WmiDiskDrive> ret = new List<WmiDiskDrive>();
-			ManagementClass osClass;
-			ManagementObjectCollection osCollection = null;
+			ManagementClass wmiClass;
+			ManagementObjectCollection instances = null;
 
 			try
 			{
-				osClass = new ManagementClass("Win32_DiskDrive");
-				osCollection = osClass.GetInstances();
+				wmiClass = new ManagementClass("Win32_DiskDrive");
+				instances = wmiClass.GetInstances();
 			}
 			catch (System.Exception)
 			{
 				return ret;
 			}
 
-			if (osCollection == null)
+			if (instances == null)
 			{
 				return ret;
 			}
 
-			foreach (ManagementObject mo in osCollection)
+			foreach (ManagementObject mo in instances)
 			{
 				string name = (string)mo["Name"];
 				string caption = (string)mo["Caption"];
@@ -307,25 +307,25 @@ namespace Welteria.FileOpenWizard
 		public static List<WmiLogicalDisk> GetDiskInfo(bool includeNetworkDisk)
 		{
 			List<WmiLogicalDisk> ret = new List<WmiLogicalDisk>();
-            System.Management.ManagementClass osClass;
-            ManagementObjectCollection osCollection = null;
+            System.Management.ManagementClass wmiClass;
+            ManagementObjectCollection instances = null;
 
 			try
 			{
-				osClass = new ManagementClass("Win32_LogicalDisk");
-				osCollection = osClass.GetInstances();
+				wmiClass = new ManagementClass("Win32_LogicalDisk");
+				instances = wmiClass.GetInstances();
 			}
 			catch (System.Exception)
 			{
 				return ret;
 			}
 
-			if (osCollection == null)
+			if (instances == null)
 			{
 				return ret;
 			}
 
-			foreach (ManagementObject mo in osCollection)
+			foreach (ManagementObject mo in instances)
 			{
 				string deviceId = (string)mo["DeviceId"];
 				// Drive types not in the switch, or unknown values, are left out; network drives
@@ -409,25 +409,25 @@ namespace Welteria.FileOpenWizard
 		public static List<WmiCDDrive> GetDriveInfo()
 		{
 			List<WmiCDDrive> ret = new List<WmiCDDrive>();
-			ManagementClass osClass;
-			ManagementObjectCollection osCollection = null;
+			ManagementClass wmiClass;
+			ManagementObjectCollection instances = null;
 
 			try
 			{
-				osClass = new ManagementClass("Win32_CDROMDrive");
-				osCollection = osClass.GetInstances();
+				wmiClass = new ManagementClass("Win32_CDROMDrive");
+				instances = wmiClass.GetInstances();
 			}
 			catch (System.Exception)
 			{
 				return ret;
 			}
 
-			if (osCollection == null)
+			if (instances == null)
 			{
 				return ret;
 			}
 
-			foreach (ManagementObject mo in osCollection)
+			foreach (ManagementObject mo in instances)
 			{
 				string id = (string)mo["Id"];
 				// As for disk drives, a missing MediaLoaded value counts as loaded.
@@ -483,25 +483,25 @@ namespace Welteria.FileOpenWizard
 		public static List<WmiDiskDriveToPartition> GetAssociationInfo()
 		{
 			List<WmiDiskDriveToPartition> ret = new List<WmiDiskDriveToPartition>();
-			ManagementClass osClass;
-			ManagementObjectCollection osCollection = null;
+			ManagementClass wmiClass;
+			ManagementObjectCollection instances = null;
 
 			try
 			{
-				osClass = new ManagementClass("Win32_DiskDriveToDiskPartition");
-				osCollection = osClass.GetInstances();
+				wmiClass = new ManagementClass("Win32_DiskDriveToDiskPartition");
+				instances = wmiClass.GetInstances();
 			}
 			catch (System.Exception)
 			{
 				return ret;
 			}
 
-			if (osCollection == null)
+			if (instances == null)
 			{
 				return ret;
 			}
 
-			foreach (ManagementObject mo in osCollection)
+			foreach (ManagementObject mo in instances)
 			{
 				string antecedent = (string )mo["Antecedent"];
 				antecedent = CleanName(antecedent);
@@ -560,25 +560,25 @@ namespace Welteria.FileOpenWizard
 		public static List<WmiLogicalDiskToPartition> GetAssociationInfo()
 		{
 			List<WmiLogicalDiskToPartition> ret = new List<WmiLogicalDiskToPartition>();
-			ManagementClass osClass;
-			ManagementObjectCollection osCollection = null;
+			ManagementClass wmiClass;
+			ManagementObjectCollection instances = null;
 
 			try
 			{
-				osClass = new ManagementClass("Win32_LogicalDiskToPartition");
-				osCollection = osClass.GetInstances();
+				wmiClass = new ManagementClass("Win32_LogicalDiskToPartition");
+				instances = wmiClass.GetInstances();
 			}
 			catch (System.Exception)
 			{
 				return ret;
 			}
 
-			if (osCollection == null)
+			if (instances == null)
 			{
 				return ret;
 			}
 
-			foreach (ManagementObject mo in osCollection)
+			foreach (ManagementObject mo in instances)
 			{
 				string antecedent = (string )mo["Antecedent"];
 				antecedent = CleanName(antecedent);

@@ -64,13 +64,13 @@ namespace Welteria.FileOpenWizard
                 {
                     for (int r = 0; r < searchRules.Length; r++)
                     {
-                        string s = searchRules[r];
+                        string ruleText = searchRules[r];
 
                         // The rule index is passed along with the text. A rule that
                         // VideoSearchRule.Make rejects is only logged, and the rest still load.
-                        if (!AddRule(d, r, s))
+                        if (!AddRule(d, r, ruleText))
                         {
-                            Logger.WriteLine(LogLevel.debug10, String.Format("Bad wizard rule: {0} {1} {2}\n", d.Name, r, s));
+                            Logger.WriteLine(LogLevel.debug10, String.Format("Bad wizard rule: {0} {1} {2}\n", d.Name, r, ruleText));
                         }
                     }
                 }
@@ -322,15 +322,15 @@ namespace Welteria.FileOpenWizard
 
             if (LandaTorConfig.Current.WizardSpecialDVDHandling)
             {
-                string s = HandleDriveAsDVDVideo(path);
-                if (s != null)
+                string ifoPath = HandleDriveAsDVDVideo(path);
+                if (ifoPath != null)
                 {
                     // It is a drive+folder containing VIDEO_TS contents - to work out what the file name is those DLLs need to get involved
                     DecoderInfo decoderInfo = this.decoderCollection.FindDecoder("DVD Video");
                     // searchComplete is set because no search runs on this path, and no
                     // SelectVideoForm is created.
                     searchComplete = true;
-                    VideoSelected(new LoadCandidate(s, decoderInfo));
+                    VideoSelected(new LoadCandidate(ifoPath, decoderInfo));
 
                     return true;
                 }
@@ -484,20 +484,20 @@ namespace Welteria.FileOpenWizard
 
                         // VideoCandidate is null for entries that carry only progress and the
                         // last-batch flag. Those entries are handled by the block after this if.
-                        VideoCandidate v = currentVideoCandidate.VideoCandidate;
+                        VideoCandidate candidate = currentVideoCandidate.VideoCandidate;
 
-                        if (v != null)
+                        if (candidate != null)
                         {
-                            Decoder decoder = new Decoder(ActivityThread.Instance, decoderCollection, v.Rule.Decoder);
+                            Decoder decoder = new Decoder(ActivityThread.Instance, decoderCollection, candidate.Rule.Decoder);
                             // Only the first file of the candidate is queried. A candidate is
                             // listed only if its own decoder reports Success for that file.
-                            Decoder.QueryResult queryResult = decoder.Query(v.Files[0].Path, QueryMode.DoNotUse_4x3x30);
+                            Decoder.QueryResult queryResult = decoder.Query(candidate.Files[0].Path, QueryMode.DoNotUse_4x3x30);
 
                             if (queryResult.QueryResultValue == CCTVModel.QueryResult.Success && videoForm != null)
                             {
                                 videoForm.Progress = currentVideoCandidate.Progress;
-                                v.LoadConfidence = 50;
-                                videoForm.Add(v);
+                                candidate.LoadConfidence = 50;
+                                videoForm.Add(candidate);
                             }
                             decoder.Release();
 
